@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace Jalrelix.Utility
+{
+     public interface ILISPTypedSerializer<T>
+     {
+         T Read(IEnumerator<LISPExpression> expr);
+         void Write(List<LISPExpression> exprs,T t);
+     }
+}

@@ -1,0 +1,7 @@
+namespace Jalrelix.Utility
+{
+    public interface ILoggerFactory
+    {        
+        ILogger GetLogger(string name);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Jalrelix.Utility
+{
+    public interface IRunnable
+    {
+        void Run();
+    }
+}

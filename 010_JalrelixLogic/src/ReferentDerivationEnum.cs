@@ -1,0 +1,15 @@
+namespace Jalrelix.Logic
+{
+	/// <summary>
+	/// How a referent was derived. None marks a referent that was not derived.
+	/// </summary>
+	public enum ReferentDerivationEnum
+	{
+		None,
+		ScopeCount,
+		RestrictionCount,
+		AggregationIntermediateSum,
+		AggregationHelper,
+		LeftJoinCoalesceHelper
+	}
+}

@@ -1,0 +1,12 @@
+namespace Jalrelix.Logic
+{
+        /// <summary>
+        /// Scalar functions that can be applied to values inside terms.
+        /// </summary>
+        public enum ValueFunctionEnum
+        {
+                Coalesce, Concat, ConcatWS, CastToChar, CastToNumber, FormatDate, FormatMonth,
+				Plus, Minus, Divide, Multiply, Date,
+				Day, WeekOfYear, Month, Quarter, Year
+        }
+}

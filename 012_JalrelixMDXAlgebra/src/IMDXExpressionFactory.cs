@@ -1,0 +1,10 @@
+namespace Jalrelix.MDXAlgebra
+{
+    /// <summary>
+    /// Supplies an expression on demand.
+    /// </summary>
+    public interface IMDXExpressionFactory
+    {
+        MDXExpression Expression { get; }
+    }
+}

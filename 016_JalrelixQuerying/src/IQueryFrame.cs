@@ -1,0 +1,10 @@
+namespace Jalrelix.Querying
+{
+	/// <summary>
+	/// Frame that also records its position in the query.
+	/// </summary>
+	public interface IQueryFrame : IFrame
+	{
+		int PositionInQuery { get; }
+	}
+}
