@@ -35,7 +35,7 @@ namespace Jalrelix.Aggregators {
             Formula source, Dictionary<string, object> parameterValues)
         {
             // Rank bounds 0, 0 are not used by an average aggregation.
-            return new AggregationFormula(AggregationEnum.Average, false, aggregateReferent, referent, boundReferents,
+            return new AggregationFormula(AggregationEnum.Avg, false, aggregateReferent, referent, boundReferents,
                 0, 0, source);
         }
 

@@ -57,7 +57,7 @@ namespace Jalrelix.Aggregators {
             // Same N - 1 rank arithmetic as TopAggregator, but ranked from the lowest counts. With
             // no N the maximum rank is m_maxRank; N = 3 gives ranks up to 2.
             return new AggregationFormula(
-                AggregationEnum.BottomCountDistinct, false, aggregateReferent, referent,
+                AggregationEnum.Min, false, aggregateReferent, referent,
                 boundReferents, m_minRank, (int)Math.Round((float)(NParamValue(parameterValues, m_maxRank + 1) - 1)), source);
         }
 

@@ -59,7 +59,7 @@ namespace Jalrelix.Aggregators {
             // Projects part * sum of the subtotal counts over all bound referents, e.g. 0.25 * 40
             // = 10, as the threshold value for aggregateReferent.
             return new ProjectionFormula(aggregateReferent,
-                new ValueFunctionTerm(ValueFunctionEnum.Multiplication,
+                new ValueFunctionTerm(ValueFunctionEnum.Multiply,
                 new ConstantTerm(part),
                 new ReferentFunctionTerm(helperReferent, "Count")), unaryPredicate,
                 wholeFunction, new Referent[] { helperReferent },

@@ -57,7 +57,7 @@ namespace Jalrelix.Aggregators {
         {
             // N counts items while ranks start at zero, so N - 1 is the maximum rank. With no N
             // the default m_maxRank + 1 gives back m_maxRank; N = 3 gives ranks up to 2.
-            return new AggregationFormula(AggregationEnum.TopCountDistinct, false, aggregateReferent, referent, 
+            return new AggregationFormula(AggregationEnum.Max, false, aggregateReferent, referent, 
                 boundReferents, m_minRank, (int)Math.Round((float)(NParamValue(parameterValues, m_maxRank + 1) - 1)), source);
         }
 

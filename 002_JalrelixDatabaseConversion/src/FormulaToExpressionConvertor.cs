@@ -44,25 +44,25 @@ namespace Jalrelix.DatabaseConversion {
 		public override Expression Visit(ComparisonFormula comparisonFormula) {
 			OperatorEnum op;
 			switch(comparisonFormula.Opeartor) {
-				case ComparisonOperatorEnum.GreaterThan:
-					op = OperatorEnum.GT;
+				case ComparisonOperatorEnum.MoreThan:
+					op = OperatorEnum.MoreThan;
 					break;
-				case ComparisonOperatorEnum.GreaterThanOrEqual:
-					op = OperatorEnum.GTE;
+				case ComparisonOperatorEnum.MoreThanOrEqualTo:
+					op = OperatorEnum.MoreThanOrEqualTo;
 					break;
-				case ComparisonOperatorEnum.Equal:
+				case ComparisonOperatorEnum.EqualTo:
 				// Matching is converted to the same equality operator as Equal.
 				case ComparisonOperatorEnum.Matching:
-					op = OperatorEnum.Equal;
+					op = OperatorEnum.EqualTo;
 					break;
 				case ComparisonOperatorEnum.LessThan:
-					op = OperatorEnum.LT;
+					op = OperatorEnum.LessThan;
 					break;
-				case ComparisonOperatorEnum.LessThanOrEqual:
-					op = OperatorEnum.LTE;
+				case ComparisonOperatorEnum.LessThanOrEqualTo:
+					op = OperatorEnum.LessThanOrEqualTo;
 					break;
-				case ComparisonOperatorEnum.NotEqual:
-					op = OperatorEnum.NotEqual;
+				case ComparisonOperatorEnum.NotEqualTo:
+					op = OperatorEnum.NotEqualTo;
 					break;
 				default:
 					throw new ApplicationException("Unknown op.");
@@ -78,7 +78,7 @@ namespace Jalrelix.DatabaseConversion {
 
 		public override Expression Visit(JoinFormula joinFormula) {
 			// A join of two conditions holds only when both hold, so it becomes a conjunction.
-			return new Operator(OperatorEnum.Conjunction, Visit(joinFormula.Left), Visit(joinFormula.Right));
+			return new Operator(OperatorEnum.And, Visit(joinFormula.Left), Visit(joinFormula.Right));
 			}
 
 		public override Expression Visit(LeftJoinFormula leftJoinFormula) {
@@ -86,7 +86,7 @@ namespace Jalrelix.DatabaseConversion {
 			}
 
 		public override Expression Visit(OrFormula orFormula) {
-			return new Operator(OperatorEnum.Disjunction, Visit(orFormula.Left), Visit(orFormula.Right));
+			return new Operator(OperatorEnum.Or, Visit(orFormula.Left), Visit(orFormula.Right));
 			}
 
 		public override Expression Visit(ProjectionFormula projectionFormula) {

@@ -71,7 +71,7 @@ namespace Jalrelix.DatabaseConversion
             // referent of the level constraint.
             m_explicitDims.AddRange(explicitDims);
             foreach (var referent in m_levelConstraint.ReferentToDims.Keys) {
-                m_explicitDims.AddRange(m_levelConstraint.ReferentLevels(referent).DimensionDescs());   
+                m_explicitDims.AddRange(MDXLevelDesc.DimensionDescs(m_levelConstraint.ReferentLevels(referent)));   
             }
         }
 
@@ -158,7 +158,7 @@ namespace Jalrelix.DatabaseConversion
             if (exprTerm == null) {
                 throw new ArgumentException("Id columns have to be mapped to a term of the form MemberExpression.UniqueName", "comparisonFormula");
             }
-            if (!exprTerm.MDXFunction.Equals(MDXFunctionEnum.Uname)) {
+            if (!exprTerm.MDXFunction.Equals(MDXFunctionEnum.UniqueName)) {
                 throw new ArgumentException("Id columns have to be mapped to a term of the form MemberExpression.UniqueName", "comparisonFormula");
             }
             var arg = exprTerm.Args[0];
@@ -178,22 +178,22 @@ namespace Jalrelix.DatabaseConversion
 
             MDXFunctionEnum operation;
             switch (comparisonFormula.Opeartor) {
-                case ComparisonOperatorEnum.Equal:
+                case ComparisonOperatorEnum.EqualTo:
                     operation = MDXFunctionEnum.Equal;
                     break;
-                case ComparisonOperatorEnum.Greater:
-                    operation = MDXFunctionEnum.Greater;
+                case ComparisonOperatorEnum.MoreThan:
+                    operation = MDXFunctionEnum.MoreThan;
                     break;
-                case ComparisonOperatorEnum.GreaterEqual:
-                    operation = MDXFunctionEnum.GreaterEqual;
+                case ComparisonOperatorEnum.MoreThanOrEqualTo:
+                    operation = MDXFunctionEnum.MoreThanOrEqualTo;
                     break;
-                case ComparisonOperatorEnum.Less:
-                    operation = MDXFunctionEnum.Less;
+                case ComparisonOperatorEnum.LessThan:
+                    operation = MDXFunctionEnum.LessThan;
                     break;
-                case ComparisonOperatorEnum.LessEqual:
-                    operation = MDXFunctionEnum.LessEqual;
+                case ComparisonOperatorEnum.LessThanOrEqualTo:
+                    operation = MDXFunctionEnum.LessThanOrEqualTo;
                     break;
-                case ComparisonOperatorEnum.NotEqual:
+                case ComparisonOperatorEnum.NotEqualTo:
                     operation = MDXFunctionEnum.NotEqual;
                     break;
                 default:
@@ -289,7 +289,7 @@ namespace Jalrelix.DatabaseConversion
                 var newMeasure = MDXReport.ReferentFunctionTermToMeasure(new ReferentFunctionTerm(referent, referentFunctionMapping.ReferentFunction.Name));
                 var oldExpr = referentFunctionMapping.MemberDef.Expression;
                 var replacementMember = SingleCellCurrentSetSubstitution(mapping);
-                var newExpr = new MDXExpressionSubstitutor(new MDXFunctionTerm(MDXFunctionEnum.None), replacementMember).Replace(oldExpr);
+                var newExpr = new MDXExpressionSubstitutor(new MDXFunctionTerm(MDXFunctionEnum.CurrentSet), replacementMember).Replace(oldExpr);
 
 
                 newMemberToMemberDef[newMeasure] = new MDXMemberDef(newExpr, referentFunctionMapping.MemberDef.CellFormatter);
@@ -351,15 +351,15 @@ namespace Jalrelix.DatabaseConversion
             var sourceLevels = Levels(aggregateLevelConstraint,
                 sourceReferents.Subtract(aggregateFormula.AggregateReferent));
 
-            var sourceDims = sourceLevels.DimensionDescs();
+            var sourceDims = MDXLevelDesc.DimensionDescs(sourceLevels);
 
             var newReferents = Levels(sourceLevelConstraint,
                 aggregateFormula.BoundReferents.Add(aggregateFormula.Referent));
 
-            var dims = newReferents.DimensionDescs();
+            var dims = MDXLevelDesc.DimensionDescs(newReferents);
 
             var addedDimensions = new Set<MDXDimensionDesc>();
-            addedDimensions.AddRange(m_levelConstraint.Levels.DimensionDescs());
+            addedDimensions.AddRange(MDXLevelDesc.DimensionDescs(m_levelConstraint.Levels));
             addedDimensions.RemoveRange(sourceDims);
             addedDimensions.RemoveRange(dims);
             var newMemberList = new List<MDXExpression>();
@@ -378,7 +378,7 @@ namespace Jalrelix.DatabaseConversion
             // current member instead.
             foreach (var level in newReferents) {
                 if (!sourceDims.Contains(level.DimensionDesc)) {
-                    var dimOfLevel = m_levelConstraint.Levels.FindByDim(level.DimensionDesc);
+                    var dimOfLevel = MDXLevelDesc.FindByDim(m_levelConstraint.Levels, level.DimensionDesc);
                     var members = MDXExpressionBuilder.LevelMembers(level);
                     
                     if (level.Parent == null) {
@@ -397,11 +397,11 @@ namespace Jalrelix.DatabaseConversion
             // convertor's own level for the dimension equals that level, and a plain member set
             // when both levels match.
             foreach (var level in newReferents) {
-                var correspondingLevel = sourceLevels.FindByDim(level.DimensionDesc);
+                var correspondingLevel = MDXLevelDesc.FindByDim(sourceLevels, level.DimensionDesc);
                 if (correspondingLevel != null) {
                     // FindByDim is assumed to find a level here: every dimension of newReferents
                     // is expected in m_levelConstraint, or Equals below throws on null.
-                    var ownDimOfLevel = m_levelConstraint.Levels.FindByDim(level.DimensionDesc);
+                    var ownDimOfLevel = MDXLevelDesc.FindByDim(m_levelConstraint.Levels, level.DimensionDesc);
                     var levelExpr = new MDXLevelExpression(level.DimensionDesc);
                     var firstnewLevel = new MDXLevelExpression(level);
                     var firstOldLevel = new MDXLevelExpression(correspondingLevel);
@@ -430,7 +430,7 @@ namespace Jalrelix.DatabaseConversion
             // context carries through.
             foreach (var dim in addedDimensions)
             {
-                var addedDimension = m_levelConstraint.Levels.FindByDim(dim.DimensionDesc);
+                var addedDimension = MDXLevelDesc.FindByDim(m_levelConstraint.Levels, dim.DimensionDesc);
                 if (addedDimension.Parent != null)
                 {
                     var ancestors = new MDXFunctionTerm(MDXFunctionEnum.Ancestor, new MDXDimensionExpression(dim.Name));
@@ -474,23 +474,23 @@ namespace Jalrelix.DatabaseConversion
                         // A count function takes the aggregation's own operator (Sum, RankMax and
                         // so on) instead of its default, unless the operator is Distinct, where
                         // the default aggregation is kept.
-                        if (oldReferentFunction.IsCount && aggregateFormula.Operator != AggregationEnum.Distinct) {
+                        if (oldReferentFunction.IsCount && aggregateFormula.Operator != AggregationEnum.CountDistinct) {
                             oldDefaultAggregation = aggregateFormula.Operator;
                         }
 
                         
                         MDXExpression newValue;
                         switch (oldDefaultAggregation) {
-                        case AggregationEnum.Distinct:
+                        case AggregationEnum.CountDistinct:
                             var unaryMapping = m_mdxMapping.GetUnaryPredicateMapping(aggregateFormulaUnaryPredicate);
                             var memberExpression = ReferentFunctionMDXMapping.Find(unaryMapping.ReferentFunctionMDXMappings, oldReferentFunction).MemberDef.Expression;
                             // For Distinct, the mapped member expression has its placeholder (the
                             // None function term) replaced by the filtered crossjoin, so the
                             // measure is evaluated over every qualifying tuple rather than the
                             // current cell.
-                            newValue = new MDXExpressionSubstitutor(new MDXFunctionTerm(MDXFunctionEnum.None), newFilter).Replace(memberExpression);
+                            newValue = new MDXExpressionSubstitutor(new MDXFunctionTerm(MDXFunctionEnum.CurrentSet), newFilter).Replace(memberExpression);
                             var singleMember = SingleCellCurrentSetSubstitution(unaryMapping);
-                            var tupleExpr = new MDXExpressionSubstitutor(new MDXFunctionTerm(MDXFunctionEnum.None),
+                            var tupleExpr = new MDXExpressionSubstitutor(new MDXFunctionTerm(MDXFunctionEnum.CurrentSet),
                                 singleMember).Replace(memberExpression);
                             break;
 
@@ -500,7 +500,7 @@ namespace Jalrelix.DatabaseConversion
                                 oldValue);
                             break;
                         
-                        case AggregationEnum.RankMax:
+                        case AggregationEnum.Max:
                             // With a MaxRank of N, TopCount takes the N + 1 highest values and Min
                             // of that set gives the (N + 1)-th highest. With MaxRank 2 this is the
                             // third largest value. Zero means a plain maximum.
@@ -514,7 +514,7 @@ namespace Jalrelix.DatabaseConversion
                             }
                             break;
                         
-                        case AggregationEnum.RankMin:
+                        case AggregationEnum.Min:
                             // Mirror of RankMax: BottomCount takes the N + 1 lowest values and Max
                             // gives the (N + 1)-th lowest. Zero means a plain minimum.
                             if (aggregateFormula.MaxRank != 0) {
@@ -555,7 +555,7 @@ namespace Jalrelix.DatabaseConversion
             // aggregate referent. ReferentFunction.GetCount has to find a count function on the
             // unary predicate.
             if (aggregateFormula.Exists) {
-                newConstraint = new MDXFunctionTerm(MDXFunctionEnum.GreaterEqual,
+                newConstraint = new MDXFunctionTerm(MDXFunctionEnum.MoreThanOrEqualTo,
                     convertor.Convert(new ReferentFunctionTerm(aggregateFormula.AggregateReferent,
                     ReferentFunction.GetCount(aggregateFormulaUnaryPredicate.ReferentFunctions).Name)), new MDXConstant(0));
             }

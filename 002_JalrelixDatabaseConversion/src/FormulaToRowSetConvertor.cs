@@ -144,7 +144,7 @@ namespace Jalrelix.DatabaseConversion {
 			}
 
 		public override RowSet Visit(LeftJoinFormula leftJoinFormula) {
-			return CreateNaturalJoin(leftJoinFormula.Left, leftJoinFormula.Right, JoinTypeEnum.LeftOuter);			
+			return CreateNaturalJoin(leftJoinFormula.Left, leftJoinFormula.Right, JoinTypeEnum.Left);			
 			}
 
 		/// <summary>
@@ -262,19 +262,19 @@ namespace Jalrelix.DatabaseConversion {
 						Expression expression = null;
 						bool isGroupBy = false;
 						switch(aggregation) {
-							case AggregationEnum.SUM:
-								expression = new Operator(OperatorEnum.SUM, new Column(columnName));
+							case AggregationEnum.Sum:
+								expression = new Operator(OperatorEnum.Sum, new Column(columnName));
 								break;
-							case AggregationEnum.COUNT:
-								expression = new Operator(OperatorEnum.COUNT, new Column(columnName));
+							case AggregationEnum.Count:
+								expression = new Operator(OperatorEnum.Count, new Column(columnName));
 								break;
 							// MIN and MAX keep the raw column as a grouping column. The ranking
 							// below picks the rows rather than an aggregate function.
-							case AggregationEnum.MIN:
+							case AggregationEnum.Min:
 								expression = new Column(columnName);
 								isGroupBy = true;
 								break;
-							case AggregationEnum.MAX:
+							case AggregationEnum.Max:
 								expression = new Column(columnName);
 								isGroupBy = true;
 								break;
@@ -292,7 +292,7 @@ namespace Jalrelix.DatabaseConversion {
 			// For MIN or MAX, rows are ranked within each group of free-referent columns by the
 			// count column. Ascending order is used for MIN and descending for MAX, and only ranks
 			// from MinRank to MaxRank are kept.
-			if(aggregateFormula.Operator == AggregationEnum.MIN || aggregateFormula.Operator == AggregationEnum.MAX) {
+			if(aggregateFormula.Operator == AggregationEnum.Min || aggregateFormula.Operator == AggregationEnum.Max) {
 				List<Expression> groupingNames = new List<Expression>();
 				IEnumerable<string> columnNames = new ColumnNameCollector(source).Names;
 				foreach(string columnName in columnNames) {
@@ -305,7 +305,7 @@ namespace Jalrelix.DatabaseConversion {
 				// relies on it.
 				ReferentFunction count = ReferentFunction.GetCount(predicate.ReferentFunctions);
 				string orderByColumn = RelAlgColumnName(referent, count.Name);
-				source = new OrderConstraint(source, new OrderByExpression[]{new OrderByExpression(new Column(orderByColumn), aggregateFormula.Operator == AggregationEnum.MIN ? OrderDirectionEnum.Ascending : OrderDirectionEnum.Descending)}, groupingNames, aggregateFormula.MinRank, aggregateFormula.MaxRank);
+				source = new OrderConstraint(source, new OrderByExpression[]{new OrderByExpression(new Column(orderByColumn), aggregateFormula.Operator == AggregationEnum.Min ? OrderDirectionEnum.Ascending : OrderDirectionEnum.Descending)}, groupingNames, aggregateFormula.MinRank, aggregateFormula.MaxRank);
 				}
 
 			Projection projection = new Projection(source, columns);

@@ -82,7 +82,7 @@ namespace Jalrelix.DatabaseConversion
         {
             // Only equality narrows a referent to a member's level; any other comparison
             // contributes no constraint rather than an error.
-            if (comparisonFormula.Opeartor != ComparisonOperatorEnum.IsEqual)
+            if (comparisonFormula.Opeartor != ComparisonOperatorEnum.EqualTo)
                 return new Dictionary<Referent, MDXLevelConstraint>();
 
             ReferentFunctionTerm referentFunctionTerm = comparisonFormula.HeadTerm as ReferentFunctionTerm;

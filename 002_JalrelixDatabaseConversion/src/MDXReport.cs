@@ -279,10 +279,10 @@ namespace Jalrelix.DatabaseConversion
                 throw new ApplicationException("Programming Error: Did not expect CurrentSet() function at this point");
             case MDXFunctionEnum.And:
             case MDXFunctionEnum.Or:
-            case MDXFunctionEnum.NotGreaterThan:
-            case MDXFunctionEnum.GreaterThan:
+            case MDXFunctionEnum.LessThanOrEqualTo:
+            case MDXFunctionEnum.MoreThan:
             case MDXFunctionEnum.LessThan:
-            case MDXFunctionEnum.NotLessThan:
+            case MDXFunctionEnum.MoreThanOrEqualTo:
             case MDXFunctionEnum.Equal:
             case MDXFunctionEnum.NotEqual:
             case MDXFunctionEnum.Xor:
@@ -296,8 +296,8 @@ namespace Jalrelix.DatabaseConversion
             case MDXFunctionEnum.GroupSize:
             case MDXFunctionEnum.Divide:
             case MDXFunctionEnum.Negate:
-            case MDXFunctionEnum.Add:
-            case MDXFunctionEnum.Subtract:
+            case MDXFunctionEnum.Plus:
+            case MDXFunctionEnum.Minus:
             case MDXFunctionEnum.Multiply:
             case MDXFunctionEnum.Truncate:
             case MDXFunctionEnum.CountAvailableRows:
@@ -320,7 +320,7 @@ namespace Jalrelix.DatabaseConversion
             case MDXFunctionEnum.Not:
             case MDXFunctionEnum.Attribute:
             case MDXFunctionEnum.Parent:
-            case MDXFunctionEnum.Pow:
+            case MDXFunctionEnum.Power:
             case MDXFunctionEnum.ExecutingQuery:
             case MDXFunctionEnum.Top:
             case MDXFunctionEnum.TopSort:

@@ -48,16 +48,16 @@ namespace Jalrelix.DatabaseConversion
             OperatorEnum functionOp;
             switch (valueFunctionTerm.Function)
             {
-                case ValueFunctionEnum.Add:
-                    functionOp = OperatorEnum.Add;
+                case ValueFunctionEnum.Plus:
+                    functionOp = OperatorEnum.Plus;
                     break;
-                case ValueFunctionEnum.Sub:
-                    functionOp = OperatorEnum.Subtract;
+                case ValueFunctionEnum.Minus:
+                    functionOp = OperatorEnum.Minus;
                     break;
-                case ValueFunctionEnum.Mul:
+                case ValueFunctionEnum.Multiply:
                     functionOp = OperatorEnum.Multiply;
                     break;
-                case ValueFunctionEnum.Div:
+                case ValueFunctionEnum.Divide:
                     functionOp = OperatorEnum.Divide;
                     break;
                 case ValueFunctionEnum.Pow:
@@ -79,22 +79,22 @@ namespace Jalrelix.DatabaseConversion
                     functionOp = OperatorEnum.Not;
                     break;
                 case ValueFunctionEnum.Lt:
-                    functionOp = OperatorEnum.Lt;
+                    functionOp = OperatorEnum.LessThan;
                     break;
                 case ValueFunctionEnum.Le:
-                    functionOp = OperatorEnum.Le;
+                    functionOp = OperatorEnum.LessThanOrEqualTo;
                     break;
                 case ValueFunctionEnum.Eq:
-                    functionOp = OperatorEnum.Eq;
+                    functionOp = OperatorEnum.EqualTo;
                     break;
                 case ValueFunctionEnum.Ne:
-                    functionOp = OperatorEnum.Ne;
+                    functionOp = OperatorEnum.NotEqualTo;
                     break;
                 case ValueFunctionEnum.Gt:
-                    functionOp = OperatorEnum.Gt;
+                    functionOp = OperatorEnum.MoreThan;
                     break;
                 case ValueFunctionEnum.Ge:
-                    functionOp = OperatorEnum.Ge;
+                    functionOp = OperatorEnum.MoreThanOrEqualTo;
                     break;
                 case ValueFunctionEnum.Cond:
                     functionOp = OperatorEnum.Cond;

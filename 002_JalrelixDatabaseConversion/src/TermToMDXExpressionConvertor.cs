@@ -48,16 +48,16 @@ namespace Jalrelix.DatabaseConversion
             MDXFunctionEnum functionOp;
             switch (valueFunctionTerm.Function)
             {
-                case ValueFunctionEnum.Add:
-                    functionOp = MDXFunctionEnum.Add;
+                case ValueFunctionEnum.Plus:
+                    functionOp = MDXFunctionEnum.Plus;
                     break;
-                case ValueFunctionEnum.Sub:
-                    functionOp = MDXFunctionEnum.Subtract;
+                case ValueFunctionEnum.Minus:
+                    functionOp = MDXFunctionEnum.Minus;
                     break;
-                case ValueFunctionEnum.Mul:
+                case ValueFunctionEnum.Multiply:
                     functionOp = MDXFunctionEnum.Multiply;
                     break;
-                case ValueFunctionEnum.Div:
+                case ValueFunctionEnum.Divide:
                     functionOp = MDXFunctionEnum.Divide;
                     break;
                 case ValueFunctionEnum.Pow:
@@ -67,7 +67,7 @@ namespace Jalrelix.DatabaseConversion
                     functionOp = MDXFunctionEnum.Sqrt;
                     break;
                 case ValueFunctionEnum.Ln:
-                    functionOp = MDXFunctionEnum.Ln;
+                    functionOp = MDXFunctionEnum.Log;
                     break;
                 case ValueFunctionEnum.Or:
                     functionOp = MDXFunctionEnum.Or;
@@ -79,25 +79,25 @@ namespace Jalrelix.DatabaseConversion
                     functionOp = MDXFunctionEnum.Not;
                     break;
                 case ValueFunctionEnum.Lt:
-                    functionOp = MDXFunctionEnum.Lt;
+                    functionOp = MDXFunctionEnum.LessThan;
                     break;
                 case ValueFunctionEnum.Le:
-                    functionOp = MDXFunctionEnum.Le;
+                    functionOp = MDXFunctionEnum.LessThanOrEqualTo;
                     break;
                 case ValueFunctionEnum.Eq:
-                    functionOp = MDXFunctionEnum.Eq;
+                    functionOp = MDXFunctionEnum.Equal;
                     break;
                 case ValueFunctionEnum.Ne:
-                    functionOp = MDXFunctionEnum.Ne;
+                    functionOp = MDXFunctionEnum.NotEqual;
                     break;
                 case ValueFunctionEnum.Gt:
-                    functionOp = MDXFunctionEnum.Gt;
+                    functionOp = MDXFunctionEnum.MoreThan;
                     break;
                 case ValueFunctionEnum.Ge:
-                    functionOp = MDXFunctionEnum.Ge;
+                    functionOp = MDXFunctionEnum.MoreThanOrEqualTo;
                     break;
                 case ValueFunctionEnum.Cond:
-                    functionOp = MDXFunctionEnum.Cond;
+                    functionOp = MDXFunctionEnum.IIf;
                     break;
                 // Any function value not listed here, including one added to the enum later, fails
                 // the whole conversion instead of producing a partial expression.
@@ -120,7 +120,7 @@ namespace Jalrelix.DatabaseConversion
         public override MDXExpression Visit(ReferentFunctionTerm referentFunctionTerm)
         {
             return
-                new MDXFunctionTerm(MDXFunctionEnum.MdxMeasure, 
+                new MDXFunctionTerm(MDXFunctionEnum.Value, 
                     MDXReport.ReferentFunctionTermToMeasure(referentFunctionTerm)); 
         }
 

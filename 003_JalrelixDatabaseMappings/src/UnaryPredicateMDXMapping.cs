@@ -25,7 +25,7 @@ namespace Jalrelix.DatabaseMappings
 		/// <param name="constraint"></param>
 		/// <param name="memberDefs"></param>
 		/// <returns></returns>
-		public static UnaryPredicateMDXMapping AddNew(List<UnaryPredicateMDXMapping> mappings, IEnumerable<MDXLevelDesc> levelDescs, IUnaryPredicate unaryPredicate, string idNamesString, MDXExpression constraint, IEnumerable<Pair<string,MDXMemberDef>> memberDefs)
+		public static UnaryPredicateMDXMapping AddNew(List<UnaryPredicateMDXMapping> mappings, IEnumerable<MDXLevelDesc> levelDescs, IUnaryPredicate unaryPredicate, string idNamesString, MDXExpression constraint, params Pair<string,MDXMemberDef>[] memberDefs)
 		{
             // The new mapping is appended even if the list already holds one for the same
             // predicate, and Find would then still return the earlier one.
@@ -310,7 +310,7 @@ namespace Jalrelix.DatabaseMappings
         {
             // The name is quoted by MDXExpression.Quote before it is appended to "[Measures].", so
             // the caller passes it without brackets.
-            return new MDXFunctionTerm(MDXFunctionEnum.Cast, new MDXMemberExpression("[Measures]." + MDXExpression.Quote(measure)));
+            return new MDXFunctionTerm(MDXFunctionEnum.Value, new MDXMemberExpression("[Measures]." + MDXExpression.Quote(measure)));
         }
 
 
@@ -321,8 +321,8 @@ namespace Jalrelix.DatabaseMappings
             // string is empty.
             return new Pair<string, MDXMemberDef>(referentFunctionName, new MDXMemberDef(
                     new MDXFunctionTerm(
-                        MDXFunctionEnum.Property,
-                        MDXExpressionBuilder.AncestorAtLevel(new MDXFunctionTerm(MDXFunctionEnum.Currentmember, MDXExpressionBuilder.Hierarchy(levelDesc)), levelDesc),
+                        MDXFunctionEnum.Properties,
+                        MDXExpressionBuilder.AncestorAtLevel(new MDXFunctionTerm(MDXFunctionEnum.CurrentMember, MDXExpressionBuilder.Hierarchy(levelDesc)), levelDesc),
 
                         new MDXConstant(propertyName)),
                     "")
@@ -340,15 +340,15 @@ namespace Jalrelix.DatabaseMappings
         public static Pair<string, MDXMemberDef> MDXId(string referentFunctionName, MDXLevelProperDesc levelDesc)
         {
             return MDXExpr(referentFunctionName,
-                new MDXFunctionTerm(MDXFunctionEnum.Id,
-                    MDXExpressionBuilder.AncestorAtLevel(new MDXFunctionTerm(MDXFunctionEnum.Currentmember, MDXExpressionBuilder.Hierarchy(levelDesc)), levelDesc)));
+                new MDXFunctionTerm(MDXFunctionEnum.UniqueName,
+                    MDXExpressionBuilder.AncestorAtLevel(new MDXFunctionTerm(MDXFunctionEnum.CurrentMember, MDXExpressionBuilder.Hierarchy(levelDesc)), levelDesc)));
         }
 
         public static Pair<string, MDXMemberDef> MDXLabel(string referentFunctionName, MDXLevelProperDesc levelDesc)
         {
             return MDXExpr(referentFunctionName,
-                new MDXFunctionTerm(MDXFunctionEnum.CastString,
-                    MDXExpressionBuilder.AncestorAtLevel(new MDXFunctionTerm(MDXFunctionEnum.Currentmember, MDXExpressionBuilder.Hierarchy(levelDesc)), levelDesc)));
+                new MDXFunctionTerm(MDXFunctionEnum.CastToChar,
+                    MDXExpressionBuilder.AncestorAtLevel(new MDXFunctionTerm(MDXFunctionEnum.CurrentMember, MDXExpressionBuilder.Hierarchy(levelDesc)), levelDesc)));
         }
 
 
@@ -356,11 +356,11 @@ namespace Jalrelix.DatabaseMappings
         {
             // This uses the same ancestor pattern, with levelDesc for the quarter and
             // levelDesc.Parent for the part before the dash.
-            MDXExpression quarter = new MDXFunctionTerm(MDXFunctionEnum.CastString,
-                MDXExpressionBuilder.AncestorAtLevel(new MDXFunctionTerm(MDXFunctionEnum.Currentmember, MDXExpressionBuilder.Hierarchy(levelDesc)), levelDesc));
+            MDXExpression quarter = new MDXFunctionTerm(MDXFunctionEnum.CastToChar,
+                MDXExpressionBuilder.AncestorAtLevel(new MDXFunctionTerm(MDXFunctionEnum.CurrentMember, MDXExpressionBuilder.Hierarchy(levelDesc)), levelDesc));
 
-            MDXExpression month = new MDXFunctionTerm(MDXFunctionEnum.CastString,
-                MDXExpressionBuilder.AncestorAtLevel(new MDXFunctionTerm(MDXFunctionEnum.Currentmember, MDXExpressionBuilder.Hierarchy(levelDesc)), levelDesc.Parent));
+            MDXExpression month = new MDXFunctionTerm(MDXFunctionEnum.CastToChar,
+                MDXExpressionBuilder.AncestorAtLevel(new MDXFunctionTerm(MDXFunctionEnum.CurrentMember, MDXExpressionBuilder.Hierarchy(levelDesc)), levelDesc.Parent));
 
             // The result is Parent-label "-" quarter-label; for labels "2004" and "Q1" that gives
             // "2004-Q1". The format is null here, not empty.
@@ -374,14 +374,14 @@ namespace Jalrelix.DatabaseMappings
         /// </summary>
         public static Pair<string, MDXMemberDef> MDXLabelMonth(string referentFunctionName, MDXLevelProperDesc levelDesc, string format)
         {
-            MDXExpression month = new MDXFunctionTerm(MDXFunctionEnum.CastString,
-                MDXExpressionBuilder.AncestorAtLevel(new MDXFunctionTerm(MDXFunctionEnum.Currentmember, MDXExpressionBuilder.Hierarchy(levelDesc)), levelDesc));
+            MDXExpression month = new MDXFunctionTerm(MDXFunctionEnum.CastToChar,
+                MDXExpressionBuilder.AncestorAtLevel(new MDXFunctionTerm(MDXFunctionEnum.CurrentMember, MDXExpressionBuilder.Hierarchy(levelDesc)), levelDesc));
 
             // The year is taken two levels up (Parent.Parent), so the hierarchy must have a level
             // between month and year. A missing parent throws here, while the expression is being
             // built.
-            MDXExpression year = new MDXFunctionTerm(MDXFunctionEnum.CastString,
-                MDXExpressionBuilder.AncestorAtLevel(new MDXFunctionTerm(MDXFunctionEnum.Currentmember, MDXExpressionBuilder.Hierarchy(levelDesc)), levelDesc.Parent.Parent));
+            MDXExpression year = new MDXFunctionTerm(MDXFunctionEnum.CastToChar,
+                MDXExpressionBuilder.AncestorAtLevel(new MDXFunctionTerm(MDXFunctionEnum.CurrentMember, MDXExpressionBuilder.Hierarchy(levelDesc)), levelDesc.Parent.Parent));
 
             MDXExpression concat = new MDXFunctionTerm(MDXFunctionEnum.Concat, year, new MDXFunctionTerm(MDXFunctionEnum.Concat, new MDXConstant("-"), month));
 
@@ -395,14 +395,14 @@ namespace Jalrelix.DatabaseMappings
         /// </summary>
         public static Pair<string, MDXMemberDef> MDXLabelDay(string referentFunctionName, MDXLevelProperDesc levelDesc, string format)
         {
-            MDXExpression day = new MDXFunctionTerm(MDXFunctionEnum.CastString,
-                MDXExpressionBuilder.AncestorAtLevel(new MDXFunctionTerm(MDXFunctionEnum.Currentmember, MDXExpressionBuilder.Hierarchy(levelDesc)), levelDesc));
+            MDXExpression day = new MDXFunctionTerm(MDXFunctionEnum.CastToChar,
+                MDXExpressionBuilder.AncestorAtLevel(new MDXFunctionTerm(MDXFunctionEnum.CurrentMember, MDXExpressionBuilder.Hierarchy(levelDesc)), levelDesc));
 
-            MDXExpression month = new MDXFunctionTerm(MDXFunctionEnum.CastString,
-                MDXExpressionBuilder.AncestorAtLevel(new MDXFunctionTerm(MDXFunctionEnum.Currentmember, MDXExpressionBuilder.Hierarchy(levelDesc)), levelDesc.Parent));
+            MDXExpression month = new MDXFunctionTerm(MDXFunctionEnum.CastToChar,
+                MDXExpressionBuilder.AncestorAtLevel(new MDXFunctionTerm(MDXFunctionEnum.CurrentMember, MDXExpressionBuilder.Hierarchy(levelDesc)), levelDesc.Parent));
 
-            MDXExpression year = new MDXFunctionTerm(MDXFunctionEnum.CastString,
-                MDXExpressionBuilder.AncestorAtLevel(new MDXFunctionTerm(MDXFunctionEnum.Currentmember, MDXExpressionBuilder.Hierarchy(levelDesc)), levelDesc.Parent.Parent.Parent));
+            MDXExpression year = new MDXFunctionTerm(MDXFunctionEnum.CastToChar,
+                MDXExpressionBuilder.AncestorAtLevel(new MDXFunctionTerm(MDXFunctionEnum.CurrentMember, MDXExpressionBuilder.Hierarchy(levelDesc)), levelDesc.Parent.Parent.Parent));
 
 
             MDXExpression concat = new MDXFunctionTerm(MDXFunctionEnum.Concat, year, 

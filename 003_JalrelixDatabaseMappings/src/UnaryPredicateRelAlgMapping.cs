@@ -25,7 +25,7 @@ namespace Jalrelix.DatabaseMappings
             IUnaryPredicate unaryPredicate,
             Expression filter,
             string idNamesString,
-            IEnumerable<Pair<string, Expression>> expressions)
+            params Pair<string, Expression>[] expressions)
         {
             UnaryPredicateRelAlgMapping result = new UnaryPredicateRelAlgMapping(
                 namedRowSets,

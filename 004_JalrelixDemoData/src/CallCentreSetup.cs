@@ -309,12 +309,12 @@ namespace Jalrelix.DemoData
             var joins = new List<Join>();
             // All joins are left outer from a dimension row set to the fact or history table. This
             // keeps dimension rows that have no matching facts.
-            Join.AddNew(joins, m_dates.RowSet, m_callsAnswered.RowSet, JoinTypeEnum.LeftOuter, "Date__date_sid", "DailyAgentAppFact__date_sid");
-            Join.AddNew(joins, m_agentHistory.RowSet, m_callsAnswered.RowSet, JoinTypeEnum.LeftOuter, "AgentHistory__agent_sid", "DailyAgentAppFact__agent_sid");
+            Join.AddNew(joins, m_dates.RowSet, m_callsAnswered.RowSet, JoinTypeEnum.Left, "Date__date_sid", "DailyAgentAppFact__date_sid");
+            Join.AddNew(joins, m_agentHistory.RowSet, m_callsAnswered.RowSet, JoinTypeEnum.Left, "AgentHistory__agent_sid", "DailyAgentAppFact__agent_sid");
             // Agent reaches the fact table only through AgentHistory, joined on agent_id rather
             // than agent_sid.
-            Join.AddNew(joins, m_agents.RowSet, m_agentHistory.RowSet, JoinTypeEnum.LeftOuter, "Agent__agent_id", "AgentHistory__agent_id");
-            Join.AddNew(joins, m_applications.RowSet, m_callsAnswered.RowSet, JoinTypeEnum.LeftOuter, "Application__application_sid", "DailyAgentAppFact__application_sid");
+            Join.AddNew(joins, m_agents.RowSet, m_agentHistory.RowSet, JoinTypeEnum.Left, "Agent__agent_id", "AgentHistory__agent_id");
+            Join.AddNew(joins, m_applications.RowSet, m_callsAnswered.RowSet, JoinTypeEnum.Left, "Application__application_sid", "DailyAgentAppFact__application_sid");
             m_joinSet = new JoinSet(joins);
         }
 

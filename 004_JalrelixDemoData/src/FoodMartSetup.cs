@@ -248,7 +248,7 @@ namespace Jalrelix.DemoData
              "unit"
               , "buy"
             , measureCategory
-            , ColumnDef.Quantity("Units Bought", AggregationEnum.Add, null, "0,000")
+            , ColumnDef.Quantity("Units Bought", AggregationEnum.Sum, null, "0,000")
             , ColumnDef.Desc("Product Name")
               , ColumnDef.Desc("Customer Name"), ColumnDef.Desc("Date")
             );
@@ -297,7 +297,7 @@ namespace Jalrelix.DemoData
              "revenue"
               , "generate"
             , Category.Measure("dollars")
-            , ColumnDef.Quantity("Revenue", AggregationEnum.Add, "dollars", "$0,000.00")
+            , ColumnDef.Quantity("Revenue", AggregationEnum.Sum, "dollars", "$0,000.00")
             , ColumnDef.Desc("Product Name")
               , ColumnDef.Desc("Customer Name"), ColumnDef.Desc("Store Name")
               , ColumnDef.Desc("Date")
@@ -348,7 +348,7 @@ namespace Jalrelix.DemoData
           , "generate"
         /* Ratio measure */
         , Category.Measure("dollars")
-        , ColumnDef.Quantity("RevenuePerUnit", AggregationEnum.Mean, "dollars", "$0,000.00")
+        , ColumnDef.Quantity("RevenuePerUnit", AggregationEnum.Avg, "dollars", "$0,000.00")
           , ColumnDef.Desc("Product Name")
           , ColumnDef.Desc("Customer Name"), ColumnDef.Desc("Store Name")
           , ColumnDef.Desc("Date")
@@ -393,7 +393,7 @@ namespace Jalrelix.DemoData
              "unit"
               , "sell"
             , measureCategory
-            , ColumnDef.Quantity("Units Sold", AggregationEnum.Add, null, "0,000")
+            , ColumnDef.Quantity("Units Sold", AggregationEnum.Sum, null, "0,000")
             , ColumnDef.Desc("Product Name")
               , ColumnDef.Desc("Customer Name"), ColumnDef.Desc("Date")
             );
@@ -879,10 +879,10 @@ namespace Jalrelix.DemoData
             MDXExpression revenueDividedByUnit =
             new MDXFunctionTerm(MDXFunctionEnum.Divide,
                 new MDXFunctionTerm(MDXFunctionEnum.Sum,
-                    new MDXFunctionTerm(MDXFunctionEnum.AllMembers),
+                    new MDXFunctionTerm(MDXFunctionEnum.CurrentSet),
                     UnaryPredicateMDXMapping.MeasureNameToExpression("Store Sales")),
                 new MDXFunctionTerm(MDXFunctionEnum.Sum,
-                new MDXFunctionTerm(MDXFunctionEnum.AllMembers),
+                new MDXFunctionTerm(MDXFunctionEnum.CurrentSet),
                 UnaryPredicateMDXMapping.MeasureNameToExpression("Unit Sales")));
             UnaryPredicateMDXMapping.AddNew(
              predicateMappings,

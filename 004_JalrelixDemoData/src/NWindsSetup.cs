@@ -213,19 +213,19 @@ namespace Jalrelix.DemoData
             // Every join is an inner join. A row with no match on the other side drops out of any
             // query that spans that join. For example, a product whose CategoryID matches no
             // category disappears once Categories is joined in for Product Category.
-            Join.AddNew(joins, m_categories.RowSet, m_products.RowSet, JoinTypeEnum.InnerJoin, "Categories__CategoryID", "Products__CategoryID");
+            Join.AddNew(joins, m_categories.RowSet, m_products.RowSet, JoinTypeEnum.Inner, "Categories__CategoryID", "Products__CategoryID");
             // Location and customer columns are reached through this join. All place mappings read
             // the customer's address, not the order's Ship* columns.
-            Join.AddNew(joins, m_customers.RowSet, m_orders.RowSet, JoinTypeEnum.InnerJoin, "Customers__CustomerID", "Orders__CustomerID");
-            Join.AddNew(joins, m_employees.RowSet, m_employeeTeritories.RowSet, JoinTypeEnum.InnerJoin, "Employees__EmployeeID", "EmployeeTerritories__EmployeeID");
-            Join.AddNew(joins, m_employees.RowSet, m_orders.RowSet, JoinTypeEnum.InnerJoin, "Employees__EmployeeID", "Orders__EmployeeID");
-            Join.AddNew(joins, m_employeeTeritories.RowSet, m_territories.RowSet, JoinTypeEnum.InnerJoin, "EmployeeTerritories__TerritoryID", "Territories__TerritoryID");
+            Join.AddNew(joins, m_customers.RowSet, m_orders.RowSet, JoinTypeEnum.Inner, "Customers__CustomerID", "Orders__CustomerID");
+            Join.AddNew(joins, m_employees.RowSet, m_employeeTeritories.RowSet, JoinTypeEnum.Inner, "Employees__EmployeeID", "EmployeeTerritories__EmployeeID");
+            Join.AddNew(joins, m_employees.RowSet, m_orders.RowSet, JoinTypeEnum.Inner, "Employees__EmployeeID", "Orders__EmployeeID");
+            Join.AddNew(joins, m_employeeTeritories.RowSet, m_territories.RowSet, JoinTypeEnum.Inner, "EmployeeTerritories__TerritoryID", "Territories__TerritoryID");
             // Order Details links to Orders and to Products. That is how line-level revenue
             // reaches customer, employee, date and category columns.
-            Join.AddNew(joins, m_orderDetails.RowSet, m_orders.RowSet, JoinTypeEnum.InnerJoin, "Order Details__OrderID", "Orders__OrderID");
-            Join.AddNew(joins, m_orderDetails.RowSet, m_products.RowSet, JoinTypeEnum.InnerJoin, "Order Details__ProductID", "Products__ProductID");
-            Join.AddNew(joins, m_orders.RowSet, m_shippers.RowSet, JoinTypeEnum.InnerJoin, "Orders__ShipVia", "Shippers__ShipperID");
-            Join.AddNew(joins, m_products.RowSet, m_suppliers.RowSet, JoinTypeEnum.InnerJoin, "Products__SupplierID", "Suppliers__SupplierID");
+            Join.AddNew(joins, m_orderDetails.RowSet, m_orders.RowSet, JoinTypeEnum.Inner, "Order Details__OrderID", "Orders__OrderID");
+            Join.AddNew(joins, m_orderDetails.RowSet, m_products.RowSet, JoinTypeEnum.Inner, "Order Details__ProductID", "Products__ProductID");
+            Join.AddNew(joins, m_orders.RowSet, m_shippers.RowSet, JoinTypeEnum.Inner, "Orders__ShipVia", "Shippers__ShipperID");
+            Join.AddNew(joins, m_products.RowSet, m_suppliers.RowSet, JoinTypeEnum.Inner, "Products__SupplierID", "Suppliers__SupplierID");
             m_joinSet = new JoinSet(joins);
         }
 
@@ -246,11 +246,11 @@ namespace Jalrelix.DemoData
             // A customer with a null Region still gets a State ID, the constant "Unknown". All
             // such customers in one country fall into a single group instead of dropping out of
             // the grouping.
-            Expression stateIdSql = new Jalrelix.RelationalAlgebra.Operator(OperatorEnum.NVL, new Column("Customers__Region"), new Constant("Unknown"));
+            Expression stateIdSql = new Jalrelix.RelationalAlgebra.Operator(OperatorEnum.Coalesce, new Column("Customers__Region"), new Constant("Unknown"));
             // The label joins country and region with ", ", for example "USA" and "WA" give "USA,
             // WA". A null region is first replaced by an empty string, so the label never depends
             // on how a null behaves inside the concatenation.
-            Expression countryCitySql = new Jalrelix.RelationalAlgebra.Operator(OperatorEnum.ConcatWithSeparator, new Constant(", "), new Column("Customers__Country"), new Jalrelix.RelationalAlgebra.Operator(OperatorEnum.NVL, new Column("Customers__Region"), new Constant("")));
+            Expression countryCitySql = new Jalrelix.RelationalAlgebra.Operator(OperatorEnum.ConcatWS, new Constant(", "), new Column("Customers__Country"), new Jalrelix.RelationalAlgebra.Operator(OperatorEnum.Coalesce, new Column("Customers__Region"), new Constant("")));
             // The identity "Country ID;State ID" lists two ID columns separated by a semicolon.
             // Their order matches the two ColumnDef.Id entries on m_state. The same region name
             // under two countries therefore stays two distinct states.
@@ -265,7 +265,7 @@ namespace Jalrelix.DemoData
             // The quarter label is built from year and quarter, for example 1997 and 3 give "1997
             // Q3". Both are cast before concatenation so the numbers can be joined with the text "
             // Q".
-            Expression label = new Jalrelix.RelationalAlgebra.Operator(OperatorEnum.Concat, new Jalrelix.RelationalAlgebra.Operator(OperatorEnum.Cast, yearSql), new Constant(" Q"), new Jalrelix.RelationalAlgebra.Operator(OperatorEnum.Cast, quarterSql));
+            Expression label = new Jalrelix.RelationalAlgebra.Operator(OperatorEnum.Concat, new Jalrelix.RelationalAlgebra.Operator(OperatorEnum.CastToChar, yearSql), new Constant(" Q"), new Jalrelix.RelationalAlgebra.Operator(OperatorEnum.CastToChar, quarterSql));
             // Year ID is part of the quarter identity, so Q3 of one year and Q3 of another stay
             // separate groups.
             UnaryPredicateRelAlgMapping.AddNew(unaryMappings, m_namedRowSets, m_joinSet, m_quarter, null, "Year ID;Quarter ID", UnaryPredicateRelAlgMapping.Expression("Year ID", yearSql), UnaryPredicateRelAlgMapping.Expression("Quarter ID", quarterSql), UnaryPredicateRelAlgMapping.OneCount("Quarter Count"), UnaryPredicateRelAlgMapping.Expression("Quarter", label) );

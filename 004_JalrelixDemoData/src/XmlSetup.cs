@@ -218,7 +218,7 @@ namespace Jalrelix.DemoData
                 Entity entity2 = Entity.Create(null, str, this.EmptyStringToNull(entity.Verb), this.m_entityMap.Count, this.GetEntityCategory(entity), referentFunctions);
                 this.m_entityMap[entity.Name] = entity2;
                 // An entity with no LevelOfExecution gets an empty string here, never null.
-                UnaryPredicateMDXMapping.AddNew(this.mdxMappings, this.m_cubeModel.LevelDescs, entity2, LevelOfExecution, new MDXConstant(true), mdxMemberDefs);
+                UnaryPredicateMDXMapping.AddNew(this.mdxMappings, this.m_cubeModel.LevelDescs, entity2, LevelOfExecution, new MDXConstant(true), mdxMemberDefs.ToArray());
             }
         }
         

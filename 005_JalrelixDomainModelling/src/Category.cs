@@ -240,7 +240,7 @@ namespace Jalrelix.DomainModelling
 		/// </summary>
 		/// <param name="units">Units, if null then countable, if not null then mass</param>
 		/// <param name="isSummable">True if the measure is summable</param>
-		public static Category Measure(string units, bool isSummable)
+		public static Category Measure(string units = null, bool isSummable = true)
 		{
 			Category c = new Category();
 			c[EntityPropertyKeyEnum.CategoriesAsStrings] = new string[] { "Measures" };

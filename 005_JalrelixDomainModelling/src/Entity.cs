@@ -34,7 +34,7 @@ namespace Jalrelix.DomainModelling
             return null;
         }
 
-        public static Entity AddNew(List<Entity> entities, string name, string noun, string verb, IDictionary<EntityPropertyKeyEnum, object> properties, IEnumerable<ReferentFunction> columnDefs) {
+        public static Entity AddNew(List<Entity> entities, string name, string noun, string verb, IDictionary<EntityPropertyKeyEnum, object> properties, params ReferentFunction[] columnDefs) {
             // The new entity's rank is its position in the list.
             Entity entity = new Entity(name, noun, verb, entities.Count, properties, columnDefs);
             entities.Add(entity);

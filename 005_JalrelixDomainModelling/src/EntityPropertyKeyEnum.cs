@@ -96,6 +96,38 @@ namespace Jalrelix.DomainModelling
 		/// <summary>
 		/// This Entity Property is set on a time dimension that is not associated with a specific time period
 		/// </summary>
-		IsGenericTimePeriod
+		IsGenericTimePeriod,
+		/// <summary>
+		/// The names of the categories of this Entity as strings, used as word categories for its nouns
+		/// </summary>
+		CategoriesAsStrings,
+		/// <summary>
+		/// Whether instances of this Entity can be filtered
+		/// </summary>
+		EntityFiltered,
+		/// <summary>
+		/// Whether string aggregation is applied to the variable of this Entity
+		/// </summary>
+		DoApplyStringAggregationToVariable,
+		/// <summary>
+		/// Whether add aggregation is applied to the variable of this Entity
+		/// </summary>
+		DoApplyAddAggregationToVariable,
+		/// <summary>
+		/// Whether the quantity can be summed across the group-by entities
+		/// </summary>
+		Additive,
+		/// <summary>
+		/// Whether plus and minus are generated for this Entity
+		/// </summary>
+		GeneratePlusMinus,
+		/// <summary>
+		/// Whether the name of this Entity takes the prefix
+		/// </summary>
+		UsePrefixInName,
+		/// <summary>
+		/// Whether this Entity is made
+		/// </summary>
+		Make
 	}
 }

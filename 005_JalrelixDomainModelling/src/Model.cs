@@ -473,7 +473,7 @@ namespace Jalrelix.DomainModelling
 			/// <summary>
 			/// The aggregation of the attribute
 			/// </summary>
-			public string Aggregation = AggregationEnum.NotSet.ToString();
+			public string Aggregation = AggregationEnum.Default.ToString();
 			
 			/// <summary>
 			/// Default Constructor
@@ -505,7 +505,7 @@ namespace Jalrelix.DomainModelling
 			/// <returns>Aggregation</returns>
 			public AggregationEnum GetAggregation()
 			{
-				// Throws if the stored string is not an AggregationEnum name; the default NotSet
+				// Throws if the stored string is not an AggregationEnum name; the initial Default
 				// always parses.
 				return (AggregationEnum) Enum.Parse(typeof(AggregationEnum), this.Aggregation);
 			}

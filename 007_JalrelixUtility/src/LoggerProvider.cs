@@ -20,7 +20,7 @@ namespace Jalrelix.Utility
         {
             if (m_factory == null)
             {                
-                m_factory = new Log4XLoggerFactory();
+                m_factory = new Log4NetLoggerFactory();
             }
 
             return m_factory.GetLogger(name);

@@ -26,13 +26,13 @@ namespace Jalrelix.GrammarGeneration
 		{
 			switch (fineNumberTag)
 			{
-					case NLINonterminalTagEnum.NounSingular:
-					case NLINonterminalTagEnum.NounMass:
-					case NLINonterminalTagEnum.NounParticular: return NLINonterminalTagEnum.VerbOneArgument;
+					case NLINonterminalTagEnum.CountableSingular:
+					case NLINonterminalTagEnum.MassSinglular:
+					case NLINonterminalTagEnum.Particular: return NLINonterminalTagEnum.Singular;
 
-					case NLINonterminalTagEnum.NounPlural:
-					case NLINonterminalTagEnum.NounCountable:
-					case NLINonterminalTagEnum.NounDigitNumber: return NLINonterminalTagEnum.VerbTwoArgument;
+					case NLINonterminalTagEnum.CountablePlural:
+					case NLINonterminalTagEnum.NumberOfCountable:
+					case NLINonterminalTagEnum.UnitsOfMass: return NLINonterminalTagEnum.Plural;
 			}
 
 			throw new ApplicationException("Unknown tag.");
@@ -47,13 +47,13 @@ namespace Jalrelix.GrammarGeneration
 		public GrammarGenerator(DomainModel domainModel, GrammarConfig grammarConfig)
 		{
 			m_fineNounNumberTags.AddRange(new NLINonterminalTagEnum[] { 
-				NLINonterminalTagEnum.NounSingular,
-				NLINonterminalTagEnum.NounMass,
-				NLINonterminalTagEnum.NounPlural,
-				NLINonterminalTagEnum.NounDigitNumber,
-				NLINonterminalTagEnum.NounCountable
+				NLINonterminalTagEnum.CountableSingular,
+				NLINonterminalTagEnum.MassSinglular,
+				NLINonterminalTagEnum.CountablePlural,
+				NLINonterminalTagEnum.UnitsOfMass,
+				NLINonterminalTagEnum.NumberOfCountable
             });
-			m_coarseNounNumberTags.AddRange(new NLINonterminalTagEnum[] { NLINonterminalTagEnum.VerbOneArgument, NLINonterminalTagEnum.VerbTwoArgument });
+			m_coarseNounNumberTags.AddRange(new NLINonterminalTagEnum[] { NLINonterminalTagEnum.Singular, NLINonterminalTagEnum.Plural });
 
 			m_domainModel = domainModel;
 			m_grammarConfig = grammarConfig;
@@ -164,7 +164,7 @@ namespace Jalrelix.GrammarGeneration
 							{
 								foreach (WordSemanticsBuilder nouns2 in CreateNouns(nounNumberFineTag2, entity))
 								{
-									AddReplacement(nouns1.SurfaceForm, nouns2.SurfaceForm, entity.FindProperty(EntityPropertyKeyEnum.WordCategories) as IEnumerable<string>);
+									AddReplacement(nouns1.SurfaceForm, nouns2.SurfaceForm, entity.FindProperty(EntityPropertyKeyEnum.CategoriesAsStrings) as IEnumerable<string>);
 								}
 							}
 						}
@@ -223,11 +223,11 @@ namespace Jalrelix.GrammarGeneration
 		/// </summary>
 		void GenerateNs(NLINonterminalTagEnum tag, Entity entity)
 		{
-			NLINonterminal nbar = NLINonterminal.Create(tag == NLINonterminalTagEnum.NounParticular ? "NParticular" : "N", tag, entity.Name);
+			NLINonterminal nbar = NLINonterminal.Create(tag == NLINonterminalTagEnum.Particular ? "NParticular" : "N", tag, entity.Name);
 
 			foreach (WordSemanticsBuilder nouns in CreateNouns(tag, entity))
 			{
-				foreach (NLITerminal entityNoun in CreateEntityTerminals(nouns.SurfaceForm, entity.FindProperty(EntityPropertyKeyEnum.WordCategories) as IEnumerable<string>))
+				foreach (NLITerminal entityNoun in CreateEntityTerminals(nouns.SurfaceForm, entity.FindProperty(EntityPropertyKeyEnum.CategoriesAsStrings) as IEnumerable<string>))
 				{
 					Production n = new Production(nbar, nouns, 0);
 					n.AddGrammarSymbol(entityNoun);
@@ -260,12 +260,12 @@ namespace Jalrelix.GrammarGeneration
 			{
 				switch (tag)
 				{
-						case NLINonterminalTagEnum.NounSingular: return nouns;
-						case NLINonterminalTagEnum.NounMass: surfacePrefix = ""; category = SyntacticCategory.EnglishNounBase; break;
-						case NLINonterminalTagEnum.NounParticular: surfacePrefix = "a particular instance of "; category = SyntacticCategory.EnglishNounBase; break;
-						case NLINonterminalTagEnum.NounPlural: return nouns;
-						case NLINonterminalTagEnum.NounCountable: return nouns;
-						case NLINonterminalTagEnum.NounDigitNumber: surfacePrefix = units + " of "; category = SyntacticCategory.EnglishNounBase; break;               
+						case NLINonterminalTagEnum.CountableSingular: return nouns;
+						case NLINonterminalTagEnum.MassSinglular: surfacePrefix = ""; category = SyntacticCategory.EnglishNounBase; break;
+						case NLINonterminalTagEnum.Particular: surfacePrefix = "a particular instance of "; category = SyntacticCategory.EnglishNounBase; break;
+						case NLINonterminalTagEnum.CountablePlural: return nouns;
+						case NLINonterminalTagEnum.NumberOfCountable: return nouns;
+						case NLINonterminalTagEnum.UnitsOfMass: surfacePrefix = units + " of "; category = SyntacticCategory.EnglishNounBase; break;               
 						default: throw new ApplicationException("Unknown tag.");
 				}
 			}
@@ -273,12 +273,12 @@ namespace Jalrelix.GrammarGeneration
 			{
 				switch (tag)
 				{
-						case NLINonterminalTagEnum.NounSingular: surfacePrefix = ""; category = SyntacticCategory.EnglishNounBase; break;
-						case NLINonterminalTagEnum.NounMass: return nouns;
-						case NLINonterminalTagEnum.NounParticular: surfacePrefix = "a particular "; category = SyntacticCategory.EnglishNounBase; break;
-						case NLINonterminalTagEnum.NounPlural: surfacePrefix = ""; category = SyntacticCategory.EnglishNounPlural; break;
-						case NLINonterminalTagEnum.NounCountable: surfacePrefix = "number of "; category = SyntacticCategory.EnglishNounPlural; break;
-						case NLINonterminalTagEnum.NounDigitNumber: return nouns;
+						case NLINonterminalTagEnum.CountableSingular: surfacePrefix = ""; category = SyntacticCategory.EnglishNounBase; break;
+						case NLINonterminalTagEnum.MassSinglular: return nouns;
+						case NLINonterminalTagEnum.Particular: surfacePrefix = "a particular "; category = SyntacticCategory.EnglishNounBase; break;
+						case NLINonterminalTagEnum.CountablePlural: surfacePrefix = ""; category = SyntacticCategory.EnglishNounPlural; break;
+						case NLINonterminalTagEnum.NumberOfCountable: surfacePrefix = "number of "; category = SyntacticCategory.EnglishNounPlural; break;
+						case NLINonterminalTagEnum.UnitsOfMass: return nouns;
 						default: throw new ApplicationException("Unknown tag.");
 				}
 			}
@@ -306,11 +306,11 @@ namespace Jalrelix.GrammarGeneration
 		/// </summary>
 		void GenerateVs(Entity entity)
 		{
-			GenerateVs(NLINonterminalTagEnum.VerbOneArgument, SyntacticCategory.EnglishVerbThirdPersonSingular, entity);
-			GenerateVs(NLINonterminalTagEnum.VerbOneArgument, SyntacticCategory.EnglishVerbPastTense, entity);
-			GenerateVs(NLINonterminalTagEnum.VerbTwoArgument, SyntacticCategory.EnglishVerbBase, entity);
-			GenerateVs(NLINonterminalTagEnum.VerbTwoArgument, SyntacticCategory.EnglishVerbPastTense, entity);
-            GenerateVs(NLINonterminalTagEnum.VerbPastParticiple, SyntacticCategory.EnglishVerbPastParticiple, entity);
+			GenerateVs(NLINonterminalTagEnum.Singular, SyntacticCategory.EnglishVerbThirdPersonSingular, entity);
+			GenerateVs(NLINonterminalTagEnum.Singular, SyntacticCategory.EnglishVerbPastTense, entity);
+			GenerateVs(NLINonterminalTagEnum.Plural, SyntacticCategory.EnglishVerbBase, entity);
+			GenerateVs(NLINonterminalTagEnum.Plural, SyntacticCategory.EnglishVerbPastTense, entity);
+            GenerateVs(NLINonterminalTagEnum.PastParticiple, SyntacticCategory.EnglishVerbPastParticiple, entity);
 		}
 
 
@@ -358,11 +358,11 @@ namespace Jalrelix.GrammarGeneration
 			foreach (Relation relation in entity.AsHeadRealtions)
 			{
 				SyntacticRoleEnum syntacticRole = relation.SyntacticRole;
-				GenerateVPs(NLINonterminalTagEnum.VerbOneArgument, new SyntacticRoleEnum[] { syntacticRole }, entity);
-				GenerateVPs(NLINonterminalTagEnum.VerbTwoArgument, new SyntacticRoleEnum[] { syntacticRole }, entity);
-				GenerateOptionalRoles(NLINonterminalTagEnum.VerbOneArgument, syntacticRole, entity);
-				GenerateOptionalRoles(NLINonterminalTagEnum.VerbTwoArgument, syntacticRole, entity);
-                GenerateOptionalRoles(NLINonterminalTagEnum.None, syntacticRole, entity);
+				GenerateVPs(NLINonterminalTagEnum.Singular, new SyntacticRoleEnum[] { syntacticRole }, entity);
+				GenerateVPs(NLINonterminalTagEnum.Plural, new SyntacticRoleEnum[] { syntacticRole }, entity);
+				GenerateOptionalRoles(NLINonterminalTagEnum.Singular, syntacticRole, entity);
+				GenerateOptionalRoles(NLINonterminalTagEnum.Plural, syntacticRole, entity);
+                GenerateOptionalRoles(NLINonterminalTagEnum.Any, syntacticRole, entity);
 			}
 		}
 
@@ -396,7 +396,7 @@ namespace Jalrelix.GrammarGeneration
 			// roles is missing.
 			foreach (SentenceVoiceEnum sentenceVoice in m_syntacticRoleInfos.SentenceVoices)
 			{
-				if (sentenceVoice == SentenceVoiceEnum.Active && !missSyntacticRoles.Contains(SyntacticRoleEnum.Subject) && !missSyntacticRoles.Contains(SyntacticRoleEnum.DirectObject))
+				if (sentenceVoice == SentenceVoiceEnum.Active && !missSyntacticRoles.Contains(SyntacticRoleEnum.Subject) && !missSyntacticRoles.Contains(SyntacticRoleEnum.Object))
 				{
 					continue;
 				}
@@ -404,7 +404,7 @@ namespace Jalrelix.GrammarGeneration
 				{
 					continue;
 				}
-				if (sentenceVoice == SentenceVoiceEnum.Passive && (missSyntacticRoles.Contains(SyntacticRoleEnum.Subject) || missSyntacticRoles.Contains(SyntacticRoleEnum.DirectObject) || missSyntacticRoles.Contains(SyntacticRoleEnum.Object)))
+				if (sentenceVoice == SentenceVoiceEnum.Passive && (missSyntacticRoles.Contains(SyntacticRoleEnum.Subject) || missSyntacticRoles.Contains(SyntacticRoleEnum.Object)))
 				{
 					continue;
 				}
@@ -436,14 +436,14 @@ namespace Jalrelix.GrammarGeneration
 								}
 							}
 
-							p.AddGrammarSymbol(NLINonterminal.Create(addTo == AddToEnum.Example && sentenceVoice == SentenceVoiceEnum.Active ? "V_Example" : "V", sentenceVoice == SentenceVoiceEnum.Passive || sentenceVoice == SentenceVoiceEnum.AdjectivalVoice ? NLINonterminalTagEnum.VerbPastParticiple : tag, entity.Name));
+							p.AddGrammarSymbol(NLINonterminal.Create(addTo == AddToEnum.Example && sentenceVoice == SentenceVoiceEnum.Active ? "V_Example" : "V", sentenceVoice == SentenceVoiceEnum.Passive || sentenceVoice == SentenceVoiceEnum.AdjectivalVoice ? NLINonterminalTagEnum.PastParticiple : tag, entity.Name));
 							head = j++;
 						}
 						else if (entity.FindRelation(role) != null && !missSyntacticRoles.Contains(role))
 						{
 							SyntacticRoleInfo info = m_syntacticRoleInfos.SyntacticRoleInfo(sentenceVoice, role);
 
-							p.AddGrammarSymbol(NLINonterminal.Create(info.IsOptional ? "OptionalRole" : "Role", role.ToString() + sentenceVoice.ToString(), info.AgreesWithVerb ? tag : NLINonterminalTagEnum.None, null, entity.Name));
+							p.AddGrammarSymbol(NLINonterminal.Create(info.IsOptional ? "OptionalRole" : "Role", role.ToString() + sentenceVoice.ToString(), info.AgreesWithVerb ? tag : NLINonterminalTagEnum.Any, null, entity.Name));
 							modifiers.Add(j++);
 						}
 					}
@@ -465,7 +465,7 @@ namespace Jalrelix.GrammarGeneration
 
 					// A pass-through production from an untagged VP to the tagged VP, so that
 					// callers that ignore number can use either tag.
-					Production p_detacher = new Production(NLINonterminal.Create("VP", missSyntacticRolesString + sentenceVoice.ToString(), NLINonterminalTagEnum.None, null, entity.Name), new PassThroughSemanticsBuilder(), 0);
+					Production p_detacher = new Production(NLINonterminal.Create("VP", missSyntacticRolesString + sentenceVoice.ToString(), NLINonterminalTagEnum.Any, null, entity.Name), new PassThroughSemanticsBuilder(), 0);
 					p_detacher.AddGrammarSymbol(NLINonterminal.Create("VP", missSyntacticRolesString + sentenceVoice.ToString(), tag, null, entity.Name));
 					AddProduction(addTo, p_detacher);
 				}
@@ -478,7 +478,7 @@ namespace Jalrelix.GrammarGeneration
 		/// </summary>
 		void GenerateOptionalRoles(NLINonterminalTagEnum tag, SyntacticRoleEnum syntacticRole, Entity verbEntity)
 		{
-			if (syntacticRole == SyntacticRoleEnum.DependencyGroupBy)
+			if (syntacticRole == SyntacticRoleEnum.GroupBy)
 			{
 				return;
 			}
@@ -550,8 +550,8 @@ namespace Jalrelix.GrammarGeneration
 
 			// Head at index 0 and modifier at index 1, linked as a determiner dependency. The NP
 			// productions below put the determiner first and the Nbar second.
-			HeadModifierSemanticsBuilder determinerSemanticsBuilder = new HeadModifierSemanticsBuilder(0, 0, 1, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.DependencyDeterminer, Referent.Head, Referent.Modifier) });
-			HeadModifierSemanticsBuilder topAggregatorSemanticsBuilder = new HeadModifierSemanticsBuilder(0, 0, 1, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.DependencyTopAggregator, Referent.Head, Referent.Modifier) });
+			HeadModifierSemanticsBuilder determinerSemanticsBuilder = new HeadModifierSemanticsBuilder(0, 0, 1, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.Determiner, Referent.Head, Referent.Modifier) });
+			HeadModifierSemanticsBuilder topAggregatorSemanticsBuilder = new HeadModifierSemanticsBuilder(0, 0, 1, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.Aggregator, Referent.Head, Referent.Modifier) });
 			DefaultQuantSemanticsBuilder particularSemanticsBuilder = new DefaultQuantSemanticsBuilder(new WeakCountingQuantifier(0, double.MaxValue, true, true));
 			DefaultAggNBarSemanticsBuilder aggregatingSemanticsBuilder = new DefaultAggNBarSemanticsBuilder(new DefaultAggregator());
 			TopSemanticsBuilder topSemanticsBuilder = new TopSemanticsBuilder();
@@ -560,24 +560,24 @@ namespace Jalrelix.GrammarGeneration
 			HeadModifierSemanticsBuilder methodSemanticsBuilder = new HeadModifierSemanticsBuilder(-1, -1, new int[] { 0, 1 }, null, false);
 			EmptySemanticsBuilder emptySemanticsBuilder = new EmptySemanticsBuilder();
 
-            NLINonterminal showCoord = NLINonterminal.Create("ShowCoord", NLINonterminalTagEnum.None, "");
-			NLINonterminal show = NLINonterminal.Create("Show", NLINonterminalTagEnum.None, "");
-			NLINonterminal additions = NLINonterminal.Create("Additions", NLINonterminalTagEnum.None, "");
-			NLINonterminal groupBy = NLINonterminal.Create("GroupBys", NLINonterminalTagEnum.None, "");
-			NLINonterminal groupByC = NLINonterminal.Create("GroupByC", NLINonterminalTagEnum.None, "");
+            NLINonterminal showCoord = NLINonterminal.Create("ShowCoord", NLINonterminalTagEnum.Any, "");
+			NLINonterminal show = NLINonterminal.Create("Show", NLINonterminalTagEnum.Any, "");
+			NLINonterminal additions = NLINonterminal.Create("Additions", NLINonterminalTagEnum.Any, "");
+			NLINonterminal groupBy = NLINonterminal.Create("GroupBys", NLINonterminalTagEnum.Any, "");
+			NLINonterminal groupByC = NLINonterminal.Create("GroupByC", NLINonterminalTagEnum.Any, "");
 
-			NLINonterminal groupByCCoord = NLINonterminal.Create("GroupByCCoord", NLINonterminalTagEnum.None, "");
+			NLINonterminal groupByCCoord = NLINonterminal.Create("GroupByCCoord", NLINonterminalTagEnum.Any, "");
 
-			NLINonterminal limits = NLINonterminal.Create("Limits", NLINonterminalTagEnum.None, "");
-			NLINonterminal timeLimit = NLINonterminal.Create("TimeLimit", NLINonterminalTagEnum.None, "");
-			NLINonterminal timeConstraintCCoord = NLINonterminal.Create("TimeConstraintCCoord", NLINonterminalTagEnum.None, "");
+			NLINonterminal limits = NLINonterminal.Create("Limits", NLINonterminalTagEnum.Any, "");
+			NLINonterminal timeLimit = NLINonterminal.Create("TimeLimit", NLINonterminalTagEnum.Any, "");
+			NLINonterminal timeConstraintCCoord = NLINonterminal.Create("TimeConstraintCCoord", NLINonterminalTagEnum.Any, "");
 
-			NLINonterminal constraintCCoord = NLINonterminal.Create("ConstraintCCoord", NLINonterminalTagEnum.None, "");
+			NLINonterminal constraintCCoord = NLINonterminal.Create("ConstraintCCoord", NLINonterminalTagEnum.Any, "");
 
 			NLINonterminal NP = NLINonterminal.Create("NP", ctag, entity.Name);
-			NLINonterminal TopNP = NLINonterminal.Create("TopNP", NLINonterminalTagEnum.None, entity.Name);
+			NLINonterminal TopNP = NLINonterminal.Create("TopNP", NLINonterminalTagEnum.Any, entity.Name);
 			NLINonterminal TopNbar = NLINonterminal.Create("TopNbar", ftag, entity.Name);
-			NLINonterminal NP2 = NLINonterminal.Create("NP", NLINonterminalTagEnum.None, entity.Name);
+			NLINonterminal NP2 = NLINonterminal.Create("NP", NLINonterminalTagEnum.Any, entity.Name);
 			NLINonterminal Nbar = NLINonterminal.Create("Nbar", ftag, entity.Name);
 
 			NLINonterminal NbarWithRelC = NLINonterminal.Create("NbarWithRelC", ftag, entity.Name);
@@ -587,7 +587,7 @@ namespace Jalrelix.GrammarGeneration
 			NLINonterminal relCCoord = NLINonterminal.Create("RelCCoord", ctag, entity.Name);
 			NLINonterminal relCCoordProper = NLINonterminal.Create("RelCCoordProper", ctag, entity.Name);
 			NLINonterminal relC = NLINonterminal.Create("RelC", ctag, entity.Name);
-			NLINonterminal top = NLINonterminal.Create("Top", NLINonterminalTagEnum.None, "");
+			NLINonterminal top = NLINonterminal.Create("Top", NLINonterminalTagEnum.Any, "");
 
 			Production p = new Production(Grammar.StartSymbol, new DebugSemanticsBuilder(topSemanticsBuilder), 0);
 			p.AddGrammarSymbol(top);
@@ -609,13 +609,13 @@ namespace Jalrelix.GrammarGeneration
 			p.AddGrammarSymbol(additions);
 			AddProduction(AddToEnum.Both, p);
 
-            GenerateDoubleCoordination("Show", NLINonterminalTagEnum.None, "");
+            GenerateDoubleCoordination("Show", NLINonterminalTagEnum.Any, "");
 
 			// Measures can always be shown. Other entities can be shown only outside the symmetric
 			// configuration, and only when they are not time periods.
 			if (entity.IsMeasure || (!Config.IsSymmetrics && !entity.IsTimePeriodPlaceholder && !entity.IsSpecificTimePeriod))
 			{
-				HeadModifierSemanticsBuilder modifierShowerSemanticsBuilder = new HeadModifierSemanticsBuilder(-1, -1, 0, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.DependencyShow, Referent.Head, Referent.Modifier) });
+				HeadModifierSemanticsBuilder modifierShowerSemanticsBuilder = new HeadModifierSemanticsBuilder(-1, -1, 0, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.FocusedObject, Referent.Head, Referent.Modifier) });
 				if (Config.IsSymmetrics)
 				{
 					p = new Production(show, new DebugSemanticsBuilder(modifierShowerSemanticsBuilder), 0);
@@ -662,11 +662,11 @@ namespace Jalrelix.GrammarGeneration
             
 			if (m_grammarConfig.IsSymmetrics)
 			{
-				GenerateDoubleCoordination("GroupByC", NLINonterminalTagEnum.None, "");
+				GenerateDoubleCoordination("GroupByC", NLINonterminalTagEnum.Any, "");
 			}
 			else
 			{
-				GenerateSingleCoordination(true, AddToEnum.Both, true, true, "GroupByC", NLINonterminalTagEnum.None, "");
+				GenerateSingleCoordination(true, AddToEnum.Both, true, true, "GroupByC", NLINonterminalTagEnum.Any, "");
 			}
 
 
@@ -677,7 +677,7 @@ namespace Jalrelix.GrammarGeneration
 			p.AddGrammarSymbol(constraintCCoord);
 			AddProduction(AddToEnum.Both, p);
 
-            GenerateDoubleCoordination("ConstraintC", NLINonterminalTagEnum.None, "");
+            GenerateDoubleCoordination("ConstraintC", NLINonterminalTagEnum.Any, "");
 
 
             p = new Production(timeLimit, pickSecondPassThroughSemanticsBuilder, 1);
@@ -687,14 +687,14 @@ namespace Jalrelix.GrammarGeneration
 
 			// Time constraints get a hint in the example grammar only. They get no full examples
 			// and no repetition.
-			GenerateSingleCoordination(true, AddToEnum.Example, false, false, "TimeConstraintC", NLINonterminalTagEnum.None, "");
+			GenerateSingleCoordination(true, AddToEnum.Example, false, false, "TimeConstraintC", NLINonterminalTagEnum.Any, "");
 
 
 			if (HasKnownQuantity(entity))
 			{
 				// A bare aggregated TopNP is built only for the plural tag of countable entities
 				// or the mass tag of mass entities, so each entity gets at most one such reading.
-				if (ftag == NLINonterminalTagEnum.NounPlural && IsCountable(entity) || ftag == NLINonterminalTagEnum.NounMass && IsMass(entity))
+				if (ftag == NLINonterminalTagEnum.CountablePlural && IsCountable(entity) || ftag == NLINonterminalTagEnum.MassSinglular && IsMass(entity))
 				{
 					ISemanticsBuilder topSb = aggregatingSemanticsBuilder;
 					p = new Production(TopNP, topSb, 0);
@@ -759,7 +759,7 @@ namespace Jalrelix.GrammarGeneration
 				AddProduction(AddToEnum.Parsing, p);
 			}
 
-			if (IsMass(entity) && ftag == NLINonterminalTagEnum.NounMass)
+			if (IsMass(entity) && ftag == NLINonterminalTagEnum.MassSinglular)
 			{
 				p = new Production(NP, determinerSemanticsBuilder, 0);
 				p.AddGrammarSymbol(NLINonterminal.Create("DetMassSomeBrackets", ftag, null));
@@ -801,7 +801,7 @@ namespace Jalrelix.GrammarGeneration
 
 			// The particular reading is only for instance-selectable entities under the particular
 			// tag. It is added to parsing only.
-			if (IsInstanceSelectable(entity) && ftag == NLINonterminalTagEnum.NounParticular)
+			if (IsInstanceSelectable(entity) && ftag == NLINonterminalTagEnum.Particular)
 			{
 				p = new Production(NP, particularSemanticsBuilder, 0);
 				p.AddGrammarSymbol(NParticular);
@@ -841,8 +841,8 @@ namespace Jalrelix.GrammarGeneration
 			// The relation-constraint fact marks the RelVP. With no conjunction the RelVP sits at
 			// index 0. With a leading conjunction terminal it sits at index 1, which is why this
 			// builder uses modifier 1 and head index 1.
-			HeadModifierSemanticsBuilder setRelBuilder = new HeadModifierSemanticsBuilder(-1, -1, 0, new Fact[] { new Fact(CategoryEnum.RelationConstraint, true, Referent.Modifier, null) });
-			HeadModifierSemanticsBuilder setRelBuilder2 = new HeadModifierSemanticsBuilder(-1, -1, 1, new Fact[] { new Fact(CategoryEnum.RelationConstraint, true, Referent.Modifier, null) });
+			HeadModifierSemanticsBuilder setRelBuilder = new HeadModifierSemanticsBuilder(-1, -1, 0, new Fact[] { new Fact(CategoryEnum.RelativeClause, true, Referent.Modifier, null) });
+			HeadModifierSemanticsBuilder setRelBuilder2 = new HeadModifierSemanticsBuilder(-1, -1, 1, new Fact[] { new Fact(CategoryEnum.RelativeClause, true, Referent.Modifier, null) });
 
 			foreach (SentenceVoiceEnum sentenceVoice in m_syntacticRoleInfos.SentenceVoices)
 			{
@@ -1018,14 +1018,14 @@ namespace Jalrelix.GrammarGeneration
 				return;
 			}
 
-			NLINonterminalTagEnum singularNbar = NLINonterminalTagEnum.VerbOneArgument;
-			NLINonterminalTagEnum pluralNbar = NLINonterminalTagEnum.VerbTwoArgument;
-			NLINonterminalTagEnum fineSingularNbar = NLINonterminalTagEnum.NounSingular;
-			NLINonterminalTagEnum finePluralNbar = NLINonterminalTagEnum.NounPlural;
+			NLINonterminalTagEnum singularNbar = NLINonterminalTagEnum.Singular;
+			NLINonterminalTagEnum pluralNbar = NLINonterminalTagEnum.Plural;
+			NLINonterminalTagEnum fineSingularNbar = NLINonterminalTagEnum.CountableSingular;
+			NLINonterminalTagEnum finePluralNbar = NLINonterminalTagEnum.CountablePlural;
 
-			NLINonterminal groupByC = NLINonterminal.Create("GroupByC", NLINonterminalTagEnum.None, "");
-			NLINonterminal contraintC = NLINonterminal.Create("ConstraintC", NLINonterminalTagEnum.None, "");
-			NLINonterminal timeConstraintC = NLINonterminal.Create("TimeConstraintC", NLINonterminalTagEnum.None, "");
+			NLINonterminal groupByC = NLINonterminal.Create("GroupByC", NLINonterminalTagEnum.Any, "");
+			NLINonterminal contraintC = NLINonterminal.Create("ConstraintC", NLINonterminalTagEnum.Any, "");
+			NLINonterminal timeConstraintC = NLINonterminal.Create("TimeConstraintC", NLINonterminalTagEnum.Any, "");
 
 
 			NLINonterminal modifierSingularNbar = NLINonterminal.Create("N", fineSingularNbar, modifierEntity.Name);
@@ -1045,7 +1045,7 @@ namespace Jalrelix.GrammarGeneration
 				#region set Pluaral plus Restricted
 				HeadModifierSemanticsBuilder defaultTrimmer = new HeadModifierSemanticsBuilder(0, 0, new int[] { 1 }, null, false);
 				DefaultQuantSemanticsBuilder groupBySemanticsBuilder = new DefaultQuantSemanticsBuilder(new GroupingQuantifier(1000));
-				HeadModifierSemanticsBuilder numberSemanticsBuilder = new HeadModifierSemanticsBuilder(-1, -1, 0, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.DependencyGroupBy, Referent.Head, Referent.Modifier) });
+				HeadModifierSemanticsBuilder numberSemanticsBuilder = new HeadModifierSemanticsBuilder(-1, -1, 0, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.GroupBy, Referent.Head, Referent.Modifier) });
 
 				CompositionSemanticsBuilder groupBySemanticsBuilderComposite = new CompositionSemanticsBuilder(new ISemanticsBuilder[] { defaultTrimmer, groupBySemanticsBuilder, numberSemanticsBuilder });
 
@@ -1060,7 +1060,7 @@ namespace Jalrelix.GrammarGeneration
             {
 				HeadModifierSemanticsBuilder defaultTrimmer = new HeadModifierSemanticsBuilder(0, 0, new int[] { 1 }, null, false);
 				DefaultQuantSemanticsBuilder constraintSemanticsBuilder = new DefaultQuantSemanticsBuilder(new LimitingQuantifier(5));
-                HeadModifierSemanticsBuilder numberSemanticsBuilder = new HeadModifierSemanticsBuilder(-1, -1, 0, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.DependencyLimit, Referent.Head, Referent.Modifier) });
+                HeadModifierSemanticsBuilder numberSemanticsBuilder = new HeadModifierSemanticsBuilder(-1, -1, 0, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.LimitTo, Referent.Head, Referent.Modifier) });
 
                 CompositionSemanticsBuilder constraintSemanticsBuilderComposite = new CompositionSemanticsBuilder(new ISemanticsBuilder[] { defaultTrimmer, constraintSemanticsBuilder, numberSemanticsBuilder });
 
@@ -1078,7 +1078,7 @@ namespace Jalrelix.GrammarGeneration
 				#region set Pluaral plus Restricted
 				PassThroughSemanticsBuilder defaultTrimmer = new PassThroughSemanticsBuilder(0);
 				DefaultQuantSemanticsBuilder groupBySemanticsBuilder = new DefaultQuantSemanticsBuilder(new LimitingQuantifier(5));
-				HeadModifierSemanticsBuilder numberSemanticsBuilder = new HeadModifierSemanticsBuilder(-1, -1, 0, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.DependencyGroupBy, Referent.Head, Referent.Modifier) });
+				HeadModifierSemanticsBuilder numberSemanticsBuilder = new HeadModifierSemanticsBuilder(-1, -1, 0, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.GroupBy, Referent.Head, Referent.Modifier) });
 
 				CompositionSemanticsBuilder groupBySemanticsBuilderComposite = new CompositionSemanticsBuilder(new ISemanticsBuilder[] { defaultTrimmer, groupBySemanticsBuilder, numberSemanticsBuilder });
 
@@ -1093,7 +1093,7 @@ namespace Jalrelix.GrammarGeneration
 		bool IsGroupByRelation(Relation relation)
 		{
 			// Only a property value equal to true counts. A missing property counts as false.
-			object result = relation.FindProperty(RelationPropertyKeyEnum.BOZO);
+			object result = relation.FindProperty(RelationPropertyKeyEnum.IsGroupByRelation);
 			return result.SafeEquals(true);
 		}
 		#endregion // Group bys
@@ -1126,9 +1126,9 @@ namespace Jalrelix.GrammarGeneration
 
 		void GenerateVerbRelations(SyntacticRoleEnum syntacticRole, Relation relation, Entity verbEntity, Entity nounEntity)
 		{
-			GenerateVerbRelations(NLINonterminalTagEnum.VerbOneArgument, syntacticRole, relation, verbEntity, nounEntity);
-			GenerateVerbRelations(NLINonterminalTagEnum.VerbTwoArgument, syntacticRole, relation, verbEntity, nounEntity);
-            GenerateVerbRelations(NLINonterminalTagEnum.None, syntacticRole, relation, verbEntity, nounEntity);
+			GenerateVerbRelations(NLINonterminalTagEnum.Singular, syntacticRole, relation, verbEntity, nounEntity);
+			GenerateVerbRelations(NLINonterminalTagEnum.Plural, syntacticRole, relation, verbEntity, nounEntity);
+            GenerateVerbRelations(NLINonterminalTagEnum.Any, syntacticRole, relation, verbEntity, nounEntity);
 		}
 
 
@@ -1150,21 +1150,21 @@ namespace Jalrelix.GrammarGeneration
 					continue;
 				}
 
-				if (tag != NLINonterminalTagEnum.None)
+				if (tag != NLINonterminalTagEnum.Any)
 				{
-                    HeadModifierSemanticsBuilder s = new HeadModifierSemanticsBuilder(0, -1, 0, new Fact[] { new Fact(CategoryEnum.SyntacticRole, syntacticRole, Referent.Modifier, Referent.Head), new Fact(CategoryEnum.FactName, relation, Referent.Modifier, Referent.Head) });
+                    HeadModifierSemanticsBuilder s = new HeadModifierSemanticsBuilder(0, -1, 0, new Fact[] { new Fact(CategoryEnum.SyntacticRole, syntacticRole, Referent.Modifier, Referent.Head), new Fact(CategoryEnum.Relation, relation, Referent.Modifier, Referent.Head) });
 
 					Production p = new Production(NLINonterminal.Create("RelVP", syntacticRole.ToString() + voiceEntityName.ToString(), tag, null, nounEntityName), s, 0);
 					// The VP name must match the one built in GenerateVPs, for example
 					// "NoSubjectActive".
-					p.AddGrammarSymbol(NLINonterminal.Create("VP", "No" + syntacticRole.ToString() + voiceEntityName.ToString(), syntacticRoleInfo.AgreesWithVerb ? tag : NLINonterminalTagEnum.None, null, verbEntityName));
+					p.AddGrammarSymbol(NLINonterminal.Create("VP", "No" + syntacticRole.ToString() + voiceEntityName.ToString(), syntacticRoleInfo.AgreesWithVerb ? tag : NLINonterminalTagEnum.Any, null, verbEntityName));
 					AddProduction(AddToEnum.Both, p);
 				}
 
 				// With a preposition present, the NP moves to index 1. Head and modifier both
 				// point at the NP, so the preposition adds no meaning.
 				int preposition = syntacticRoleInfo.SentencePreposition == null ? 0 : 1;
-                HeadModifierSemanticsBuilder sb = new HeadModifierSemanticsBuilder(preposition, -1, preposition, new Fact[] { new Fact(CategoryEnum.SyntacticRole, syntacticRole, Referent.Head, Referent.Modifier), new Fact(CategoryEnum.FactName, relation, Referent.Head, Referent.Modifier) });
+                HeadModifierSemanticsBuilder sb = new HeadModifierSemanticsBuilder(preposition, -1, preposition, new Fact[] { new Fact(CategoryEnum.SyntacticRole, syntacticRole, Referent.Head, Referent.Modifier), new Fact(CategoryEnum.Relation, relation, Referent.Head, Referent.Modifier) });
 
 				Production p2 = new Production(NLINonterminal.Create("Role", syntacticRole.ToString() + voiceEntityName.ToString(), tag, null, verbEntityName), sb, 0);
 
@@ -1192,10 +1192,10 @@ namespace Jalrelix.GrammarGeneration
 
 
 			string beString = "Be";
-			GenerateClosedForms(AddToEnum.Both, beString, NLINonterminalTagEnum.VerbOneArgument, SyntacticCategory.EnglishVerbThirdPersonSingular, new string[] { "is" });
-			GenerateClosedForms(AddToEnum.Both, beString, NLINonterminalTagEnum.VerbOneArgument, new SyntacticCategory(LanguageEnum.English, PartOfSpeechEnum.Verb, NumberEnum.Singular, PersonEnum.Third, TenseEnum.Past, CaseEnum.Any), new string[] { "was" });
-            GenerateClosedForms(AddToEnum.Both, beString, NLINonterminalTagEnum.VerbTwoArgument, new SyntacticCategory(LanguageEnum.English, PartOfSpeechEnum.Verb, NumberEnum.Plural, PersonEnum.Any, TenseEnum.Past, CaseEnum.Any), new string[] { "are" });
-			GenerateClosedForms(AddToEnum.Both, beString, NLINonterminalTagEnum.VerbTwoArgument, new SyntacticCategory(LanguageEnum.English, PartOfSpeechEnum.Verb, NumberEnum.Plural, PersonEnum.Any, TenseEnum.Past, CaseEnum.Any), new string[] { "were" });
+			GenerateClosedForms(AddToEnum.Both, beString, NLINonterminalTagEnum.Singular, SyntacticCategory.EnglishVerbThirdPersonSingular, new string[] { "is" });
+			GenerateClosedForms(AddToEnum.Both, beString, NLINonterminalTagEnum.Singular, new SyntacticCategory(LanguageEnum.English, PartOfSpeechEnum.Verb, NumberEnum.Singular, PersonEnum.Third, TenseEnum.Past, CaseEnum.Any), new string[] { "was" });
+            GenerateClosedForms(AddToEnum.Both, beString, NLINonterminalTagEnum.Plural, new SyntacticCategory(LanguageEnum.English, PartOfSpeechEnum.Verb, NumberEnum.Plural, PersonEnum.Any, TenseEnum.Past, CaseEnum.Any), new string[] { "are" });
+			GenerateClosedForms(AddToEnum.Both, beString, NLINonterminalTagEnum.Plural, new SyntacticCategory(LanguageEnum.English, PartOfSpeechEnum.Verb, NumberEnum.Plural, PersonEnum.Any, TenseEnum.Past, CaseEnum.Any), new string[] { "were" });
 
 			m_parsingGrammar.AddReplacement(CreateNonentityTerminal("is", beString), CreateNonentityTerminal("are", beString));
 			m_parsingGrammar.AddReplacement(CreateNonentityTerminal("are", beString), CreateNonentityTerminal("is", beString));
@@ -1203,17 +1203,17 @@ namespace Jalrelix.GrammarGeneration
 			m_parsingGrammar.AddReplacement(CreateNonentityTerminal("were", beString), CreateNonentityTerminal("was", beString));
 
 			string beString_Example = "Be_Example";
-            GenerateClosedForms(AddToEnum.Example, beString_Example, NLINonterminalTagEnum.VerbOneArgument, SyntacticCategory.EnglishVerbThirdPersonSingular, new string[] { "was" });
-            GenerateClosedForms(AddToEnum.Example, beString_Example, NLINonterminalTagEnum.VerbTwoArgument, new SyntacticCategory(LanguageEnum.English, PartOfSpeechEnum.Verb, NumberEnum.Plural, PersonEnum.Any, TenseEnum.Past, CaseEnum.Any), new string[] { "were" });
+            GenerateClosedForms(AddToEnum.Example, beString_Example, NLINonterminalTagEnum.Singular, SyntacticCategory.EnglishVerbThirdPersonSingular, new string[] { "was" });
+            GenerateClosedForms(AddToEnum.Example, beString_Example, NLINonterminalTagEnum.Plural, new SyntacticCategory(LanguageEnum.English, PartOfSpeechEnum.Verb, NumberEnum.Plural, PersonEnum.Any, TenseEnum.Past, CaseEnum.Any), new string[] { "were" });
         }
 
 
 		void GenerateDets()
 		{
 			PassThroughSemanticsBuilder defaultPassThroughSemanticsBuilder = new PassThroughSemanticsBuilder();
-            HeadModifierSemanticsBuilder defaultTrimmer = new HeadModifierSemanticsBuilder(0, 0, 1, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.DependencyQuantifier, Referent.Head, Referent.Modifier) });
+            HeadModifierSemanticsBuilder defaultTrimmer = new HeadModifierSemanticsBuilder(0, 0, 1, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.Determiner, Referent.Head, Referent.Modifier) });
             DefaultQuantAggSemanticsBuilder highestLowest = new DefaultQuantAggSemanticsBuilder(new ComparativeQuantifier(ComparisonOperatorEnum.EqualTo, true));
-			DefaultQuantAggSemanticsBuilder topDown = new DefaultQuantAggSemanticsBuilder(new ComparativeQuantifier(ComparisonOperatorEnum.GreaterThan, true));
+			DefaultQuantAggSemanticsBuilder topDown = new DefaultQuantAggSemanticsBuilder(new ComparativeQuantifier(ComparisonOperatorEnum.MoreThan, true));
 			DefaultQuantAggSemanticsBuilder bottomUp = new DefaultQuantAggSemanticsBuilder(new ComparativeQuantifier(ComparisonOperatorEnum.LessThan, true));
 
             // The same determiner and aggregator wrappers are built for every fine tag. Which
@@ -1300,39 +1300,39 @@ namespace Jalrelix.GrammarGeneration
                 #endregion // one or n
             }
 
-            GenerateDet(m_grammarConfig.SomeCountableBrackets, NLINonterminalTagEnum.NounPlural, new WeakCountingQuantifier (0, double.MaxValue, true, false), AddToEnum.Both, "DetCountableAtLeastOneBrackets", m_grammarConfig.DetMoreThanCategory);
-			GenerateDet("at least one", NLINonterminalTagEnum.NounSingular, new WeakCountingQuantifier (1, double.MaxValue, true, false), AddToEnum.Both, "DetCountableAtLeastOne", m_grammarConfig.DetMoreThanCategory);
+            GenerateDet(m_grammarConfig.SomeCountableBrackets, NLINonterminalTagEnum.CountablePlural, new WeakCountingQuantifier (0, double.MaxValue, true, false), AddToEnum.Both, "DetCountableAtLeastOneBrackets", m_grammarConfig.DetMoreThanCategory);
+			GenerateDet("at least one", NLINonterminalTagEnum.CountableSingular, new WeakCountingQuantifier (1, double.MaxValue, true, false), AddToEnum.Both, "DetCountableAtLeastOne", m_grammarConfig.DetMoreThanCategory);
 
-            GenerateDet(m_grammarConfig.SomeBrackets, NLINonterminalTagEnum.NounMass, new WeakCountingQuantifier (0, double.MaxValue, true, false), AddToEnum.Both, "DetMassSomeBrackets", m_grammarConfig.DetMoreThanCategory);
-            GenerateDet("some", NLINonterminalTagEnum.NounMass, new WeakCountingQuantifier (0, double.MaxValue, true, false), AddToEnum.Both, "DetMassSome", m_grammarConfig.DetMoreThanCategory);
+            GenerateDet(m_grammarConfig.SomeBrackets, NLINonterminalTagEnum.MassSinglular, new WeakCountingQuantifier (0, double.MaxValue, true, false), AddToEnum.Both, "DetMassSomeBrackets", m_grammarConfig.DetMoreThanCategory);
+            GenerateDet("some", NLINonterminalTagEnum.MassSinglular, new WeakCountingQuantifier (0, double.MaxValue, true, false), AddToEnum.Both, "DetMassSome", m_grammarConfig.DetMoreThanCategory);
 
-            GenerateDet("each", NLINonterminalTagEnum.NounSingular, new GroupingQuantifier (1000), AddToEnum.Both, "DetCountableEach", m_grammarConfig.DetExactlyCategory);
+            GenerateDet("each", NLINonterminalTagEnum.CountableSingular, new GroupingQuantifier (1000), AddToEnum.Both, "DetCountableEach", m_grammarConfig.DetExactlyCategory);
             
-            GenerateDet("no", new NLINonterminalTagEnum[] { NLINonterminalTagEnum.NounPlural, NLINonterminalTagEnum.NounMass }, new WeakCountingQuantifier(double.MinValue, 0, 500, true, false), AddToEnum.Both, "DetNo", m_grammarConfig.DetExactlyCategory);
-            GenerateDet("more than", new NLINonterminalTagEnum[] { NLINonterminalTagEnum.NounPlural, NLINonterminalTagEnum.NounCountable, NLINonterminalTagEnum.NounMass, NLINonterminalTagEnum.NounDigitNumber }, new ComparativeQuantifier(ComparisonOperatorEnum.GreaterThan, false), AddToEnum.Both, "DetComparable", m_grammarConfig.DetMoreThanCategory);
-            GenerateDet("less than", new NLINonterminalTagEnum[] { NLINonterminalTagEnum.NounPlural, NLINonterminalTagEnum.NounCountable, NLINonterminalTagEnum.NounMass, NLINonterminalTagEnum.NounDigitNumber }, new ComparativeQuantifier(ComparisonOperatorEnum.LessThan, true), AddToEnum.Both, "DetComparable", m_grammarConfig.DetLessThanCategory);
-            GenerateDet("exactly", new NLINonterminalTagEnum[] { NLINonterminalTagEnum.NounPlural, NLINonterminalTagEnum.NounCountable, NLINonterminalTagEnum.NounMass, NLINonterminalTagEnum.NounDigitNumber }, new ComparativeQuantifier(ComparisonOperatorEnum.EqualTo, false), AddToEnum.Both, "DetExactly", m_grammarConfig.DetExactlyCategory);
+            GenerateDet("no", new NLINonterminalTagEnum[] { NLINonterminalTagEnum.CountablePlural, NLINonterminalTagEnum.MassSinglular }, new WeakCountingQuantifier(double.MinValue, 0, 500, true, false), AddToEnum.Both, "DetNo", m_grammarConfig.DetExactlyCategory);
+            GenerateDet("more than", new NLINonterminalTagEnum[] { NLINonterminalTagEnum.CountablePlural, NLINonterminalTagEnum.NumberOfCountable, NLINonterminalTagEnum.MassSinglular, NLINonterminalTagEnum.UnitsOfMass }, new ComparativeQuantifier(ComparisonOperatorEnum.MoreThan, false), AddToEnum.Both, "DetComparable", m_grammarConfig.DetMoreThanCategory);
+            GenerateDet("less than", new NLINonterminalTagEnum[] { NLINonterminalTagEnum.CountablePlural, NLINonterminalTagEnum.NumberOfCountable, NLINonterminalTagEnum.MassSinglular, NLINonterminalTagEnum.UnitsOfMass }, new ComparativeQuantifier(ComparisonOperatorEnum.LessThan, true), AddToEnum.Both, "DetComparable", m_grammarConfig.DetLessThanCategory);
+            GenerateDet("exactly", new NLINonterminalTagEnum[] { NLINonterminalTagEnum.CountablePlural, NLINonterminalTagEnum.NumberOfCountable, NLINonterminalTagEnum.MassSinglular, NLINonterminalTagEnum.UnitsOfMass }, new ComparativeQuantifier(ComparisonOperatorEnum.EqualTo, false), AddToEnum.Both, "DetExactly", m_grammarConfig.DetExactlyCategory);
 
 
             string n1 = "N";
             // N is a query parameter with a default of 10, so "N" questions run without the user
             // typing a number.
-            GenerateAggregator(n1, new NLINonterminalTagEnum[] { NLINonterminalTagEnum.NounPlural, NLINonterminalTagEnum.NounDigitNumber }, new NumberAggregator("N", 10), AddToEnum.Both, "AggNumber", m_grammarConfig.DetExactlyCategory, new QueryParameter[] { new QueryParameter("N", QueryParameterTypeEnum.Integer, null, 10.0) });
+            GenerateAggregator(n1, new NLINonterminalTagEnum[] { NLINonterminalTagEnum.CountablePlural, NLINonterminalTagEnum.UnitsOfMass }, new NumberAggregator("N", 10), AddToEnum.Both, "AggNumber", m_grammarConfig.DetExactlyCategory, new QueryParameter[] { new QueryParameter("N", QueryParameterTypeEnum.Integer, null, 10.0) });
 
             string n2 = "N% of total";
             // The default N of 10 matches the aggregator argument .1, that is, 10 percent.
-            GenerateAggregator(n2, new NLINonterminalTagEnum[] { NLINonterminalTagEnum.NounMass, NLINonterminalTagEnum.NounCountable }, new PercentOfSumAggregator(.1), AddToEnum.Both, "AggPercent", m_grammarConfig.DetExactlyCategory, new QueryParameter[] { new QueryParameter("N", QueryParameterTypeEnum.Integer, null, 10.0) });
+            GenerateAggregator(n2, new NLINonterminalTagEnum[] { NLINonterminalTagEnum.MassSinglular, NLINonterminalTagEnum.NumberOfCountable }, new PercentOfSumAggregator(.1), AddToEnum.Both, "AggPercent", m_grammarConfig.DetExactlyCategory, new QueryParameter[] { new QueryParameter("N", QueryParameterTypeEnum.Integer, null, 10.0) });
 
-            GenerateAggregator("total", new NLINonterminalTagEnum[] { NLINonterminalTagEnum.NounMass, NLINonterminalTagEnum.NounCountable }, new SumAggregator(), AddToEnum.Both, "AggTotal", m_grammarConfig.DetExactlyCategory, null);
+            GenerateAggregator("total", new NLINonterminalTagEnum[] { NLINonterminalTagEnum.MassSinglular, NLINonterminalTagEnum.NumberOfCountable }, new SumAggregator(), AddToEnum.Both, "AggTotal", m_grammarConfig.DetExactlyCategory, null);
 
-            GenerateAggregator("average", new NLINonterminalTagEnum[] { NLINonterminalTagEnum.NounMass, NLINonterminalTagEnum.NounCountable }, new AverageAggregator(), AddToEnum.Both, "AggAverage", m_grammarConfig.DetExactlyCategory, null);
+            GenerateAggregator("average", new NLINonterminalTagEnum[] { NLINonterminalTagEnum.MassSinglular, NLINonterminalTagEnum.NumberOfCountable }, new AverageAggregator(), AddToEnum.Both, "AggAverage", m_grammarConfig.DetExactlyCategory, null);
 
-            GenerateAggregator("the lowest", new NLINonterminalTagEnum[] { NLINonterminalTagEnum.NounMass, NLINonterminalTagEnum.NounCountable }, new BottomAggregator(0, 0), AddToEnum.Both, "AggMinMax", m_grammarConfig.DetTopBottomCategory, null);
+            GenerateAggregator("the lowest", new NLINonterminalTagEnum[] { NLINonterminalTagEnum.MassSinglular, NLINonterminalTagEnum.NumberOfCountable }, new BottomAggregator(0, 0), AddToEnum.Both, "AggMinMax", m_grammarConfig.DetTopBottomCategory, null);
             // The N-lowest and N-highest forms default N to 5.
-            GenerateAggregator("one of N lowest", new NLINonterminalTagEnum[] { NLINonterminalTagEnum.NounMass, NLINonterminalTagEnum.NounCountable }, new BottomAggregator(0, 4), AddToEnum.Both, "AggNthLowest", m_grammarConfig.DetTopBottomCategory, new QueryParameter[] { new QueryParameter("N", QueryParameterTypeEnum.Integer, null, 5.0) });
+            GenerateAggregator("one of N lowest", new NLINonterminalTagEnum[] { NLINonterminalTagEnum.MassSinglular, NLINonterminalTagEnum.NumberOfCountable }, new BottomAggregator(0, 4), AddToEnum.Both, "AggNthLowest", m_grammarConfig.DetTopBottomCategory, new QueryParameter[] { new QueryParameter("N", QueryParameterTypeEnum.Integer, null, 5.0) });
 
-            GenerateAggregator("the highest", new NLINonterminalTagEnum[] { NLINonterminalTagEnum.NounMass, NLINonterminalTagEnum.NounCountable }, new TopAggregator(0, 0), AddToEnum.Both, "AggMinMax", m_grammarConfig.DetTopBottomCategory, null);
-            GenerateAggregator("one of N highest", new NLINonterminalTagEnum[] { NLINonterminalTagEnum.NounMass, NLINonterminalTagEnum.NounCountable }, new TopAggregator(0, 4), AddToEnum.Both, "AggNthHighest", m_grammarConfig.DetTopBottomCategory, new QueryParameter[] { new QueryParameter("N", QueryParameterTypeEnum.Integer, null, 5.0) });
+            GenerateAggregator("the highest", new NLINonterminalTagEnum[] { NLINonterminalTagEnum.MassSinglular, NLINonterminalTagEnum.NumberOfCountable }, new TopAggregator(0, 0), AddToEnum.Both, "AggMinMax", m_grammarConfig.DetTopBottomCategory, null);
+            GenerateAggregator("one of N highest", new NLINonterminalTagEnum[] { NLINonterminalTagEnum.MassSinglular, NLINonterminalTagEnum.NumberOfCountable }, new TopAggregator(0, 4), AddToEnum.Both, "AggNthHighest", m_grammarConfig.DetTopBottomCategory, new QueryParameter[] { new QueryParameter("N", QueryParameterTypeEnum.Integer, null, 5.0) });
         }
 
         void GenerateDet(string surfaceForm, NLINonterminalTagEnum ftag, Quantifier quantifier, AddToEnum addTo, string category, string wordCategory)
@@ -1363,7 +1363,7 @@ namespace Jalrelix.GrammarGeneration
 
 			// When query parameters are given, they are attached as an input-column fact on the
 			// head. When there are none, the pass-through adds no fact.
-			PassThroughSemanticsBuilder setMethodSemanticsBuilder = new PassThroughSemanticsBuilder(0, (queryParams == null) ? null : new Fact[] { new Fact(CategoryEnum.InputColumn, true, Referent.Head, queryParams) });
+			PassThroughSemanticsBuilder setMethodSemanticsBuilder = new PassThroughSemanticsBuilder(0, (queryParams == null) ? null : new Fact[] { new Fact(CategoryEnum.DefaultQueryParameters, true, Referent.Head, queryParams) });
 
 			CompositionSemanticsBuilder csb = new CompositionSemanticsBuilder(new ISemanticsBuilder[] { sb, setMethodSemanticsBuilder });
 
@@ -1498,7 +1498,7 @@ namespace Jalrelix.GrammarGeneration
 
 		bool RequiresRelCForGroupBy(Entity entity)
 		{
-			return entity.HasPropertyValue<bool>(EntityPropertyKeyEnum.RequiresRelC4GroupBy, true);
+			return entity.HasPropertyValue<bool>(EntityPropertyKeyEnum.RequiresRelCForGroupBy, true);
 		}
 
 
@@ -1510,19 +1510,19 @@ namespace Jalrelix.GrammarGeneration
 
 		bool IsCountable(Entity entity)
 		{
-			return entity.HasPropertyValue<bool>(EntityPropertyKeyEnum.MayBeCounted, true);
+			return entity.HasPropertyValue<bool>(EntityPropertyKeyEnum.IsCountable, true);
 		}
 
 
 		bool IsMass(Entity entity)
 		{
-			return entity.HasPropertyValue<bool>(EntityPropertyKeyEnum.MayQuantified, true);
+			return entity.HasPropertyValue<bool>(EntityPropertyKeyEnum.IsMass, true);
 		}
 
 
 		bool HasKnownQuantity(Entity entity)
 		{
-			return entity.HasPropertyValue<bool>(EntityPropertyKeyEnum.HasKnownQuantity, true);
+			return entity.HasPropertyValue<bool>(EntityPropertyKeyEnum.HasQuantityKnown, true);
 		}
 
 

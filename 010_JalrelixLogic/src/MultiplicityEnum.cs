@@ -3,5 +3,5 @@ namespace Jalrelix.Logic
 	/// <summary>
 	/// Whether a predicate side relates to one value or many.
 	/// </summary>
-	public enum MultiplicityEnum {One, Many}
+	public enum MultiplicityEnum {One, Many, Zero, ManyOpt}
 }

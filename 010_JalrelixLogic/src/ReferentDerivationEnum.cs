@@ -10,6 +10,16 @@ namespace Jalrelix.Logic
 		RestrictionCount,
 		AggregationIntermediateSum,
 		AggregationHelper,
-		LeftJoinCoalesceHelper
+		LeftJoinCoalesceHelper,
+		Singleton,
+		FullSet,
+		AnySet,
+		Count,
+		Number,
+		SubTotal,
+		Total,
+		REFERENCE,
+		BASIC_COUNTED_REFENCE,
+		COUNT_WHOSE_TOPIC_IS_REFERENCED
 	}
 }

@@ -42,7 +42,7 @@ namespace Jalrelix.LogicProcessing
                         set.Add(referentFunction.Referent);
                 }
                     return set;
-                case ComparisonOperatorEnum.GreaterThanOrEquals:
+                case ComparisonOperatorEnum.MoreThanOrEqualTo:
                 {
                     var referentFunction = comparisonFormula.HeadTerm as ReferentFunctionTerm;
                     if (referentFunction != null && referentFunction.ReferentFunctionName == "Count")

@@ -102,5 +102,41 @@ namespace Jalrelix.MDXAlgebra
 
         Caption,
         #endregion
+        #region Report functions
+        Not,
+        Xor,
+        Negate,
+        Abs,
+        Log,
+        Sqrt,
+        Power,
+        Truncate,
+        Ratio,
+        GroupSize,
+        CountAvailableRows,
+        CurrentMemberSum,
+        CurrentMemberCount,
+        CurrentMemberMax,
+        CurrentMemberMin,
+        CurrentMemberAvg,
+        CurrentMemberName,
+        DifferenceNotZero,
+        DifferenceNotEmpty,
+        DifferenceOneAllowZero,
+        DifferenceNumberNot0To1,
+        LowerBound,
+        UpperBound,
+        Midpoint,
+        FormattedDateTime,
+        #endregion
+        #region Navigation functions
+        Attribute,
+        Parent,
+        Children,
+        Siblings,
+        Top,
+        TopSort,
+        ExecutingQuery,
+        #endregion
     }
 }

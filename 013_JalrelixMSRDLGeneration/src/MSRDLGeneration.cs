@@ -403,12 +403,12 @@ namespace Jalrelix.MSRDLGeneration
         {
             switch (op)
             {
-                case ComparisonOperatorEnum.Equal: return "==";
-                case ComparisonOperatorEnum.Less: return "<";
-                case ComparisonOperatorEnum.LessOrEqual: return "<=";
-                case ComparisonOperatorEnum.Greater: return ">";
-                case ComparisonOperatorEnum.GreaterOrEqual: return ">=";
-                case ComparisonOperatorEnum.NotEqual: return "!=";
+                case ComparisonOperatorEnum.EqualTo: return "==";
+                case ComparisonOperatorEnum.LessThan: return "<";
+                case ComparisonOperatorEnum.LessThanOrEqualTo: return "<=";
+                case ComparisonOperatorEnum.MoreThan: return ">";
+                case ComparisonOperatorEnum.MoreThanOrEqualTo: return ">=";
+                case ComparisonOperatorEnum.NotEqualTo: return "!=";
             }
             throw new ApplicationException("Unsupported comparision operator in visibility formula: " + op);
         }
@@ -705,7 +705,7 @@ namespace Jalrelix.MSRDLGeneration
                 }
 
                 Style myStyle = style;
-                if (field.Alignment != AlignmentEnum.Unspecified)
+                if (field.Alignment != AlignmentEnum.General)
                     myStyle = myStyle.AddAlignment(field.Alignment.ToString());
                 if (field.Format != null)
                     myStyle = myStyle.AddFormat(field.Format);

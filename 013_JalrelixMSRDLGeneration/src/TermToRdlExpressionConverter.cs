@@ -32,16 +32,16 @@ namespace Jalrelix.MSRDLGeneration {
 
         private String AggregationTypeToExpression(AggregationEnum type) {
             switch(type) {
-            case AggregationEnum.AVERAGE:
+            case AggregationEnum.Avg:
                 return "Avg";
-            case AggregationEnum.COUNT:
+            case AggregationEnum.Count:
                 // COUNT maps to Sum. This relies on the source field already holding counts.
                 return "Sum";
-            case AggregationEnum.MAX:
+            case AggregationEnum.Max:
                 return "Max";
-            case AggregationEnum.MIN:
+            case AggregationEnum.Min:
                 return "Min";
-            case AggregationEnum.TAKE:
+            case AggregationEnum.Last:
                 return "First";
             default:
                 // Any other aggregation type throws, which aborts generation of the whole

@@ -6,6 +6,7 @@ using Jalrelix.Reports;
 using Jalrelix.Utility;
 using Jalrelix.QueryViewing;
 using Jalrelix.Engines;
+using NLIWS;
 
 
 public struct InstanceSelectionParameterData

@@ -3,6 +3,7 @@ using System.Xml.Serialization;
 using System.Text;
 using System.Xml;
 using Jalrelix.Utility;
+using Jalrelix.LicencedCode;
 using System.Web.Hosting;
 
 public class NLIConfig

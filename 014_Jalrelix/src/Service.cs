@@ -12,6 +12,8 @@ using Jalrelix.Engines;
 using ReportService;
 using log4net;
 using log4net.Config;
+using NLIWS;
+using Jalrelix;
 
 
 [WebService(Namespace = "http://querytool.example/")]

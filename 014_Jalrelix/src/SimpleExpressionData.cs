@@ -5,6 +5,7 @@ using Jalrelix.Reports;
 using Jalrelix.QuestionSemantics;
 using Jalrelix.Logic;
 using Jalrelix.Querying;
+using Jalrelix;
 
 public class SimpleExpressionData
 {
@@ -105,22 +106,22 @@ public class SimpleExpressionData
         m_relativeClause = null;
         switch (comparisonFormula.Opeartor)
         {
-            case ComparisonOperatorEnum.Less:
+            case ComparisonOperatorEnum.LessThan:
                 m_operator = OperatorTypeEnum.LessThan;
                 break;
-            case ComparisonOperatorEnum.LessOrEqual:
+            case ComparisonOperatorEnum.LessThanOrEqualTo:
                 m_operator = OperatorTypeEnum.LessThanOrEqualTo;
                 break;
-            case ComparisonOperatorEnum.Equal:
+            case ComparisonOperatorEnum.EqualTo:
                 m_operator = OperatorTypeEnum.EqualTo;
                 break;
-            case ComparisonOperatorEnum.NotEqual:
+            case ComparisonOperatorEnum.NotEqualTo:
                 m_operator = OperatorTypeEnum.NotEqualTo;
                 break;
-            case ComparisonOperatorEnum.GreaterOrEqual:
+            case ComparisonOperatorEnum.MoreThanOrEqualTo:
                 m_operator = OperatorTypeEnum.MoreThanOrEqualTo;
                 break;
-            case ComparisonOperatorEnum.Greater:
+            case ComparisonOperatorEnum.MoreThan:
                 m_operator = OperatorTypeEnum.MoreThan;
                 break;
             default:
@@ -192,26 +193,26 @@ public class SimpleExpressionData
                 break;
         }
 
-        ComparisonOperatorEnum enumOp = ComparisonOperatorEnum.Equal;
+        ComparisonOperatorEnum enumOp = ComparisonOperatorEnum.EqualTo;
         switch (this.m_operator)
         {
             case OperatorTypeEnum.LessThan:
-                enumOp = ComparisonOperatorEnum.Less;
+                enumOp = ComparisonOperatorEnum.LessThan;
                 break;
             case OperatorTypeEnum.LessThanOrEqualTo:
-                enumOp = ComparisonOperatorEnum.LessOrEqual;
+                enumOp = ComparisonOperatorEnum.LessThanOrEqualTo;
                 break;
             case OperatorTypeEnum.EqualTo:
-                enumOp = ComparisonOperatorEnum.Equal;
+                enumOp = ComparisonOperatorEnum.EqualTo;
                 break;
             case OperatorTypeEnum.NotEqualTo:
-                enumOp = ComparisonOperatorEnum.NotEqual;
+                enumOp = ComparisonOperatorEnum.NotEqualTo;
                 break;
             case OperatorTypeEnum.MoreThanOrEqualTo:
-                enumOp = ComparisonOperatorEnum.GreaterOrEqual;
+                enumOp = ComparisonOperatorEnum.MoreThanOrEqualTo;
                 break;
             case OperatorTypeEnum.MoreThan:
-                enumOp = ComparisonOperatorEnum.Greater;
+                enumOp = ComparisonOperatorEnum.MoreThan;
                 break;
         }
 

@@ -4,6 +4,7 @@ using System.Data;
 using Jalrelix.Utility;
 using Jalrelix.Logic;
 using Jalrelix.Reports;
+using NLIWS;
 
 public class TableData
 {

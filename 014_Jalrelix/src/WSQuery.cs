@@ -10,6 +10,8 @@ using Jalrelix.Querying;
 using Jalrelix.MSRDLGeneration;
 using Jalrelix.QueryViewing;
 using Jalrelix.QuestionSemantics;
+using NLIWS;
+using Jalrelix;
 
 public class WSQuery
 {
@@ -114,7 +116,7 @@ public class WSQuery
         foreach (SimpleExpressionData exp in selectionParameterData.Parameters)
         {
             // ignore (all), or empty expressions
-            if (exp.OperatorType != SimpleExpressionData.Operator.None)
+            if (exp.OperatorType != OperatorTypeEnum.ParameterNotUsed)
                 joinedSelections = FormulaBuilder.CreateJoin(joinedSelections, exp.ToFormula());
         }
         return joinedSelections;

@@ -64,7 +64,7 @@ namespace Jalrelix.Querying {
 	public IEnumerable<IWord> ExampleConjunctions() {
 	  List<IWord> list = new List<IWord>();
 	  foreach (string exampleConjunction in m_grammarConfig.ExampleConjunctions)
-		list.Add(new Word(exampleConjunction, "Conjunction", false, null, PartOfSpeechEnum.None, null, null, null, null));
+		list.Add(new Word(exampleConjunction, "Conjunction", false, null, PartOfSpeechEnum.Any, null, null, null, null));
 	  return list;
 	}
 

@@ -899,7 +899,7 @@ namespace Jalrelix.Querying
                     WordSyntacticCategory(queryInfo, wordIndex) as SyntacticCategory;
                 newWord = newWord.SetEntity(
                     Entity(queryInfo, wordIndex),
-                    syntacticCategory == null ? PartOfSpeechEnum.None :
+                    syntacticCategory == null ? PartOfSpeechEnum.Any :
                     syntacticCategory.PartOfSpeech);
                 newWord = newWord.SetQueryParams(
                     DefaultQueryParams(queryInfo, wordIndex));
@@ -1025,13 +1025,13 @@ namespace Jalrelix.Querying
             if (nliTterminal != null)
             {
                 return new Word(nliTterminal.SurfaceForm, nliTterminal.Category,
-                    false, null, PartOfSpeechEnum.None, null, null, null, null);
+                    false, null, PartOfSpeechEnum.Any, null, null, null, null);
             }
             NLIFrameTerminal nliFTterminal = terminal as NLIFrameTerminal;
             if (nliFTterminal != null)
             {
                 return new Word(nliFTterminal.NLINonterminal.ToString(), "",
-                    false, null, PartOfSpeechEnum.None, null, null, null, null);
+                    false, null, PartOfSpeechEnum.Any, null, null, null, null);
             }
             return null;
         }
@@ -1198,7 +1198,7 @@ namespace Jalrelix.Querying
                 parserStateAndReplacedWord, stateToUse,
                 parser.IsCompleteParse(stateToUse),
                 foundTerminal == null ?
-                new Word("", "", false, null, PartOfSpeechEnum.None, null, null, null, null) :
+                new Word("", "", false, null, PartOfSpeechEnum.Any, null, null, null, null) :
                 new Word(foundTerminal.SurfaceForm, foundTerminal.Category,
                 false, existingWord.Entity, existingWord.PartOfSpeech, 
                 existingWord.FilterFormula, existingWord.WordExpression, 
@@ -1276,7 +1276,7 @@ namespace Jalrelix.Querying
             if (selectionsFormula != null)
             {
                 semantics.World.AssertFact(
-                    new Fact(CategoryEnum.Selections, true, referent,
+                    new Fact(CategoryEnum.SelectionFormula, true, referent,
                     new ReferentSubstitutor(Word.InstanceReferent, referent, null).Map(selectionsFormula)));
             }
         }

@@ -274,10 +274,10 @@ namespace Jalrelix.Querying
                         // Every selection key has to name a column of this entity. The result is
                         // used without a null check.
                         ColumnDef columnDef = ColumnDef.Get(columnDefs, key);
-                        if (columnDef.IsOfKind(ColumnKindEnum.Main))
+                        if (columnDef.IsOfKind(ColumnKindEnum.MainDescriptionField))
                         {
                             instanceFormula = FormulaBuilder.CreateJoin(instanceFormula,
-                                new ComparisonFormula(ComparisonOperatorEnum.Equal, 
+                                new ComparisonFormula(ComparisonOperatorEnum.EqualTo, 
                                     new ReferentFunctionTerm(InstanceReferent, key), 
                                     new ConstantTerm(selection[key] as IComparable)));
                         }
@@ -420,7 +420,7 @@ namespace Jalrelix.Querying
                 m_category = LISPSerializer.ReadString(exprEnumerator);
                 m_isPunctuation = LISPSerializer.ReadBool(exprEnumerator);
                 m_entityName = LISPSerializer.ReadString(exprEnumerator);
-                m_partOfSpeech = LISPSerializer.ReadEnum(exprEnumerator, PartOfSpeechEnum.Unknown);
+                m_partOfSpeech = LISPSerializer.ReadEnum(exprEnumerator, PartOfSpeechEnum.Any);
                 PrototypeLISPSerializer<QueryParameter> qpLISP = new PrototypeLISPSerializer<QueryParameter>(new QueryParameter());
                 LISPSerializer.ReadCollection(exprEnumerator, m_queryParameters, qpLISP);
                 DictionaryLISPSerializer<string, object> deLISP = new DictionaryLISPSerializer<string, object>(new StringLISPSerializer(), new TypedValueLISPSerializer());

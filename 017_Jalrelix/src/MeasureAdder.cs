@@ -172,7 +172,7 @@ namespace Jalrelix
           Referent aggR = new Referent(m.Name, idNumberBase);
           refInDFO.Add(aggR);
           //
-          descs.Add(new ReferentDesc(aggR, title, new ColumnKindEnum[] { ColumnKindEnum.AGGREGATION }, aggR));
+          descs.Add(new ReferentDesc(aggR, title, new ColumnKindEnum[] { ColumnKindEnum.Aggregation }, aggR));
           //
           // Aggregation formula
           Formula aggF = new UnaryPredicateFormula(m, aggR);
@@ -188,7 +188,7 @@ namespace Jalrelix
             aggF = FormulaBuilder.CreateJoin(aggF, bf);
           }
           //
-          Formula f3 = new AggregationFormula(AggregationEnum.AVERAGE, false, logR, aggR,
+          Formula f3 = new AggregationFormula(AggregationEnum.Avg, false, logR, aggR,
                             new List<Referent>(), /*grLimitCount=*/0, /*grSkipCount=*/0, aggF);
           //
           f = FormulaBuilder.CreateJoin(f, f3);

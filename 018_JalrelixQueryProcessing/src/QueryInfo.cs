@@ -33,7 +33,7 @@ namespace Jalrelix.QueryProcessing {
         }
 
         public IEnumerable<Referent> Modifiers(Referent referent) {
-            Condition condition = new BasicCondition(CategoryEnum.Dependency, -1, DependencyEnum.OrderedModifier, -1, referent, -1, null, 1);
+            Condition condition = new BasicCondition(CategoryEnum.Dependency, -1, DependencyEnum.IsModifiedBy, -1, referent, -1, null, 1);
             return Satisfiers<Referent>(condition);
         }
 
@@ -196,7 +196,7 @@ namespace Jalrelix.QueryProcessing {
         public IEnumerable<Referent> Heads(Referent referent) {
             // This is the reverse of Modifiers. The referent is the modifier, and slot 1 returns
             // what it modifies.
-            Condition condition = new BasicCondition(CategoryEnum.Dependency, -1, DependencyEnum.OrderedModifier, -1, null, 1, referent, -1);
+            Condition condition = new BasicCondition(CategoryEnum.Dependency, -1, DependencyEnum.IsModifiedBy, -1, null, 1, referent, -1);
             return Satisfiers<Referent>(condition);
         }
 
@@ -266,9 +266,9 @@ namespace Jalrelix.QueryProcessing {
             // The relation is checked in both directions. In each direction, the side that belongs
             // to the head must have bound multiplicity.
             Relation relation = Relation(headReferent, npHeadReferent);
-            if (relation != null && relation.ModifierMultiplicity == MultiplicityEnum.Bound) { return headReferent; }
+            if (relation != null && relation.ModifierMultiplicity == MultiplicityEnum.One) { return headReferent; }
             relation = Relation(npHeadReferent, headReferent);
-            if (relation != null && relation.HeadMultiplicity == MultiplicityEnum.Bound) { return headReferent; }
+            if (relation != null && relation.HeadMultiplicity == MultiplicityEnum.One) { return headReferent; }
             return null;
         }
 
@@ -370,7 +370,7 @@ namespace Jalrelix.QueryProcessing {
         }
 
         public Referent AggregatedReferent(Referent referent) {
-            Condition condition = new BasicCondition(CategoryEnum.SyntacticRole, -1, SyntacticRoleEnum.Aggregatee, -1, referent, -1, null, 1);
+            Condition condition = new BasicCondition(CategoryEnum.SyntacticRole, -1, SyntacticRoleEnum.Aggregator, -1, referent, -1, null, 1);
             return CollectionMethods.TheOne(Satisfiers<Referent>(condition), null);
         }
 
@@ -385,7 +385,7 @@ namespace Jalrelix.QueryProcessing {
 
         public bool IsRelativeClauseHead(Referent head) {
             // Here slot 1 is the tested referent itself, so any match means the property holds.
-            Condition condition = new BasicCondition(CategoryEnum.RelativeClauseHead, -1, true, -1, head, 1, null, -1);
+            Condition condition = new BasicCondition(CategoryEnum.RelativeClause, -1, true, -1, head, 1, null, -1);
             return !CollectionMethods.IsEmpty(Satisfiers<Referent>(condition));
         }
 
@@ -394,7 +394,7 @@ namespace Jalrelix.QueryProcessing {
         }
 
         internal Quantifier Quantifier(Referent referent) {
-            Condition condition = new BasicCondition(CategoryEnum.Quantifier, -1, null, 1, referent, -1, null, -1);
+            Condition condition = new BasicCondition(CategoryEnum.Quant, -1, null, 1, referent, -1, null, -1);
             return CollectionMethods.TheOne(Satisfiers<Quantifier>(condition), null);
         }
 
@@ -409,7 +409,7 @@ namespace Jalrelix.QueryProcessing {
         }
 
         internal Referent QuantifiedReferent(Referent quantifierReferent) {
-            Condition condition = new BasicCondition(CategoryEnum.SyntacticRole, -1, SyntacticRoleEnum.Quantifies, -1, quantifierReferent, -1, null, 1);
+            Condition condition = new BasicCondition(CategoryEnum.SyntacticRole, -1, SyntacticRoleEnum.Determiner, -1, quantifierReferent, -1, null, 1);
             return CollectionMethods.TheOne(Satisfiers<Referent>(condition), null);
         }
 

@@ -89,7 +89,7 @@ namespace Jalrelix.QueryProcessing
         /// quantifier always percolates past any head.
         /// </summary>
         private bool CanPercolate(QuantApplication headQuantApplication, QuantApplication quantApplication) {
-            return !m_queryInfo.IsRelativeClauseHead(headQuantApplication.QuantReferent) && !m_queryInfo.LimitToQuantifierReferents.Contains(headQuantApplication.QuantReferent) ||
+            return !m_queryInfo.IsRelativeClauseHead(headQuantApplication.QuantReferent) && !CollectionMethods.Contains(m_queryInfo.LimitToQuantifierReferents, headQuantApplication.QuantReferent) ||
                 m_freeReferents.Contains(quantApplication.QuantReferent);
         }
 
@@ -145,6 +145,10 @@ namespace Jalrelix.QueryProcessing
             m_referentDescs.AddRange(referentDescs);
             m_formula = formula;
             m_subformulas.AddRange(subformulas);
+        }
+
+        public UnresolvedFormula(IEnumerable<ReferentRestriction> referentRestrictions, IEnumerable<ReferentDesc> referentDescs, Formula formula, params UnresolvedFormula[] subformulas)
+            : this(referentRestrictions, referentDescs, formula, (IEnumerable<UnresolvedFormula>)subformulas) {
         }
 
         public IEnumerable<ReferentRestriction> ReferentRestrictions { get { return m_referentRestrictions; } }

@@ -719,7 +719,7 @@ namespace Jalrelix.QueryProcessing
             {
                 if (relation.ModifierEntity == groupByEntity)
                 {
-                    object boolValue = relation.FindProperty(RelationPropertyKeyEnum.GroupMakingRelation);
+                    object boolValue = relation.FindProperty(RelationPropertyKeyEnum.IsGroupByRelation);
                     // SafeEquals also covers a property that was never set, which counts as not
                     // group-making.
                     if (ObjectMethods.SafeEquals(boolValue, true))
@@ -863,7 +863,7 @@ namespace Jalrelix.QueryProcessing
             }
             else
             {
-                return new AggregationFormula(AggregationEnum.Add, false,
+                return new AggregationFormula(AggregationEnum.Sum, false,
                                   aggregateReferent, referent,
                                   null, 0, 0,
                                   formula);

@@ -77,13 +77,13 @@ namespace Jalrelix.QuerySpecification
                         suppressEmptyFormula = FormulaBuilder.CreateOr(
                             suppressEmptyFormula,
                             new ComparisonFormula(
-                                ComparisonOperatorEnum.EqualsTo,
+                                ComparisonOperatorEnum.EqualTo,
                                 new ConstantTerm(0),
                                 referentFunctionTerm));
                         suppressEmptyFormula = FormulaBuilder.CreateOr(
                             suppressEmptyFormula,
                             new ComparisonFormula(
-                                ComparisonOperatorEnum.EqualsTo,
+                                ComparisonOperatorEnum.EqualTo,
                                 referentFunctionTerm,
                                 new ConstantTerm(0)));
                     }

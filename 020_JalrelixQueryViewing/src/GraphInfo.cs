@@ -123,7 +123,7 @@ namespace Jalrelix.QueryViewing
 			foreach (Referent axisReferent in tempAxisReferents)
 			{
 				IEnumerable<ReportColumn> columnsForReferent
-					= ReportColumn.Find(reportColumns, axisReferent, new ColumnKindEnum[]{ColumnKindEnum.GROUP_BY});
+					= ReportColumn.Find(reportColumns, axisReferent, new ColumnKindEnum[]{ColumnKindEnum.GroupBy});
 				IEnumerable<ReferentFunctionTerm> terms
 					= ReportColumn.ToTerms(columnsForReferent);
 				if (terms.IsEmpty())
@@ -201,7 +201,7 @@ namespace Jalrelix.QueryViewing
 						if (reportColumn.IsOfKind(ColumnKindEnum.DISTINCT_COUNT) || reportColumn.IsOfKind(ColumnKindEnum.COUNT) || reportColumn.IsOfKind(ColumnKindEnum.BASIC_COUNT_REFERENCE))
 						{
 							if (   !reportColumn.IsOfKind(ColumnKindEnum.CORE_COUNT)
-								&& !reportColumn.IsOfKind(ColumnKindEnum.HIDDEN)
+								&& !reportColumn.IsOfKind(ColumnKindEnum.HiddenField)
 								&& reportColumn.ComparativeGroup.Equals(extraInfo)
 								&& GraphValueInfo.Find(graphValueInfos, reportColumn.DbColumnName) == null
 								)

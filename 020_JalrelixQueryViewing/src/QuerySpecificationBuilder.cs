@@ -106,7 +106,7 @@ namespace Jalrelix.QueryViewing
 					foreach (ReportColumn labelColumn in ReportColumn.Find(m_report.ReportColumns, groupByReferent, new ColumnKindEnum[]{ColumnKindEnum.GROUP_LABEL}))
 						groupingTerms.Add(labelColumn.Term);
 					
-					foreach (ReportColumn groupColumn in ReportColumn.Find(m_report.ReportColumns, groupByReferent, new ColumnKindEnum[]{ColumnKindEnum.GROUP_BY}))
+					foreach (ReportColumn groupColumn in ReportColumn.Find(m_report.ReportColumns, groupByReferent, new ColumnKindEnum[]{ColumnKindEnum.GroupBy}))
 						groupingTerms.Add(groupColumn.Term);
 				}
 				return groupingTerms;

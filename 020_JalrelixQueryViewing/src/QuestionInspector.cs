@@ -125,7 +125,7 @@ namespace Jalrelix.QueryViewing
 			{
 				// Every key must name a column of this referent's drilled view.
 				ReportColumn reportColumn = ReportColumn.Get(reportColumns, referent, columnName);
-				if (reportColumn.IsOfKind(ColumnKindEnum.GROUP_BY))
+				if (reportColumn.IsOfKind(ColumnKindEnum.GroupBy))
 				{
 					correctedColumnValues[reportColumn.LogicalColumnName] = columnValues[columnName];
 				}

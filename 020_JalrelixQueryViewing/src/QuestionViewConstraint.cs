@@ -63,7 +63,7 @@ namespace Jalrelix.QueryViewing
                         // A value that is not IComparable becomes a null constant through the 'as'
                         // cast.
                         disjunct = FormulaBuilder.CreateJoin(disjunct,
-                                                             new ComparisonFormula(ComparisonOperatorEnum.Equal, new ReferentFunctionTerm(m_referent, constraint), new ConstantTerm(columnValueConstraint[constraint] as IComparable)));
+                                                             new ComparisonFormula(ComparisonOperatorEnum.EqualTo, new ReferentFunctionTerm(m_referent, constraint), new ConstantTerm(columnValueConstraint[constraint] as IComparable)));
                     }
                     formula = FormulaBuilder.CreateOr(formula, disjunct);
                 }

@@ -186,7 +186,7 @@ namespace Jalrelix.QueryViewing
                 // dereference.
                 ReferentDesc referentDesc = ReferentDesc.Find(referentDescsToUpdate, hiddenKey);
                 referentDescsToUpdate.Add(new ReferentDesc(reference, referentDesc.NiceName,
-                                                           new[] { ColumnKindEnum.HideColumn, ColumnKindEnum.UserCannotExpand },
+                                                           new[] { ColumnKindEnum.HiddenField, ColumnKindEnum.UserCannotExpand },
                                                            reference));
             }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Jalrelix.Logic;
 using Jalrelix.LogicProcessing;
 using Jalrelix.Reports;
-using Jalrelix.Util;
 using Jalrelix.Utility;
 
 namespace Jalrelix.QueryViewing {
@@ -93,7 +92,7 @@ namespace Jalrelix.QueryViewing {
                    in reportChildLevel.GroupByReferents) {
           IEnumerable<ReportColumn> columns =
             ReportColumn.Find(reportColumns, groupByReferent,
-                              new ColumnKindEnum[] { ColumnKindEnum.MainDescription });
+                              new ColumnKindEnum[] { ColumnKindEnum.MainDescriptionField });
           if (columns.IsEmpty()) {
             reportChildHasReportColumns = false;
             break;
@@ -328,7 +327,7 @@ namespace Jalrelix.QueryViewing {
                               reportColumn.Format,
                               reportColumn.Alignment,
                               isDetail
-                              ? SectionEnum.Detail : SectionEnum.Summary,
+                              ? SectionEnum.Detail : SectionEnum.Header,
                               m_columnNameToIndex[reportColumn.Title],
                               0);
       return result;
@@ -346,7 +345,7 @@ namespace Jalrelix.QueryViewing {
       IEnumerable<ReferentFunctionTerm> result =
         ReportColumn.ToTerms
         (ReportColumn.Find(m_reportColumns, groupByReferent,
-                           new ColumnKindEnum[] { ColumnKindEnum.Id }));
+                           new ColumnKindEnum[] { ColumnKindEnum.IdField }));
       return result;
     }
     private ReportColumn FindMainDescriptionReportColumn
@@ -354,7 +353,7 @@ namespace Jalrelix.QueryViewing {
       IEnumerable<ReportColumn> result =
         ReportColumn.Find(m_reportColumns,
                           groupByReferent,
-                          new ColumnKindEnum[] { ColumnKindEnum.MainDescription });
+                          new ColumnKindEnum[] { ColumnKindEnum.MainDescriptionField });
       if (result.IsEmpty())
         result =
           ReportColumn.Find(m_reportColumns,

@@ -21,5 +21,6 @@ namespace Jalrelix.QuestionSemantics
         SelectionFormula,
         QueryParameters,
         DefaultQueryParameters,
+        Referent,
     }
 }

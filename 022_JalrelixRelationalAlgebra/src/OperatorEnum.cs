@@ -51,6 +51,19 @@ namespace Jalrelix.RelationalAlgebra {
         WeekOfYear,
         Month,
         Quarter,
-        Year
+        Year,
+
+        // Math
+        Power,
+        Sqrt,
+        Ln,
+        Round,
+        NumericMinus,
+
+        // Conditional
+        Cond,
+
+        // String
+        StringCast_Double
     }
 }

@@ -109,7 +109,7 @@ namespace Jalrelix.Reports
 		/// Counts as a detail count, so it gets summed or aggregated as given, and is right
 		/// aligned; it also takes the column name "Count".
 		/// </summary>
-		public static ColumnDef Quantity(string name, AggregationEnum aggregation, string units, string format)
+		public static ColumnDef Quantity(string name, AggregationEnum aggregation = AggregationEnum.Sum, string units = null, string format = null)
 		{
 			return new ColumnDef(
 				"Count",

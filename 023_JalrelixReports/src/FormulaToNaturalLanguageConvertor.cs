@@ -62,16 +62,16 @@ namespace Jalrelix.Reports
 
 			switch(comparisonFormula.Opeartor)
 			{
-				case ComparisonOperatorEnum.EQ:
+				case ComparisonOperatorEnum.EqualTo:
 				case ComparisonOperatorEnum.NumericEQ:
 					return "whose " + head + " is " + modifier;
-				case ComparisonOperatorEnum.LT:
+				case ComparisonOperatorEnum.LessThan:
 					return "whose " + head + " is < " + modifier;
-				case ComparisonOperatorEnum.LE:
+				case ComparisonOperatorEnum.LessThanOrEqualTo:
 					return "whose " + head + " is <= " + modifier;
-				case ComparisonOperatorEnum.GT:
+				case ComparisonOperatorEnum.MoreThan:
 					return "whose " + head + " is > " + modifier;
-				case ComparisonOperatorEnum.GE:
+				case ComparisonOperatorEnum.MoreThanOrEqualTo:
 					return "whose " + head + " is >= " + modifier;
 				default:
 					throw new ArgumentException("Cannot translate operator " + comparisonFormula.Opeartor + " to natural language.");
@@ -132,7 +132,7 @@ namespace Jalrelix.Reports
 			   && leftComparison.HeadTerm.CompareTo(rightComparison.HeadTerm) == 0
 			   && leftComparison.Opeartor.Equals(rightComparison.Opeartor))
 			{
-				if(rightComparison.Opeartor.Equals(ComparisonOperatorEnum.EQ)
+				if(rightComparison.Opeartor.Equals(ComparisonOperatorEnum.EqualTo)
 				   || rightComparison.Opeartor.Equals(ComparisonOperatorEnum.NumericEQ))
 				{
 					ComparisonFormula result = new ComparisonFormula(leftComparison.Opeartor, leftComparison.HeadTerm, leftComparison.ModifierTerm);

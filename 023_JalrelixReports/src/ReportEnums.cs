@@ -18,7 +18,30 @@ namespace Jalrelix.Reports
         DescriptionField,
         HiddenField,
         Incomparable,
-        ConstrainedById
+        ConstrainedById,
+        Normal,
+        Total,
+        Summary,
+        Aggregation,
+        MEASURE,
+        Selection,
+        GroupBy,
+        GROUP_LABEL,
+        COUNT,
+        DISTINCT_COUNT,
+        CORE_COUNT,
+        BASIC_COUNT_REFERENCE,
+        WORD_INDEX,
+        Fact,
+        Determined,
+        OuterValue,
+        Error,
+        UserCannotExpand,
+        Data,
+        UnmentionedData,
+        UnprojectedData,
+        RoleGroup,
+        Qualifier
     }
 
     public enum AlignmentEnum

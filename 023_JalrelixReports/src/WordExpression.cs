@@ -9,7 +9,7 @@ namespace Jalrelix.Reports
     /// <summary>
     /// Equals marks a leaf comparing one column to one value; Or and And join two subexpressions.
     /// </summary>
-    public enum WordExpressionOperatorEnum { Or, And, Equals };
+    public enum WordExpressionOperatorEnum { Or, And, Equals, RepeatAny };
 
     /// <summary>
     /// Tree of simple word filters: leaves hold a column and a value, inner nodes hold an operator
@@ -120,7 +120,7 @@ namespace Jalrelix.Reports
                 case WordExpressionOperatorEnum.Equals:
                     if (ColumnName == null)
                         throw new ArgumentException("Error translating expressions. Trying to compare WordExpression");
-                    ret = new ComparisonFormula(ComparisonOperatorEnum.Equals, new ReferentFunctionTerm(referent, m_columnName), new ConstantTerm(Value));
+                    ret = new ComparisonFormula(ComparisonOperatorEnum.EqualTo, new ReferentFunctionTerm(referent, m_columnName), new ConstantTerm(Value));
                     break;
             }
             return ret;

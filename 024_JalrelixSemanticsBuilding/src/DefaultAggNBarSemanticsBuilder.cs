@@ -17,7 +17,7 @@ namespace Jalrelix.SemanticsBuilding
     {
         private AggregatorSemanticsBuilder m_aggSemanticsBuilder;
         private HeadModifierSemanticsBuilder m_detNBarSemanticsBuilder =
-            new HeadModifierSemanticsBuilder(0, 0, 1, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.AggregatorDeterminer, Referent.Head, Referent.Modifier) });
+            new HeadModifierSemanticsBuilder(0, 0, 1, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.Aggregator, Referent.Head, Referent.Modifier) });
         public DefaultAggNBarSemanticsBuilder(Aggregator aggregator)
         {
             m_aggSemanticsBuilder = new AggregatorSemanticsBuilder("default agg", "default agg", SyntacticCategory.EnglishDeterminer, aggregator);

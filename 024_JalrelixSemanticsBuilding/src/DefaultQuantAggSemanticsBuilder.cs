@@ -10,14 +10,14 @@ using Jalrelix.Utility;
 namespace Jalrelix.SemanticsBuilding
 {
     /// <summary>
-    /// Attaches a default quantifier as determiner to an aggregator phrase, using the Det role
-    /// rather than Determiner.
+    /// Attaches a default quantifier as determiner to an aggregator phrase, using the Determiner
+    /// role.
     /// </summary>
     public class DefaultQuantAggSemanticsBuilder : ISemanticsBuilder
     {
         private QuantSemanticsBuilder m_quantSemanticsBuilder;
         private HeadModifierSemanticsBuilder m_detAggSemanticsBuilder =
-            new HeadModifierSemanticsBuilder(0, 0, 1, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.Det, Referent.Head, Referent.Modifier) });
+            new HeadModifierSemanticsBuilder(0, 0, 1, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.Determiner, Referent.Head, Referent.Modifier) });
         public DefaultQuantAggSemanticsBuilder(Quantifier quantifier)
         {
             m_quantSemanticsBuilder = new QuantSemanticsBuilder("default quant", "default quant", SyntacticCategory.EnglishDeterminer, quantifier);

@@ -53,7 +53,7 @@ namespace Jalrelix.SemanticsBuilding
 
             if (addModificationFact)
             {
-                m_facts.Add(new Fact(CategoryEnum.Dependency, DependencyEnum.Modifies, Referent.Head, Referent.Modifier));
+                m_facts.Add(new Fact(CategoryEnum.Dependency, DependencyEnum.IsModifiedBy, Referent.Head, Referent.Modifier));
             }
         }
         public object Build(IList<object> args)

@@ -43,7 +43,7 @@ namespace Jalrelix.SemanticsBuilding
                 new Fact(CategoryEnum.SurfaceForm, m_surfaceForm, referent),
                 new Fact(CategoryEnum.BaseSurfaceForm, m_baseSurfaceForm, referent),
                 new Fact(CategoryEnum.SyntacticCategory, m_syntacticCategory, referent),
-                new Fact(CategoryEnum.Quantifier, m_quantifier, referent)});
+                new Fact(CategoryEnum.Quant, m_quantifier, referent)});
 
             return new Semantics(referent, facts); 
         }

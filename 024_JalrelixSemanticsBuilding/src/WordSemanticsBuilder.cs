@@ -57,7 +57,7 @@ namespace Jalrelix.SemanticsBuilding
             // The entity type fact is added only for words tied to a domain entity.
             if (m_entity != null)
             {
-                facts.Add(new Fact(CategoryEnum.EntityType, m_entity, referent));
+                facts.Add(new Fact(CategoryEnum.Entity, m_entity, referent));
             }
 
             return new Semantics(referent, facts); 

@@ -81,8 +81,8 @@ namespace Jalrelix.SQLConversion
 				// so the string keys in GROUP_CONCAT can be compared; the +0 term keeps the
 				// expression computed so it is selected in the subquery.
 				Expression mappedExp = new Operator(OperatorEnum.Plus,
-					new Operator(OperatorEnum.ConvertToString, new Operator(OperatorEnum.Times, orderByExp.Expression, new Constant(1.0))),
-					new Operator(OperatorEnum.Times, new Constant(0.0), new Constant(1.0)));
+					new Operator(OperatorEnum.CastToChar, new Operator(OperatorEnum.Multiply, orderByExp.Expression, new Constant(1.0))),
+					new Operator(OperatorEnum.Multiply, new Constant(0.0), new Constant(1.0)));
 				Expression mappedExpAll = colMapperAll.Map(mappedExp);
 				Expression mappedExp2 = colMapper.Map(mappedExp);
 				string mappedExpString = m_toSQLExpressionConverter.ConvertToSQL(mappedExpAll);	// hack to make sure it's selected in the subquery (!)
@@ -117,7 +117,7 @@ namespace Jalrelix.SQLConversion
 			foreach (Expression partExp in orderConstraint.PartitionExpressions)
 			{
 				whereExp = ExpressionBuilder.CreateAnd(whereExp,
-					new Operator(OperatorEnum.Equal, colMapper.Map(partExp), colMapperAll.Map(partExp)));
+					new Operator(OperatorEnum.EqualTo, colMapper.Map(partExp), colMapperAll.Map(partExp)));
 
 				// The returned clause is not assigned, so groupByClause stays null.
 				AddCommaSeparatedClause(groupByClause, m_toSQLExpressionConverter.ConvertToSQL(colMapperAll.Map(partExp)));

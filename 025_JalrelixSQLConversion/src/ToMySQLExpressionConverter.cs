@@ -17,31 +17,39 @@ namespace Jalrelix.SQLConversion
 			{
 				case OperatorEnum.Concat:
 					return "CONCAT(" + argSQLStrings.ToString(", ") + ")";
-				case OperatorEnum.Concat_WS:
+				case OperatorEnum.ConcatWS:
 					return "CONCAT_WS(" + argSQLStrings.ToString(", ") + ")";
-				case OperatorEnum.ConvertToString:
+				case OperatorEnum.CastToChar:
 					return "CAST(" + argSQLStrings[0] + " AS CHAR)";
-				case OperatorEnum.ConvertToNumber:
+				case OperatorEnum.CastToNumber:
 					return "CAST(" + argSQLStrings[0] + " AS NUMERIC)";
-				case OperatorEnum.FormatDayMonthYear:
+				case OperatorEnum.FormatDate:
 					return "DATE_FORMAT(" + argSQLStrings[0] + ", '%e %b %Y')";
-				case OperatorEnum.MonthName:
+				case OperatorEnum.FormatMonth:
 					// Adds the month number as an interval to a fixed date and keeps the first
 					// three letters of the month name.
 					return "CAST(MONTHNAME('2000-12-12' + INTERVAL " + argSQLStrings[0] + " MONTH) AS CHAR(3))";
-				case OperatorEnum.DayFloor:
+				case OperatorEnum.Date:
 					return "DATE(" + argSQLStrings[0] + ")";
-				case OperatorEnum.WeekFloor:
+				case OperatorEnum.WeekOfYear:
 					// WEEK returns only the week number, so the same week of different years gives
 					// the same value.
 					return "WEEK(" + argSQLStrings[0] + ")"; // overlaps week between years
-				case OperatorEnum.MonthFloor:
+				case OperatorEnum.Month:
 					return "MONTH(" + argSQLStrings[0] + ")";
-				case OperatorEnum.QuarterFloor:
+				case OperatorEnum.Quarter:
 					return "QUARTER(" + argSQLStrings[0] + ")";
 				default:
 					return base.ConverOperator(op, argSQLStrings);
 			}
+		}
+
+		/// <summary>
+		/// MySQL quotes identifiers with backticks; a backtick inside the name is doubled.
+		/// </summary>
+		public override string Quote(string identifier)
+		{
+			return "`" + identifier.Replace("`", "``") + "`";
 		}
 
 		/// <summary>
@@ -53,7 +61,7 @@ namespace Jalrelix.SQLConversion
 			switch (op)
 			{
 				case OperatorEnum.Concat:
-				case OperatorEnum.Concat_WS:
+				case OperatorEnum.ConcatWS:
 					return 1000;	// function calls: very high priority
 				default:
 					return base.Priority(op);

@@ -102,7 +102,7 @@ namespace Jalrelix.SQLConversion {
                 // Correlates the subquery to the outer row's partition by matching every partition
                 // expression.
                 partitionSQLExpression = ExpressionBuilder.CreateAnd(partitionSQLExpression,
-                    new Operator(OperatorEnum.Equal, columnMapper_partition_null_base.Map(partitionExpression), null_baseColumnMapper.Map(partitionExpression)));
+                    new Operator(OperatorEnum.EqualTo, columnMapper_partition_null_base.Map(partitionExpression), null_baseColumnMapper.Map(partitionExpression)));
             }
             if (partitionSQLExpression != null)
                 null_base = AddFilter(null_base, m_toSQLExpressionConverter.ConvertToSQL(partitionSQLExpression));
@@ -125,7 +125,7 @@ namespace Jalrelix.SQLConversion {
                 partitionSQLExpression = null;
                 foreach (Expression partitionExpression in orderConstraint.PartitionExpressions) {
                     partitionSQLExpression = ExpressionBuilder.CreateAnd(partitionSQLExpression,
-                        new Operator(OperatorEnum.Equal, columnMapper_partition_null_base.Map(partitionExpression), null_baseColumnMapper.Map(partitionExpression)));
+                        new Operator(OperatorEnum.EqualTo, columnMapper_partition_null_base.Map(partitionExpression), null_baseColumnMapper.Map(partitionExpression)));
                 }
                 if (partitionSQLExpression != null)
                     null_exact = AddFilter(null_exact, m_toSQLExpressionConverter.ConvertToSQL(partitionSQLExpression));
@@ -143,7 +143,7 @@ namespace Jalrelix.SQLConversion {
             foreach (OrderByExpression orderByExpression in orderConstraint.OrderByExpressions) {
                 sqlExpressionOrderBy = ExpressionBuilder.CreateAnd(sqlExpressionOrderBy,
                        new Operator(OperatorEnum.Or,
-                         new Operator(OperatorEnum.Equal, columnMapper_partition_null_base.Map(orderByExpression.Expression),
+                         new Operator(OperatorEnum.EqualTo, columnMapper_partition_null_base.Map(orderByExpression.Expression),
                                 baserowColumnMapper.Map(orderByExpression.Expression)),
                          new Operator(OperatorEnum.And, new Operator(OperatorEnum.IsNull, columnMapper_partition_null_base.Map(orderByExpression.Expression)), new Operator(OperatorEnum.IsNull, baserowColumnMapper.Map(orderByExpression.Expression)))
                        ));
@@ -170,10 +170,10 @@ namespace Jalrelix.SQLConversion {
 
             string joinTypeSQL = null;
             switch (joinType) {
-            case JoinTypeEnum.InnerJoin:
+            case JoinTypeEnum.Inner:
                 joinTypeSQL = "INNER JOIN";
                 break;
-            case JoinTypeEnum.LeftOuterJoin:
+            case JoinTypeEnum.Left:
                 joinTypeSQL = "LEFT OUTER JOIN";
                 break;
             default:

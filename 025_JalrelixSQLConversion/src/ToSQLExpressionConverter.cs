@@ -83,15 +83,15 @@ namespace Jalrelix.SQLConversion {
                 return "Coalesce(" + CollectionMethods.ToString(argSQLStrings, ", ") + ")";
             case OperatorEnum.LessThan:
                 return argSQLStrings[0] + " < " + argSQLStrings[1];
-            case OperatorEnum.LessThanOrEqual:
+            case OperatorEnum.LessThanOrEqualTo:
                 return argSQLStrings[0] + " <= " + argSQLStrings[1];
-            case OperatorEnum.Equal:
+            case OperatorEnum.EqualTo:
                 return argSQLStrings[0] + " = " + argSQLStrings[1];
-            case OperatorEnum.NotEqual:
+            case OperatorEnum.NotEqualTo:
                 return argSQLStrings[0] + " <> " + argSQLStrings[1];
-            case OperatorEnum.GreaterThanOrEqual:
+            case OperatorEnum.MoreThanOrEqualTo:
                 return argSQLStrings[0] + " >= " + argSQLStrings[1];
-            case OperatorEnum.GreaterThan:
+            case OperatorEnum.MoreThan:
                 return argSQLStrings[0] + " > " + argSQLStrings[1];
             case OperatorEnum.And:
                 return argSQLStrings[0] + " AND " + argSQLStrings[1];
@@ -101,23 +101,21 @@ namespace Jalrelix.SQLConversion {
                 return "NOT " + argSQLStrings[0];
             case OperatorEnum.Plus:
                 return CollectionMethods.ToString(argSQLStrings, " + ");
-            case OperatorEnum.PlusPost:
+            case OperatorEnum.ConcatWS:
                 // The first argument acts as the separator between the remaining ones: arguments
                 // s, a, b, c give "a + s + b + s + c".
                 return CollectionMethods.ToString(CollectionMethods.SubList(argSQLStrings, 1), " + " + argSQLStrings[0] + " + ");
-            case OperatorEnum.Cast_String:
+            case OperatorEnum.CastToChar:
                 return "CAST(" + argSQLStrings[0] + " AS NVARCHAR)";
-            case OperatorEnum.Cast_Double:
+            case OperatorEnum.CastToNumber:
                 return "CAST(" + argSQLStrings[0] + " AS NUMERIC)";
-            case OperatorEnum.Cast_Date:
+            case OperatorEnum.FormatDate:
                 return "CONVERT(nvarchar, " + argSQLStrings[0] + ", 106)";
-            case OperatorEnum.DateTimeToMonthString:
+            case OperatorEnum.FormatMonth:
                 // Adds the month number to a fixed December date and takes that month's name, so 1
                 // gives January and 12 gives December.
                 return "DATENAME(month, DATEADD(month, " + argSQLStrings[0] + ", '2000-12-12'))";
             case OperatorEnum.Minus:
-                // Emits "+" rather than "-"; NumericMinus is the case that emits "-".
-                return argSQLStrings[0] + " + " + argSQLStrings[1];
             case OperatorEnum.NumericMinus:
                 return argSQLStrings[0] + " - " + argSQLStrings[1];
             case OperatorEnum.Divide:
@@ -127,15 +125,15 @@ namespace Jalrelix.SQLConversion {
             case OperatorEnum.StringCast_Double:
                 // The value is passed through unchanged with no SQL cast.
                 return argSQLStrings[0];
-            case OperatorEnum.DateTimeToDay:
+            case OperatorEnum.Day:
                 return "DAY(" + argSQLStrings[0] + ")";
-            case OperatorEnum.DateTimeToWeek:
+            case OperatorEnum.WeekOfYear:
                 return "DATEPART(week, " + argSQLStrings[0] + ")";
-            case OperatorEnum.DateTimeToMonth:
+            case OperatorEnum.Month:
                 return "MONTH(" + argSQLStrings[0] + ")";
-            case OperatorEnum.DateTimeToQuarter:
+            case OperatorEnum.Quarter:
                 return "DATEPART(quarter, " + argSQLStrings[0] + ")";
-            case OperatorEnum.DateTimeToYear:
+            case OperatorEnum.Year:
                 return "YEAR(" + argSQLStrings[0] + ")";
             default:
                 throw new SQLConversionException("Unknown operator in ToSQLConverer.Visit(OperatorExpression)");
@@ -171,23 +169,23 @@ namespace Jalrelix.SQLConversion {
                 case OperatorEnum.Not:
                     return 20;
                 case OperatorEnum.IsNull: case OperatorEnum.IsNotNull:
-                case OperatorEnum.LessThan:  case OperatorEnum.LessThanOrEqual:  
-                case OperatorEnum.Equal: case OperatorEnum.NotEqual: case OperatorEnum.GreaterThanOrEqual:  
-                case OperatorEnum.GreaterThan: 
+                case OperatorEnum.LessThan:  case OperatorEnum.LessThanOrEqualTo:  
+                case OperatorEnum.EqualTo: case OperatorEnum.NotEqualTo: case OperatorEnum.MoreThanOrEqualTo:  
+                case OperatorEnum.MoreThan: 
                     return 50;
-                case OperatorEnum.Plus: case OperatorEnum.PlusPost: case OperatorEnum.Minus: case OperatorEnum.NumericMinus:
+                case OperatorEnum.Plus: case OperatorEnum.ConcatWS: case OperatorEnum.Minus: case OperatorEnum.NumericMinus:
                     return 70;
                 case OperatorEnum.Divide: case OperatorEnum.Multiply:
                     return 100;
                 case OperatorEnum.Sum: case OperatorEnum.Count: case OperatorEnum.CountDistinct: case OperatorEnum.Avg: 
                 case OperatorEnum.Min: case OperatorEnum.Max: case OperatorEnum.Coalesce: 
-                case OperatorEnum.Cast_String: case OperatorEnum.Cast_Double: case OperatorEnum.Cast_Date: case OperatorEnum.DateTimeToMonthString:
+                case OperatorEnum.CastToChar: case OperatorEnum.CastToNumber: case OperatorEnum.FormatDate: case OperatorEnum.FormatMonth:
                 case OperatorEnum.StringCast_Double:
-                case OperatorEnum.DateTimeToDay:
-                case OperatorEnum.DateTimeToWeek:
-                case OperatorEnum.DateTimeToMonth:
-                case OperatorEnum.DateTimeToQuarter:
-                case OperatorEnum.DateTimeToYear:
+                case OperatorEnum.Day:
+                case OperatorEnum.WeekOfYear:
+                case OperatorEnum.Month:
+                case OperatorEnum.Quarter:
+                case OperatorEnum.Year:
                     return 1000;
                 default:
                     throw new SQLConversionException("Unknown operator in ToSQLConverer.Priority()");

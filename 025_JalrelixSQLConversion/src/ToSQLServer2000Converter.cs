@@ -72,7 +72,7 @@ namespace Jalrelix.SQLConversion
 			// partition.
 			foreach (Expression partExp in orderConstraint.PartitionExpressions)
 				whereExp = ExpressionBuilder.CreateAnd(whereExp,
-					new Operator(OperatorEnum.Equal, partColMapper.Map(partExp), colMapper.Map(partExp)));
+					new Operator(OperatorEnum.EqualTo, partColMapper.Map(partExp), colMapper.Map(partExp)));
 
 			if (whereExp != null)
 				stmt = AddFilter(stmt, m_toSQLExpressionConverter.ConvertToSQL(whereExp));

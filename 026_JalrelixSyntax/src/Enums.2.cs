@@ -114,6 +114,11 @@ namespace Jalrelix.Syntax {
         /// An indirect question.
         /// </summary>
         IndirectPassive,
+
+        /// <summary>
+        /// A past participle used as an adjective.
+        /// </summary>
+        AdjectivalVoice,
     }
 
     /// <summary>
@@ -231,7 +236,87 @@ namespace Jalrelix.Syntax {
         /// <summary>
         /// The NLI nonterminal is an arithmetic operator combiner like min, may, sum, ave, etc.
         /// </summary>
-        Aggregator
+        Aggregator,
+
+        /// <summary>
+        /// The NLI nonterminal is an object the question asks to show.
+        /// </summary>
+        FocusedObject,
+
+        /// <summary>
+        /// The NLI nonterminal is the past participle of the verb.
+        /// </summary>
+        VerbPastParticiple,
+
+        /// <summary>
+        /// The NLI nonterminal is a noun that supplements some noun.
+        /// </summary>
+        NounModifier,
+
+        /// <summary>
+        /// The domain relation groups the head by the modifier.
+        /// </summary>
+        Groups,
+
+        /// <summary>
+        /// The domain relation places the head at the modifier.
+        /// </summary>
+        Where,
+
+        /// <summary>
+        /// The domain relation places the head in the modifier's time period.
+        /// </summary>
+        Contains,
+
+        /// <summary>
+        /// The domain relation has the modifier as an object of the head.
+        /// </summary>
+        Objects,
+
+        /// <summary>
+        /// The domain relation has the modifier as the subject or source of the head.
+        /// </summary>
+        SubjectOrSource,
+
+        /// <summary>
+        /// The domain relation measures the head by the modifier.
+        /// </summary>
+        MeasureOfType,
+
+        /// <summary>
+        /// The domain relation reduces the head to the modifier.
+        /// </summary>
+        ReductionPredicate,
+
+        /// <summary>
+        /// The domain relation relates the head to the modifier in general.
+        /// </summary>
+        GeneralRelative,
+
+        /// <summary>
+        /// The domain relation groups the head by its own attribute.
+        /// </summary>
+        GroupAttribute,
+
+        /// <summary>
+        /// The domain relation has the modifier as an attribute of the head.
+        /// </summary>
+        AttributeRole,
+
+        /// <summary>
+        /// The domain relation has the modifier in a role of the head.
+        /// </summary>
+        RoleRole,
+
+        /// <summary>
+        /// The domain relation has the modifier as the subject of the head.
+        /// </summary>
+        SubjectRole,
+
+        /// <summary>
+        /// The domain relation subordinates the head to the modifier.
+        /// </summary>
+        SubordinateRole
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 namespace Jalrelix
 {
 using System.Net.Mail;
+using NLIWS;
 
   /// <summary>
   /// The application data.

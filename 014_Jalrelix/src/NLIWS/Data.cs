@@ -17,6 +17,8 @@ using Jalrelix.Utility;
 using Jalrelix.Engines;
 using Jalrelix.DemoData;
 using Jalrelix.DomainModelling;
+using Jalrelix.QuestionSemantics;
+using Jalrelix;
 using System.IO;
 
 namespace NLIWS
@@ -76,7 +78,7 @@ namespace NLIWS
                     reportColumn.IsOfKind(ColumnKindEnum.Data) ||  
                     reportColumn.IsOfKind(ColumnKindEnum.UnmentionedData) ||
                     reportColumn.IsOfKind(ColumnKindEnum.RoleGroup) ||
-                    reportColumn.IsOfKind(ColumnKindEnum.Identity)
+                    reportColumn.IsOfKind(ColumnKindEnum.IdField)
                    ) &&
                         !reportColumn.IsOfKind(ColumnKindEnum.UnprojectedData) &&
                         !reportColumn.IsOfKind(ColumnKindEnum.Qualifier);

@@ -1,0 +1,10 @@
+#!/usr/bin/env bash
+# Builds everything and runs all tests; prints "N passed, N failed" last.
+set -o pipefail
+cd "$(dirname "$0")"
+log=$(mktemp)
+MONO_ENV_OPTIONS=--debug dotnet test tests/Jalrelix.Tests/Jalrelix.Tests.csproj 2>&1 | tee "$log"; rc=$?
+awk '/^(Passed|Failed)! +- +Failed:/ { gsub(/,/, ""); f += $4; p += $6; n++ }
+     END { if (n) printf "%d passed, %d failed\n", p, f; else print "0 passed, 1 failed" }' "$log"
+rm -f "$log"
+exit $rc
