@@ -461,7 +461,8 @@ namespace Jalrelix.DatabaseConversion
             foreach (var oldReferentFunction in aggregateFormulaUnaryPredicate.ReferentFunctions) {
                 if (oldReferentFunction.Term == null) {
                     var oldDefaultAggregation = oldReferentFunction.DefaultAggregation;
-                    if (oldDefaultAggregation != AggregationEnum.None) {
+                    // Last marks ids and labels, which are not aggregated (as in ReportColumnsCollector).
+                    if (oldDefaultAggregation != AggregationEnum.None && oldDefaultAggregation != AggregationEnum.Last) {
                         var oldReferentFunctionTerm = new ReferentFunctionTerm(aggregateFormulaReferent, oldReferentFunction.Name);
                         var oldMeasure = MDXReport.ReferentFunctionTermToMeasure(oldReferentFunctionTerm);
                         var oldValue = convertor.Convert(oldReferentFunctionTerm);

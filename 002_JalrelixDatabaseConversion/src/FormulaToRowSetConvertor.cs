@@ -251,12 +251,13 @@ namespace Jalrelix.DatabaseConversion {
 				// skip iff we have a term (as we only need some identifier for counting)
 				if(referentFunction.Term == null) {
 					AggregationEnum aggregation = referentFunction.DefaultAggregation;
-					if(aggregation != AggregationEnum.None) {	
+					// Last marks ids and labels, which are not aggregated (as in ReportColumnsCollector).
+					if(aggregation != AggregationEnum.None && aggregation != AggregationEnum.Last) {	
 						string columnName = RelAlgColumnName(referent, referentFunction.Name);
 						string aggregatedColumnName = RelAlgColumnName(aggregateReferent, referentFunction.Name);
 						// A count function takes the formula's operator, so the output reflects
-						// SUM or MIN as well as COUNT. Plain Exists keeps the default.
-						if(referentFunction.IsCount && aggregateFormula.Operator != AggregationEnum.Exists) {
+						// SUM or MIN as well as COUNT. CountDistinct keeps the default.
+						if(referentFunction.IsCount && aggregateFormula.Operator != AggregationEnum.CountDistinct) {
 							aggregation = aggregateFormula.Operator;
 							}
 						Expression expression = null;

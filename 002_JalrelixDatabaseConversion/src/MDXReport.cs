@@ -316,6 +316,7 @@ namespace Jalrelix.DatabaseConversion
             case MDXFunctionEnum.Abs:
             case MDXFunctionEnum.Log:
             case MDXFunctionEnum.Sqrt:
+            case MDXFunctionEnum.Value:
               return true;
             case MDXFunctionEnum.Not:
             case MDXFunctionEnum.Attribute:
@@ -330,6 +331,8 @@ namespace Jalrelix.DatabaseConversion
             case MDXFunctionEnum.Aggregate:
             case MDXFunctionEnum.Descendants:
             case MDXFunctionEnum.Name:
+            case MDXFunctionEnum.UniqueName:
+            case MDXFunctionEnum.CastToChar:
             case MDXFunctionEnum.Members:
             case MDXFunctionEnum.Ancestor:
             case MDXFunctionEnum.Siblings:

@@ -15,6 +15,10 @@ namespace Jalrelix.Utility
         /// </summary>
         public static void AddRange<TKey, TValue>(this IDictionary<TKey, TValue> target, IDictionary<TKey, TValue> source)
         {
+            if (source == null)
+            {
+                return;
+            }
             foreach (KeyValuePair<TKey, TValue> entry in source)
             {
                 target[entry.Key] = entry.Value;
@@ -26,7 +30,8 @@ namespace Jalrelix.Utility
         /// </summary>
         public static Dictionary<TKey, TValue> CreateDictionary<TKey, TValue>(this IDictionary<TKey, TValue> source)
         {
-            return new Dictionary<TKey, TValue>(source);
+            // A null dictionary counts as empty, as callers pass null for "none".
+            return source == null ? new Dictionary<TKey, TValue>() : new Dictionary<TKey, TValue>(source);
         }
 
         /// <summary>

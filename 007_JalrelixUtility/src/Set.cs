@@ -89,6 +89,11 @@ namespace Jalrelix.Utility
         public virtual bool AddRange(IEnumerable<T> items)
         {
             bool hasChanged = false;
+            // A null sequence counts as empty, as callers pass null for "none".
+            if (items == null)
+            {
+                return false;
+            }
             foreach (T item in items)
             {
                 hasChanged |= Add(item);

@@ -491,7 +491,14 @@ namespace Jalrelix.GrammarGeneration
 			// optional.
 			foreach (SentenceVoiceEnum sentenceVoice in m_syntacticRoleInfos.SentenceVoices)
 			{
-				bool mustStay = !m_syntacticRoleInfos.SyntacticRoleInfo(sentenceVoice, syntacticRole).IsOptional;
+				SyntacticRoleInfo syntacticRoleInfo = m_syntacticRoleInfos.SyntacticRoleInfo(sentenceVoice, syntacticRole);
+
+				if (syntacticRoleInfo == null)
+				{
+					continue;
+				}
+
+				bool mustStay = !syntacticRoleInfo.IsOptional;
 
 				ISemanticsBuilder s1 = new PassThroughSemanticsBuilder(0);
 

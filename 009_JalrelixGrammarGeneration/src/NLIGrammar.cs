@@ -53,7 +53,9 @@ namespace Jalrelix.GrammarGeneration
                     terminals = new List<ITerminalSymbol>();
                     m_stringToTerminals[key] = terminals;
                 }
-                terminals.Add(terminalSymbol);
+                // Prune clears and re-adds every production, so a symbol may come here again.
+                if (!terminals.Contains(terminalSymbol))
+                    terminals.Add(terminalSymbol);
             }
             return true;
         }

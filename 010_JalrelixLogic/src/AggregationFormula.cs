@@ -64,5 +64,5 @@ namespace Jalrelix.Logic
         }
 	}
 	
-	public enum AggregationEnum {Sum, Avg, Min, Max, Default, None, Formula, Count, CountDistinct, Exists, GroupBy, Last}
+	public enum AggregationEnum {Sum, Avg, Min, Max, Default, None, Formula, Count, CountDistinct, GroupBy, Last}
 }

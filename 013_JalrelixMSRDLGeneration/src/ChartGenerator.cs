@@ -1,11 +1,8 @@
 using System;
 using Jalrelix.Logic;
 using Jalrelix.QueryViewing;
-using Jalrelix.Templates;
 using System.Xml;
-using Jalrelix.QueryCompiler;
 using Jalrelix.Utility;
-using Jalrelix.LicencedCode;
 
 namespace Jalrelix.MSRDLGeneration
 {

@@ -511,8 +511,6 @@ namespace Jalrelix.Parsing
         /// <returns>The state of the parser.</returns>
         private ParserState Reduce(ParserState inputState, int terminalIndex)
         {
-            terminalIndex = m_parsingTables.TerminalIndex(Grammar.EOF);
-
             // outputState is the state that will be continuously reduced until never reducible.
             ParserState outputState = new ParserState();
             // The input stacks are copied, not replaced, so the result still holds every unreduced

@@ -79,6 +79,8 @@ namespace Jalrelix.SQLConversion {
                 return "Min(" + argSQLStrings[0] + ")";
             case OperatorEnum.Max:
                 return "Max(" + argSQLStrings[0] + ")";
+            case OperatorEnum.Round:
+                return "Round(" + argSQLStrings[0] + ", 0)";
             case OperatorEnum.Coalesce:
                 return "Coalesce(" + CollectionMethods.ToString(argSQLStrings, ", ") + ")";
             case OperatorEnum.LessThan:
@@ -180,7 +182,7 @@ namespace Jalrelix.SQLConversion {
                 case OperatorEnum.Sum: case OperatorEnum.Count: case OperatorEnum.CountDistinct: case OperatorEnum.Avg: 
                 case OperatorEnum.Min: case OperatorEnum.Max: case OperatorEnum.Coalesce: 
                 case OperatorEnum.CastToChar: case OperatorEnum.CastToNumber: case OperatorEnum.FormatDate: case OperatorEnum.FormatMonth:
-                case OperatorEnum.StringCast_Double:
+                case OperatorEnum.StringCast_Double: case OperatorEnum.Round:
                 case OperatorEnum.Day:
                 case OperatorEnum.WeekOfYear:
                 case OperatorEnum.Month:

@@ -56,6 +56,50 @@ namespace Jalrelix.Tests
             Assert.Equal(42, result.Object);
         }
 
+        private class Name : ISemanticsBuilder
+        {
+            private readonly string m_name;
+
+            public Name(string name)
+            {
+                m_name = name;
+            }
+
+            public object Build(IList<object> args)
+            {
+                return args.Count == 1 ? m_name : args[0] + " " + args[1];
+            }
+        }
+
+        [Fact]
+        public void ReducesByTheLookaheadToken()
+        {
+            // S -> A x | B y ; A -> n ; B -> n : which reduction of n applies depends on the next token.
+            ITerminalSymbol x = new TerminalSymbol("x");
+            ITerminalSymbol y = new TerminalSymbol("y");
+            INonterminalSymbol a = new NonterminalSymbol("A");
+            INonterminalSymbol b = new NonterminalSymbol("B");
+            Grammar grammar = new Grammar();
+            foreach (IGrammarSymbol[] body in new[] { new IGrammarSymbol[] { a, x }, new IGrammarSymbol[] { b, y } })
+            {
+                Production production = new Production(Grammar.StartSymbol, new Name(null), 0);
+                production.AddGrammarSymbol(body[0]);
+                production.AddGrammarSymbol(body[1]);
+                grammar.AddProduction(production);
+            }
+            Production toA = new Production(a, new Name("A"), 0);
+            toA.AddGrammarSymbol(Number);
+            Production toB = new Production(b, new Name("B"), 0);
+            toB.AddGrammarSymbol(Number);
+            grammar.AddProduction(toA);
+            grammar.AddProduction(toB);
+            grammar.Augment();
+            Parser parser = new Parser(new LR1ParsingTables(grammar));
+
+            Assert.Equal("B y", parser.FirstParse(new[] { parser.Token(Number, 1), parser.Token(y, "y") }).Object);
+            Assert.Equal("A x", parser.FirstParse(new[] { parser.Token(Number, 1), parser.Token(x, "x") }).Object);
+        }
+
         [Fact]
         public void RejectsIncompleteSentenceAndOffersWhatMayFollow()
         {
