@@ -18,7 +18,7 @@ namespace Jalrelix.Aggregators {
 
         /// <summary>
         /// Reads the "N" parameter, falling back to defaultValue when it is absent or null. The
-        /// value must be boxed as a double: a boxed int throws on the unboxing cast.
+        /// value may be boxed as any number (an Integer parameter set by a client is an int).
         /// </summary>
         protected double NParamValue(Dictionary<string, object> parameterValues, double defaultValue) {
             object valueObj = null;
@@ -26,7 +26,7 @@ namespace Jalrelix.Aggregators {
             if (valueObj == null) {
                 valueObj = defaultValue;
             }
-            return (double)valueObj;
+            return System.Convert.ToDouble(valueObj);
         }
 
         protected Aggregator() {}

@@ -80,9 +80,9 @@ namespace Jalrelix.DatabaseConversion
 
         public override Dictionary<Referent, MDXLevelConstraint> Visit(ComparisonFormula comparisonFormula)
         {
-            // Only equality narrows a referent to a member's level; any other comparison
+            // Only 'is' narrows a referent to a member's level; any other comparison
             // contributes no constraint rather than an error.
-            if (comparisonFormula.Opeartor != ComparisonOperatorEnum.EqualTo)
+            if (comparisonFormula.Opeartor != ComparisonOperatorEnum.Is)
                 return new Dictionary<Referent, MDXLevelConstraint>();
 
             ReferentFunctionTerm referentFunctionTerm = comparisonFormula.HeadTerm as ReferentFunctionTerm;

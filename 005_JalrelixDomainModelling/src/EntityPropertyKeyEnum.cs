@@ -102,10 +102,6 @@ namespace Jalrelix.DomainModelling
 		/// </summary>
 		CategoriesAsStrings,
 		/// <summary>
-		/// Whether instances of this Entity can be filtered
-		/// </summary>
-		EntityFiltered,
-		/// <summary>
 		/// Whether string aggregation is applied to the variable of this Entity
 		/// </summary>
 		DoApplyStringAggregationToVariable,

@@ -10,6 +10,7 @@ using Jalrelix.DomainModelling;
 using Jalrelix.CubeModelBuilder;
 using System.Web.Hosting;
 using Jalrelix.Syntax;
+using NLIWS;
 
 [WebService(Namespace = "http://nli-config.example/")]
 [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
@@ -192,7 +193,7 @@ public class ConfigService : System.Web.Services.WebService
         string modelPath = ResolvePath(ModelPath, modelId);
         string cubePath = ResolvePath(CubePath, modelFileToCube(modelId));
         Cube cube = Cube.Load(cubePath);
-        MSCubeModelBuilder.CreateCubeFile(cube.ConnectionString, cube.ConnectionString, cubePath);
+        MSCubeModelBuilder.CreateCubeFile(cube.ConnectionString, cube.Name, cubePath);
         return UpdateModelFromCube(modelId);
     }
 

@@ -65,11 +65,11 @@ public class SimpleExpressionData
                 m_type = DataTypeEnum.Integer;
                 if (queryParameter.Value != null)
                 {
-                    m_intValue = (int)queryParameter.Value;
+                    m_intValue = Convert.ToInt32(queryParameter.Value);
                 }
                 else
                 {
-                    m_intValue = (int)queryParameter.DefaultValue;
+                    m_intValue = Convert.ToInt32(queryParameter.DefaultValue);
                 }
                 break;
             case QueryParameterTypeEnum.Double:

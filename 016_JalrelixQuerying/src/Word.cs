@@ -194,9 +194,9 @@ namespace Jalrelix.Querying
         {
           get
           {
-            // The entity must carry the EntityFiltered property set to true. A missing property
-            // counts as not filterable.
-            return m_entity != null && ObjectMethods.SafeEquals(m_entity.FindProperty(EntityPropertyKeyEnum.EntityFiltered), true);
+            // The entity must carry the IsInstanceSelectable property set to true. A missing
+            // property counts as not filterable.
+            return m_entity != null && ObjectMethods.SafeEquals(m_entity.FindProperty(EntityPropertyKeyEnum.IsInstanceSelectable), true);
           }
         }
         public Formula FilterFormula

@@ -2,6 +2,7 @@
 // no OLAP server runs here and the real client cannot open a connection under Mono. Only the
 // members the project calls are written; OlapServer answers the statements.
 using System;
+using System.Data;
 
 namespace Microsoft.AnalysisServices.AdomdClient
 {
@@ -45,6 +46,20 @@ namespace Microsoft.AnalysisServices.AdomdClient
             get { return m_isOpen; }
         }
 
+        /// <summary>
+        /// The cubes of the catalog named in the connection string, as the stand-in server
+        /// describes them (OlapServer). The connection must be open.
+        /// </summary>
+        public CubeCollection Cubes
+        {
+            get
+            {
+                if (!m_isOpen)
+                    throw new InvalidOperationException("The connection is not open.");
+                return OlapServer.GetCubes(m_connectionString);
+            }
+        }
+
         #endregion
 
         #region Methods
@@ -54,6 +69,17 @@ namespace Microsoft.AnalysisServices.AdomdClient
             if (m_isOpen)
                 throw new InvalidOperationException("The connection is already open.");
             m_isOpen = true;
+        }
+
+        /// <summary>
+        /// A schema rowset of the server, for example DBSCHEMA_CATALOGS (one row per catalog, its
+        /// name in CATALOG_NAME). The stand-in applies no restrictions. The connection must be open.
+        /// </summary>
+        public DataSet GetSchemaDataSet(string schemaName, AdomdRestrictionCollection restrictions)
+        {
+            if (!m_isOpen)
+                throw new InvalidOperationException("The connection is not open.");
+            return OlapServer.GetSchemaDataSet(m_connectionString, schemaName);
         }
 
         public void Close()

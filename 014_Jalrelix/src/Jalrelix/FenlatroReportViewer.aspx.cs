@@ -11,6 +11,7 @@ namespace Jalrelix
 	using System.Drawing.Imaging;
 	using Microsoft.Reporting.WebForms;
 	using QueryViewing;
+	using NLIWS;
 	
 	/// <summary>
   /// The fenlatro report viewer.
