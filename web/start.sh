@@ -8,8 +8,8 @@ APP=$(cd "$(dirname "$0")" && pwd)
 # The Reporting Services stand-in, served beside the app as /ReportServer.
 RS=$(cd "$APP/../stubs/ReportServer" && pwd)
 RUN=$APP/.run
-PORT=8089
-FCGI_PORT=9000
+PORT=${PORT:-8089}
+FCGI_PORT=${FCGI_PORT:-9000}
 URL=http://127.0.0.1:$PORT/Service.asmx
 TIMEOUT=${START_TIMEOUT:-120}
 

@@ -332,6 +332,7 @@ namespace Jalrelix.DatabaseConversion
             case MDXFunctionEnum.Descendants:
             case MDXFunctionEnum.Name:
             case MDXFunctionEnum.UniqueName:
+            case MDXFunctionEnum.Properties:
             case MDXFunctionEnum.CastToChar:
             case MDXFunctionEnum.Members:
             case MDXFunctionEnum.Ancestor:

@@ -40,7 +40,7 @@ public class ConfigService : System.Web.Services.WebService
     {
         string root = Path.GetFullPath(baseDir);
         string full = Path.GetFullPath(baseDir + "\\" + name);
-        string prefix = root.EndsWith("\\") ? root : root + "\\";
+        string prefix = root.EndsWith(Path.DirectorySeparatorChar.ToString()) ? root : root + Path.DirectorySeparatorChar;
         if (!full.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
         {
             throw new ArgumentException("Invalid file name: " + name, "name");

@@ -123,7 +123,7 @@ namespace Jalrelix.QueryViewing
 			foreach (Referent axisReferent in tempAxisReferents)
 			{
 				IEnumerable<ReportColumn> columnsForReferent
-					= ReportColumn.Find(reportColumns, axisReferent, new ColumnKindEnum[]{ColumnKindEnum.GroupBy});
+					= ReportColumn.Find(reportColumns, axisReferent, new ColumnKindEnum[]{ColumnKindEnum.IdField});
 				IEnumerable<ReferentFunctionTerm> terms
 					= ReportColumn.ToTerms(columnsForReferent);
 				if (terms.IsEmpty())
@@ -137,7 +137,7 @@ namespace Jalrelix.QueryViewing
 					//
 					//  Additional columns for a referent
 					//
-					ReportColumn labelColumn = ReportColumn.Find(reportColumns, axisReferent, new ColumnKindEnum[]{ColumnKindEnum.GROUP_LABEL}).First((ReportColumn)null);
+					ReportColumn labelColumn = ReportColumn.Find(reportColumns, axisReferent, new ColumnKindEnum[]{ColumnKindEnum.MainDescriptionField}).First((ReportColumn)null);
 					// Axes need a label column; a referent with group-by terms but no label column
 					// gets no axis.
 					if (labelColumn != null)

@@ -103,10 +103,10 @@ namespace Jalrelix.QueryViewing
 				List<ReferentFunctionTerm> groupingTerms = new List<ReferentFunctionTerm>();
 				foreach (Referent groupByReferent in m_report.GroupByReferents)
 				{
-					foreach (ReportColumn labelColumn in ReportColumn.Find(m_report.ReportColumns, groupByReferent, new ColumnKindEnum[]{ColumnKindEnum.GROUP_LABEL}))
+					foreach (ReportColumn labelColumn in ReportColumn.Find(m_report.ReportColumns, groupByReferent, new ColumnKindEnum[]{ColumnKindEnum.MainDescriptionField}))
 						groupingTerms.Add(labelColumn.Term);
 					
-					foreach (ReportColumn groupColumn in ReportColumn.Find(m_report.ReportColumns, groupByReferent, new ColumnKindEnum[]{ColumnKindEnum.GroupBy}))
+					foreach (ReportColumn groupColumn in ReportColumn.Find(m_report.ReportColumns, groupByReferent, new ColumnKindEnum[]{ColumnKindEnum.IdField}))
 						groupingTerms.Add(groupColumn.Term);
 				}
 				return groupingTerms;

@@ -125,11 +125,11 @@ namespace Jalrelix.QueryViewing
 			{
 				// Every key must name a column of this referent's drilled view.
 				ReportColumn reportColumn = ReportColumn.Get(reportColumns, referent, columnName);
-				if (reportColumn.IsOfKind(ColumnKindEnum.GroupBy))
+				if (reportColumn.IsOfKind(ColumnKindEnum.IdField))
 				{
 					correctedColumnValues[reportColumn.LogicalColumnName] = columnValues[columnName];
 				}
-				if (reportColumn.IsOfKind(ColumnKindEnum.GROUP_LABEL))
+				if (reportColumn.IsOfKind(ColumnKindEnum.MainDescriptionField))
 				{
 					test = columnValues[columnName].SafeToString();
 				}

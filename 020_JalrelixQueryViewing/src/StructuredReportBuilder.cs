@@ -134,7 +134,7 @@ namespace Jalrelix.QueryViewing {
       IEnumerable<ReportColumn> groupByColumns =
         ReportColumn.Find(m_reportColumns,
                           groupByReferent,
-                          new ColumnKindEnum[] { ColumnKindEnum.GroupBy });
+                          new ColumnKindEnum[] { ColumnKindEnum.IdField });
       foreach (ReportColumn column in groupByColumns)
         if (!column.IsOfKind(ColumnKindEnum.Error))
           columns.Add(column);
@@ -358,7 +358,7 @@ namespace Jalrelix.QueryViewing {
         result =
           ReportColumn.Find(m_reportColumns,
                             groupByReferent,
-                            new ColumnKindEnum[] { ColumnKindEnum.GroupBy });
+                            new ColumnKindEnum[] { ColumnKindEnum.IdField });
       ReportColumn groupByColumn = result.First(null);
       return groupByColumn;
     }

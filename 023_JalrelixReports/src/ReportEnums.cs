@@ -25,8 +25,6 @@ namespace Jalrelix.Reports
         Aggregation,
         MEASURE,
         Selection,
-        GroupBy,
-        GROUP_LABEL,
         COUNT,
         DISTINCT_COUNT,
         CORE_COUNT,
@@ -37,11 +35,9 @@ namespace Jalrelix.Reports
         OuterValue,
         Error,
         UserCannotExpand,
-        Data,
         UnmentionedData,
         UnprojectedData,
-        RoleGroup,
-        Qualifier
+        RoleGroup
     }
 
     public enum AlignmentEnum

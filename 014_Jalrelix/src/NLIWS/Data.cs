@@ -75,13 +75,13 @@ namespace NLIWS
         public static bool IsColumnVisible(ReportColumn reportColumn)
         {
             return (
-                    reportColumn.IsOfKind(ColumnKindEnum.Data) ||  
+                    reportColumn.IsOfKind(ColumnKindEnum.PlottableStat) ||  
                     reportColumn.IsOfKind(ColumnKindEnum.UnmentionedData) ||
                     reportColumn.IsOfKind(ColumnKindEnum.RoleGroup) ||
-                    reportColumn.IsOfKind(ColumnKindEnum.IdField)
+                    reportColumn.IsOfKind(ColumnKindEnum.MainDescriptionField)
                    ) &&
                         !reportColumn.IsOfKind(ColumnKindEnum.UnprojectedData) &&
-                        !reportColumn.IsOfKind(ColumnKindEnum.Qualifier);
+                        !reportColumn.IsOfKind(ColumnKindEnum.HiddenField);
         }
         #endregion
 
