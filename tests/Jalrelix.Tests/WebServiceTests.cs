@@ -42,15 +42,15 @@ namespace Jalrelix.Tests
         /// Posts one SOAP 1.1 call to Service.asmx with the given parameter elements and answers the
         /// whole answer document. Every answer, a fault included, must come with HTTP 200.
         /// </summary>
-        private static XmlDocument Call(string method, string parameters)
+        private static XmlDocument Call(string method, string parameters, string service = "/Service.asmx", string serviceNs = QueryNs)
         {
             string envelope = "<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
                 "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:xsi=\"" + XsiNs + "\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\">" +
-                "<soap:Body><" + method + " xmlns=\"" + QueryNs + "\">" + parameters + "</" + method + "></soap:Body></soap:Envelope>";
-            HttpWebRequest request = (HttpWebRequest) WebRequest.Create(BaseUrl + "/Service.asmx");
+                "<soap:Body><" + method + " xmlns=\"" + serviceNs + "\">" + parameters + "</" + method + "></soap:Body></soap:Envelope>";
+            HttpWebRequest request = (HttpWebRequest) WebRequest.Create(BaseUrl + service);
             request.Method = "POST";
             request.ContentType = "text/xml; charset=utf-8";
-            request.Headers.Add("SOAPAction", "\"" + QueryNs + method + "\"");
+            request.Headers.Add("SOAPAction", "\"" + serviceNs + method + "\"");
             byte[] body = Encoding.UTF8.GetBytes(envelope);
             using (Stream stream = request.GetRequestStream())
             {
@@ -210,19 +210,64 @@ namespace Jalrelix.Tests
             Assert.Equal("0||sale amounts grouped by [thing...]", State(Call("RemoveWord", session, "")));
             Assert.Equal("1|sale amounts|grouped by [thing...]", State(Call("AddWord", session, "")));
 
-            // No word of the sample model has query parameters (see the report): an "N" value set on
-            // the measure word leaves the question as it is.
-            queryData = Call("SetQueryParameters", session,
-                "<queryParameters><SimpleExpressionData><Title>N</Title><ColumnName>N</ColumnName><OperatorType>EqualTo</OperatorType>" +
-                "<DataType>Integer</DataType><StringValue /><IntValue>3</IntValue><DoubleValue>0</DoubleValue><DateValue>0001-01-01T00:00:00</DateValue>" +
-                "</SimpleExpressionData></queryParameters>");
-            Assert.Equal("1|sale amounts|grouped by [thing...]", State(queryData));
-            Assert.Empty(queryData.SelectNodes("q:Parameters/*", Ns));
-
             // The session string alone brings the question back.
             queryData = Call("GetQueryData", session, "<forceInit>false</forceInit>");
             Assert.Equal("1|sale amounts|grouped by [thing...]", State(queryData));
             Assert.Equal(session, Text(queryData, "q:Session"));
+        }
+
+        [Fact]
+        public void QueryParameterOfAWordIsSetAndShownInTheQuestion()
+        {
+            // Words with an "N" parameter are determiners of the object of a relative clause, so a
+            // client first gives the order measure a verb with a subject and an object (the verb
+            // entities of the cube get their relations rebuilt when the model is loaded, the
+            // measure keeps them). The model file is put back as it was afterwards.
+            const string ConfigNs = "http://nli-config.example/";
+            string modelPath = Path.Combine(WebDir(), "App_Data", "Sample.mdl");
+            byte[] model = File.ReadAllBytes(modelPath);
+            try
+            {
+                XmlElement orders = Call("GetModel", "<filename>Sample.mdl</filename>", "/ConfigService.asmx", ConfigNs)
+                    .GetElementsByTagName("Entity", ConfigNs).Cast<XmlElement>().Single(e => e.GetAttribute("Name") == "[Measure].[order count]");
+                orders.SetAttribute("Verb", "buy");
+                foreach (string[] relation in new[] { new[] { "buyer", "[Customer].[Customer]", "One", "Subject" }, new[] { "bought", "[Product].[Product]", "Zero", "Object" } })
+                {
+                    XmlElement element = (XmlElement) orders["Relations", ConfigNs].AppendChild(orders.OwnerDocument.CreateElement("Relation", ConfigNs));
+                    element.SetAttribute("Name", relation[0]);
+                    element.SetAttribute("relatedTo", relation[1]);
+                    element.SetAttribute("From", relation[2]);
+                    element.SetAttribute("To", "Zero");
+                    element.SetAttribute("SyntaticRole", relation[3]);
+                    element.SetAttribute("RelationCategory", "GroupBy");
+                }
+                XmlDocument answer = Call("UpdateModel", "<modelName>Sample.mdl</modelName><entities>" + orders.OuterXml + "</entities>", "/ConfigService.asmx", ConfigNs);
+                Assert.Null(answer.SelectSingleNode("//soap:Fault", Ns));
+
+                XmlElement queryData = Pick(Pick(NewQuestion(), "customers"), "that bought");
+                Assert.Equal("3|customers that bought|[some...] products grouped by [thing...]", State(queryData));
+                Assert.Contains("more than [10...]", Menu(queryData));
+                Assert.Contains("one of [5...] highest", Menu(queryData));
+
+                // The picked word asks for its parameter, offered with its default.
+                queryData = Pick(queryData, "more than [10...]");
+                Assert.Equal("5|customers that bought more than [10...]|products grouped by [thing...]", State(queryData));
+                Assert.Equal("true", Text(queryData, "q:ShouldUserSelectParameters"));
+                Assert.Equal(new[] { "N", "Integer", "10" }, Texts(queryData, "q:Parameters/q:SimpleExpressionData/*[self::q:Title or self::q:DataType or self::q:IntValue]"));
+
+                // The value set takes the place of the default in the question, and the edit
+                // position moves on past the word.
+                queryData = Call("SetQueryParameters", Text(queryData, "q:Session"),
+                    "<queryParameters><SimpleExpressionData><Title>N</Title><ColumnName>N</ColumnName><OperatorType>EqualTo</OperatorType>" +
+                    "<DataType>Integer</DataType><StringValue /><IntValue>3</IntValue><DoubleValue>0</DoubleValue><DateValue>0001-01-01T00:00:00</DateValue>" +
+                    "</SimpleExpressionData></queryParameters>");
+                Assert.Equal("6|customers that bought more than 3 products|grouped by [thing...]", State(queryData));
+                Assert.Equal("false", Text(queryData, "q:ShouldUserSelectParameters"));
+            }
+            finally
+            {
+                File.WriteAllBytes(modelPath, model);
+            }
         }
 
         [Fact]
@@ -409,6 +454,24 @@ namespace Jalrelix.Tests
                     Directory.Delete(folderPath, true);
                 }
             }
+        }
+
+        [Fact]
+        public void ReportFoldersFaultWhenTheReportServerDoesNotAnswer()
+        {
+            // The report service is pointed at a port where nothing listens, then set back.
+            const string ConfigNs = "http://nli-config.example/";
+            string service = Call("GetReportServiceUrl", "", "/ConfigService.asmx", ConfigNs).DocumentElement.InnerText;
+            try
+            {
+                Call("SetReportServiceUrl", "<url>http://127.0.0.1:9/ReportServer/ReportService.asmx</url>", "/ConfigService.asmx", ConfigNs);
+                Assert.Contains("Problem contacting report server", Text(Call("GetReportFolders", ""), "//soap:Fault/faultstring"));
+            }
+            finally
+            {
+                Call("SetReportServiceUrl", "<url>" + service + "</url>", "/ConfigService.asmx", ConfigNs);
+            }
+            Assert.Equal(service, Call("GetReportServiceUrl", "", "/ConfigService.asmx", ConfigNs).DocumentElement.InnerText);
         }
 
         [Fact]
