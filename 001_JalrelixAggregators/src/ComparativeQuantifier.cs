@@ -49,16 +49,17 @@ namespace Jalrelix.Aggregators {
         }
 
         /// <summary>
-        /// The restriction count is clamped at zero so an empty count compares as 0. The scope is
-        /// clamped only when nulls are allowed; otherwise an empty scope count stays as it is and
-        /// is not treated as zero.
+        /// The scope count is compared with the restriction count: "more than 3" gives
+        /// scope > 3. The restriction count is clamped at zero so an empty count compares as 0.
+        /// The scope is clamped only when nulls are allowed; otherwise an empty scope count stays
+        /// as it is and is not treated as zero.
         /// </summary>
         override public Formula Condition(Term restrictionCount, Term scopeCount) {
             Formula formula =
                 new ComparisonFormula(m_operator, 
-                new ValueFunctionTerm(ValueFunctionEnum.Maximum, restrictionCount, new ConstantTerm(0)),
                 m_allowNull
-                ? new ValueFunctionTerm(ValueFunctionEnum.Maximum, scopeCount, new ConstantTerm(0)) : scopeCount);
+                ? new ValueFunctionTerm(ValueFunctionEnum.Maximum, scopeCount, new ConstantTerm(0)) : scopeCount,
+                new ValueFunctionTerm(ValueFunctionEnum.Maximum, restrictionCount, new ConstantTerm(0)));
             return formula;
         }
 

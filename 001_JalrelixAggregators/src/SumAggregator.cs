@@ -29,7 +29,7 @@ namespace Jalrelix.Aggregators {
             // compares that referent's Count with zero, so groups without items are left out of
             // the total.
             return new AggregationFormula(AggregationEnum.Sum, false, aggregateReferent, referent, boundReferents,
-                0, 0, new ConstraintFormula(new ComparisonFormula(ComparisonOperatorEnum.MoreThan, new ConstantTerm(0), new ReferentFunctionTerm(referent, "Count")), (IEnumerable<Referent>)null, source));
+                0, 0, new ConstraintFormula(new ComparisonFormula(ComparisonOperatorEnum.MoreThan, new ReferentFunctionTerm(referent, "Count"), new ConstantTerm(0)), (IEnumerable<Referent>)null, source));
         }
 
         protected override string NiceName(string referentNiceName, Dictionary<string, object> parameterValues) {

@@ -391,8 +391,8 @@ namespace Jalrelix.GrammarGeneration
 				}
 			}
 
-			// The active voice needs a missing subject or direct object. The adjectival voice
-			// needs a missing Object. The passive voice is used only when none of those three
+			// The active voice needs a missing subject or direct object. The indirect passive
+			// (adjectival) voice needs a missing Object. The passive voice is used only when none of those three
 			// roles is missing.
 			foreach (SentenceVoiceEnum sentenceVoice in m_syntacticRoleInfos.SentenceVoices)
 			{
@@ -400,7 +400,7 @@ namespace Jalrelix.GrammarGeneration
 				{
 					continue;
 				}
-				if (sentenceVoice == SentenceVoiceEnum.AdjectivalVoice && !missSyntacticRoles.Contains(SyntacticRoleEnum.Object))
+				if (sentenceVoice == SentenceVoiceEnum.IndirectPassive && !missSyntacticRoles.Contains(SyntacticRoleEnum.Object))
 				{
 					continue;
 				}
@@ -426,7 +426,7 @@ namespace Jalrelix.GrammarGeneration
 						{
 							// The passive and adjectival voices put a Be symbol before the
 							// participle, unless the participle role itself is missing.
-							if (sentenceVoice == SentenceVoiceEnum.Passive || sentenceVoice == SentenceVoiceEnum.AdjectivalVoice)
+							if (sentenceVoice == SentenceVoiceEnum.Passive || sentenceVoice == SentenceVoiceEnum.IndirectPassive)
 							{
 								if (!missSyntacticRoles.Contains(SyntacticRoleEnum.VerbPastParticiple))
 								{
@@ -436,7 +436,7 @@ namespace Jalrelix.GrammarGeneration
 								}
 							}
 
-							p.AddGrammarSymbol(NLINonterminal.Create(addTo == AddToEnum.Example && sentenceVoice == SentenceVoiceEnum.Active ? "V_Example" : "V", sentenceVoice == SentenceVoiceEnum.Passive || sentenceVoice == SentenceVoiceEnum.AdjectivalVoice ? NLINonterminalTagEnum.PastParticiple : tag, entity.Name));
+							p.AddGrammarSymbol(NLINonterminal.Create(addTo == AddToEnum.Example && sentenceVoice == SentenceVoiceEnum.Active ? "V_Example" : "V", sentenceVoice == SentenceVoiceEnum.Passive || sentenceVoice == SentenceVoiceEnum.IndirectPassive ? NLINonterminalTagEnum.PastParticiple : tag, entity.Name));
 							head = j++;
 						}
 						else if (entity.FindRelation(role) != null && !missSyntacticRoles.Contains(role))
@@ -1218,7 +1218,7 @@ namespace Jalrelix.GrammarGeneration
 		void GenerateDets()
 		{
 			PassThroughSemanticsBuilder defaultPassThroughSemanticsBuilder = new PassThroughSemanticsBuilder();
-            HeadModifierSemanticsBuilder defaultTrimmer = new HeadModifierSemanticsBuilder(0, 0, 1, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.Determiner, Referent.Head, Referent.Modifier) });
+            HeadModifierSemanticsBuilder defaultTrimmer = new HeadModifierSemanticsBuilder(0, 0, 1, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.ReferenceSet, Referent.Head, Referent.Modifier) });
             DefaultQuantAggSemanticsBuilder highestLowest = new DefaultQuantAggSemanticsBuilder(new ComparativeQuantifier(ComparisonOperatorEnum.EqualTo, true));
 			DefaultQuantAggSemanticsBuilder topDown = new DefaultQuantAggSemanticsBuilder(new ComparativeQuantifier(ComparisonOperatorEnum.MoreThan, true));
 			DefaultQuantAggSemanticsBuilder bottomUp = new DefaultQuantAggSemanticsBuilder(new ComparativeQuantifier(ComparisonOperatorEnum.LessThan, true));
@@ -1254,7 +1254,7 @@ namespace Jalrelix.GrammarGeneration
 
                 #region count
                 // A comparative or exact word followed by a number: the trimmer keeps index 0 as
-                // head and marks index 1 as a quantifier dependency of it.
+                // head and marks index 1, the value it compares with, as its reference set.
                 prod = new Production(NLINonterminal.Create("DetQuantityKnown", ftag, null), defaultTrimmer, 0);
                 prod.AddGrammarSymbol(NLINonterminal.Create("DetComparable", ftag, null));
                 prod.AddGrammarSymbol(NLINonterminal.Create("AggNumber", ftag, null));

@@ -10,14 +10,14 @@ using Jalrelix.Utility;
 namespace Jalrelix.SemanticsBuilding
 {
     /// <summary>
-    /// Attaches a default quantifier as determiner to an aggregator phrase, using the Determiner
-    /// role.
+    /// Attaches a default quantifier to an aggregator phrase, which it takes as its reference set
+    /// (the ReferenceSet role).
     /// </summary>
     public class DefaultQuantAggSemanticsBuilder : ISemanticsBuilder
     {
         private QuantSemanticsBuilder m_quantSemanticsBuilder;
         private HeadModifierSemanticsBuilder m_detAggSemanticsBuilder =
-            new HeadModifierSemanticsBuilder(0, 0, 1, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.Determiner, Referent.Head, Referent.Modifier) });
+            new HeadModifierSemanticsBuilder(0, 0, 1, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.ReferenceSet, Referent.Head, Referent.Modifier) });
         public DefaultQuantAggSemanticsBuilder(Quantifier quantifier)
         {
             m_quantSemanticsBuilder = new QuantSemanticsBuilder("default quant", "default quant", SyntacticCategory.EnglishDeterminer, quantifier);

@@ -114,11 +114,6 @@ namespace Jalrelix.Syntax {
         /// An indirect question.
         /// </summary>
         IndirectPassive,
-
-        /// <summary>
-        /// A past participle used as an adjective.
-        /// </summary>
-        AdjectivalVoice,
     }
 
     /// <summary>

@@ -30,7 +30,14 @@ namespace Jalrelix.Tests
         public readonly Parser Parser;
         public readonly QueryConfig QueryConfig;
 
-        public QuestionSetup()
+        public readonly Entity Product;
+
+        public QuestionSetup() : this(false)
+        {
+        }
+
+        /// <param name="withProducts">Also a product entity, the object of the order verb "place".</param>
+        public QuestionSetup(bool withProducts)
         {
             List<Entity> entityList = new List<Entity>();
             Country = Entity.AddNew(entityList, null, "country", null, Category.Place, ColumnDef.Id("Country ID"), ColumnDef.OneCount("Country Count"), ColumnDef.LabelAndDesc("Country Name"));
@@ -39,6 +46,11 @@ namespace Jalrelix.Tests
             Order = Entity.AddNew(entityList, null, "order", "place", Category.Event, ColumnDef.Id("Order ID"), ColumnDef.OneCount("Order Count"), ColumnDef.LabelAndDesc("Order"));
             new Relation(Order, MultiplicityEnum.Many, Country, MultiplicityEnum.Zero, SyntacticRoleEnum.Destination, RelationCategory.GroupBy);
             new Relation(Order, MultiplicityEnum.Many, Customer, MultiplicityEnum.Zero, SyntacticRoleEnum.Subject, RelationCategory.GroupBy);
+            if (withProducts)
+            {
+                Product = Entity.AddNew(entityList, null, "product", null, Category.Thing, ColumnDef.Id("Product ID"), ColumnDef.OneCount("Product Count"), ColumnDef.LabelAndDesc("Product Name"));
+                new Relation(Order, MultiplicityEnum.Many, Product, MultiplicityEnum.Zero, SyntacticRoleEnum.Object, RelationCategory.GroupBy);
+            }
             Revenue = Entity.AddNew(entityList, null, "revenue", "generate", Category.Measure("dollars", true), ColumnDef.Id("Order ID"), ColumnDef.Quantity("Revenue", AggregationEnum.Sum, "dollars", "$0,000.00"), ColumnDef.LabelAndDesc("Revenue"));
             new Relation(Revenue, MultiplicityEnum.Many, Country, MultiplicityEnum.Zero, SyntacticRoleEnum.Source, RelationCategory.GroupBy);
             new Relation(Revenue, MultiplicityEnum.Many, Customer, MultiplicityEnum.Zero, SyntacticRoleEnum.Subject, RelationCategory.GroupBy);
@@ -141,6 +153,50 @@ namespace Jalrelix.Tests
             query.ApplyModification(deletion);
             Assert.Equal("orders grouped by country", query.SurfaceForm);
             Assert.Equal(3, query.Count);
+        }
+
+        /// <summary>
+        /// The count constraint that the report of "customers that placed ... products" puts on
+        /// the customers.
+        /// </summary>
+        private static ConstraintFormula CustomersConstraint(ReparsingQuery query)
+        {
+            Report report = new QueryToReportConvertor(new QueryInfo(query.Semantics)).Report;
+            JoinFormula customers = (JoinFormula)((AggregationFormula)report.Formula).Source;
+            Assert.Equal("customers_wp_0_dr_", ((UnaryPredicateFormula)customers.Left).Referent.ToString());
+            return (ConstraintFormula)customers.Right;
+        }
+
+        [Fact]
+        public void QuantifierInRelativeClauseBecomesCountConstraintOfReport()
+        {
+            QuestionSetup setup = new QuestionSetup(true);
+            ReparsingQuery query = setup.Query("customers", "that", "placed", "more than", "N", "products", setup.GrammarConfig.Per, setup.GrammarConfig.ChooseGroupBy);
+            ((Word)query[4]).SetQueryParam("N", 3);
+            Assert.Equal("customers that placed more than 3 products grouped by [thing...]", query.SurfaceForm);
+
+            // "more than N" quantifies the products and compares their count with N, its reference
+            // set: one quantified referent, and N = 3 reaches the formula.
+            ConstraintFormula moreThan = CustomersConstraint(query);
+            ComparisonFormula comparison = (ComparisonFormula)moreThan.Constraint;
+            Assert.Equal(ComparisonOperatorEnum.MoreThan, comparison.Opeartor);
+            // The count of products comes first: more of them than N.
+            Assert.Contains("more than_wp_3_dr_Number/Count", comparison.HeadTerm.ToString());
+            Assert.Contains("more than_wp_3_dr_Count/Count", comparison.ModifierTerm.ToString());
+            JoinFormula counts = (JoinFormula)moreThan.Source;
+            Assert.StartsWith("projection  referent: more than_wp_3_dr_Count term: 3 ", counts.Left.ToString());
+            AggregationFormula productCount = (AggregationFormula)counts.Right;
+            Assert.Equal("more than_wp_3_dr_Number", productCount.AggregateReferent.ToString());
+            Assert.Equal("products_wp_5_dr_", productCount.Referent.ToString());
+
+            // "at least one" and "no" bound the count of products with no reference set.
+            ConstraintFormula atLeastOne = CustomersConstraint(setup.Query("customers", "that", "placed", "at least one", "product", setup.GrammarConfig.Per, setup.GrammarConfig.ChooseGroupBy));
+            Assert.Equal("(LessThanOrEqualTo 1 at least one_wp_3_dr_Number/Count)", atLeastOne.Constraint.ToString());
+            Assert.Equal("product_wp_4_dr_", ((AggregationFormula)atLeastOne.Source).Referent.ToString());
+            ConstraintFormula no = CustomersConstraint(setup.Query("customers", "that", "placed", "no", "products", setup.GrammarConfig.Per, setup.GrammarConfig.ChooseGroupBy));
+            Assert.Contains("no_wp_3_dr_Number/Count", ((ComparisonFormula)no.Constraint).HeadTerm.ToString());
+            Assert.Equal("0", ((ComparisonFormula)no.Constraint).ModifierTerm.ToString());
+            Assert.Equal("products_wp_4_dr_", ((AggregationFormula)no.Source).Referent.ToString());
         }
 
         [Fact]
