@@ -116,14 +116,6 @@ namespace Jalrelix.DomainModelling
 		/// <summary>
 		/// Whether plus and minus are generated for this Entity
 		/// </summary>
-		GeneratePlusMinus,
-		/// <summary>
-		/// Whether the name of this Entity takes the prefix
-		/// </summary>
-		UsePrefixInName,
-		/// <summary>
-		/// Whether this Entity is made
-		/// </summary>
-		Make
+		GeneratePlusMinus
 	}
 }

@@ -160,9 +160,9 @@ namespace Jalrelix.Engines
     {
       Dictionary<EntityPropertyKeyEnum, object> p = new Dictionary<EntityPropertyKeyEnum, object>();
       p.AddRange(entity.Properties);
-      // Marks the copy so its name takes the prefix, and clears Make on it.
-      p[EntityPropertyKeyEnum.UsePrefixInName] = true;
-      p[EntityPropertyKeyEnum.Make] = false;
+      // Marks the copy as a specific time period (one period counted from now), no longer generic.
+      p[EntityPropertyKeyEnum.IsSpecificTimePeriod] = true;
+      p[EntityPropertyKeyEnum.IsGenericTimePeriod] = false;
       return new Entity(null, noun, null, entity.Rank, p, entity.ReferentFunctions);
     }
   }

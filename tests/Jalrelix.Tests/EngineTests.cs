@@ -284,8 +284,9 @@ namespace Jalrelix.Tests
         /// <summary>
         /// "last month" in CallCentre: the calendar convertor gives year, month and day of a moment
         /// shifted by whole months (for fixed dates, and with a fiscal year starting in July), and
-        /// the question's statement constrains the month level to last month's member, counted
-        /// from now because the factory reads the clock.
+        /// the question "talk time ... limit to last month" (offered at the time-period position,
+        /// not as a grouping) sends a statement that limits the month level to last month's
+        /// member, counted from now because the factory reads the clock, without months on rows.
         /// </summary>
         [Fact]
         public void LastMonthIsTheMonthMemberBeforeNow()
@@ -298,11 +299,14 @@ namespace Jalrelix.Tests
             Assert.Equal(new[] { 2025, 1, 1 }, fiscal.DateTimeToLevelValues(fiscal.Shift(new DateTime(2024, 8, 1), 2, -1)).ToArray());
 
             Engine engine = m_engines.CallCentreEngine;
-            Report report = engine.StraightAggregateAnswer(EngineFixture.Question(engine, "talk time", null, null, "last month"));
+            ReparsingQuery query = EngineFixture.Question(engine, "talk time", null, null, null, null, "last month");
+            Assert.Equal("talk time and [measure] for each [grouping] limit to last month", query.SurfaceForm);
+            Report report = engine.StraightAggregateAnswer(query);
             DateTime before = DateTime.Now;
             string statement = m_engines.OlapStatements(() => engine.Execute(report, true, false)).Single();
             DateTime lastMonth = before.AddMonths(-1);
-            Assert.Contains("Filter(([Dim_Time.Date].[Month].Members), ((([Dim_Time.Date].[Month].CurrentMember) IS [Dim_Time.Date].[Year].&[" + lastMonth.Year + "].&[" + lastMonth.Month + "]) AND ", statement);
+            Assert.Contains("([Dim_Time.Date].[Month].Members))), (([Dim_Time.Date].[Month].CurrentMember) IS [Dim_Time.Date].[Year].&[" + lastMonth.Year + "].&[" + lastMonth.Month + "]))", statement);
+            Assert.DoesNotContain("ON ROWS", statement);
         }
 
         #endregion Rules
