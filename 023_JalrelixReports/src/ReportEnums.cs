@@ -35,7 +35,6 @@ namespace Jalrelix.Reports
         OuterValue,
         Error,
         UserCannotExpand,
-        UnmentionedData,
         UnprojectedData,
         RoleGroup
     }

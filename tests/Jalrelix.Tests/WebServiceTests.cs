@@ -356,6 +356,9 @@ namespace Jalrelix.Tests
             Assert.Equal(views, Views(result));
             Assert.Equal(new[] { "Country ID", "Country", "Country Count", "Sales Amount" },
                 Texts(result, "q:GroupBys/q:ViewData/q:Table/q:Columns/q:ColumnDefinitionData/q:Header"));
+            // The client shows the country's name and the aggregated amount; ids and counts stay hidden.
+            Assert.Equal(new[] { "Country", "Sales Amount" },
+                Texts(result, "q:GroupBys/q:ViewData/q:Table/q:Columns/q:ColumnDefinitionData[q:Visible='true']/q:Header"));
             Assert.Empty(result.SelectNodes(".//q:RowData", Ns));
             Assert.Equal(session, Text(result, "q:Session"));
             // The group-by view's statement: the country level on rows and the sales amount measure.

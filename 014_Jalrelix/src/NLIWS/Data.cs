@@ -69,14 +69,15 @@ namespace NLIWS
 		}
 
         /// <summary>
-        /// Visible only for data, unmentioned data, role-group or identity columns, and never for
-        /// unprojected data or qualifier columns, even when they also carry a visible kind.
+        /// Visible only for data (plottable statistics and aggregated counts), role-group or main
+        /// description columns, and never for unprojected data or hidden columns, even when they
+        /// also carry a visible kind.
         /// </summary>
         public static bool IsColumnVisible(ReportColumn reportColumn)
         {
             return (
                     reportColumn.IsOfKind(ColumnKindEnum.PlottableStat) ||  
-                    reportColumn.IsOfKind(ColumnKindEnum.UnmentionedData) ||
+                    reportColumn.IsOfKind(ColumnKindEnum.AggregateCount) ||
                     reportColumn.IsOfKind(ColumnKindEnum.RoleGroup) ||
                     reportColumn.IsOfKind(ColumnKindEnum.MainDescriptionField)
                    ) &&
