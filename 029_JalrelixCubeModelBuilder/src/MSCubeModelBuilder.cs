@@ -140,9 +140,13 @@ namespace Jalrelix.CubeModelBuilder
 
 		#region Helpers
 
+		/// <summary>
+		/// Names the Analysis Services provider, as the sample connection strings do, so that the
+		/// executor of a model built from the cube file writes the Analysis Services dialect.
+		/// </summary>
 		static string MakeConnectionString(string server, string catalog)
 		{
-			string connectionString = "Data Source=" + server;
+			string connectionString = "Provider=MSOLAP;Data Source=" + server;
 			if (catalog != null)
 			{
 				connectionString += ";Catalog=" + catalog;

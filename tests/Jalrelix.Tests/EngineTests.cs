@@ -190,6 +190,38 @@ namespace Jalrelix.Tests
         }
 
         /// <summary>
+        /// A model built from the OLAP server's Sales cube, as ConfigService.CreateModelFromServer
+        /// builds it (cube file, then model file beside it), is run by XmlSetup: "store sales
+        /// grouped by country" is sent in the Analysis Services dialect, the label read by CStr.
+        /// </summary>
+        [Fact]
+        public void ModelFromServerCubeIsAskedInAnalysisServicesMDX()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "engine-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string cubePath = Path.Combine(dir, "Sales" + Cube.CUBE_EXTENSION);
+                Jalrelix.CubeModelBuilder.MSCubeModelBuilder.CreateCubeFile("127.0.0.1", "Sample", "Sales", cubePath);
+                Model built = ModelBuilder.Create(Cube.Load(cubePath));
+                built.Name = "Sales";
+                built.Save(Path.Combine(dir, "Sales" + Model.MODEL_EXTENSION));
+                Engine engine = new XmlSetup(Model.Load(Path.Combine(dir, "Sales" + Model.MODEL_EXTENSION)));
+
+                ReparsingQuery query = EngineFixture.Question(engine, "store sales", null, "country");
+                Assert.Equal("store sales grouped by country", query.SurfaceForm);
+                QuestionInspector inspector = engine.QuestionInspector(query);
+                Report report = inspector.Report(inspector.GroupByReferents.Single());
+                string statement = m_engines.OlapStatements(() => engine.Execute(report, true, false)).Single();
+                Assert.Contains("MEMBER [Measures].[country_wp_2_dr_/Country] AS 'CStr((Ancestor(([Store].CurrentMember), [Store].[Country])))'", statement);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        /// <summary>
         /// CallCentre has two "call" measures, one related to agents and one to applications; only
         /// the one related to the report's grouping is offered, next to talk time, which is related
         /// to both. Applying them adds one column per measure.
