@@ -11,6 +11,11 @@ using Jalrelix.Reports;
 using Jalrelix.Syntax;
 using Xunit;
 
+// The grammar generator keeps its terminals in static tables that are not safe for concurrent
+// use (the web part builds one engine at a time), so test classes that build grammars must not run
+// in parallel.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Jalrelix.Tests
 {
     /// <summary>
