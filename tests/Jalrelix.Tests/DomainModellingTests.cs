@@ -36,7 +36,7 @@ namespace Jalrelix.Tests
             Assert.Equal(DataFile("Sales.mdl"), built.FileName);
             built.Name = "Sales";
             built.Description = "Created From File";
-            string path = Path.Combine(Path.GetTempPath(), "h7-" + Guid.NewGuid().ToString("N") + Model.MODEL_EXTENSION);
+            string path = Path.Combine(Path.GetTempPath(), "model-" + Guid.NewGuid().ToString("N") + Model.MODEL_EXTENSION);
             Model model;
             try
             {
