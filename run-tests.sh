@@ -5,6 +5,8 @@ cd "$(dirname "$0")"
 log=$(mktemp)
 # The relational demo engine's database (MariaDB) with its test rows.
 tests/data/setup_mariadb.sh || { echo "0 passed, 1 failed"; exit 1; }
+# The console example of the demo engines (README).
+dotnet build examples/DemoEngines/DemoEngines.csproj -nologo -v q || { echo "0 passed, 1 failed"; exit 1; }
 # The web application (and the report server stand-in beside it), for the SOAP tests.
 web/start.sh || { echo "0 passed, 1 failed"; exit 1; }
 MONO_ENV_OPTIONS=--debug dotnet test tests/Jalrelix.Tests/Jalrelix.Tests.csproj 2>&1 | tee "$log"; rc=$?

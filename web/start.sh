@@ -28,7 +28,10 @@ dotnet build "$APP/Jalrelix.Web.csproj" -nologo -v q > /dev/null &&
   { echo "start.sh: the build failed; see: cd $APP && dotnet build" >&2; exit 1; }
 
 mkdir -p "$RUN"
+# The worker runs as the user who starts it, so it can write request bodies under $RUN wherever
+# the checkout lies.
 cat > "$RUN/nginx.conf" <<CONF
+user $(id -un) $(id -gn);
 daemon off;
 worker_processes 1;
 pid $RUN/nginx.pid;

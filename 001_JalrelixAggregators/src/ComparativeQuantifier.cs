@@ -58,8 +58,8 @@ namespace Jalrelix.Aggregators {
             Formula formula =
                 new ComparisonFormula(m_operator, 
                 m_allowNull
-                ? new ValueFunctionTerm(ValueFunctionEnum.Maximum, scopeCount, new ConstantTerm(0)) : scopeCount,
-                new ValueFunctionTerm(ValueFunctionEnum.Maximum, restrictionCount, new ConstantTerm(0)));
+                ? new ValueFunctionTerm(ValueFunctionEnum.Coalesce, scopeCount, new ConstantTerm(0)) : scopeCount,
+                new ValueFunctionTerm(ValueFunctionEnum.Coalesce, restrictionCount, new ConstantTerm(0)));
             return formula;
         }
 

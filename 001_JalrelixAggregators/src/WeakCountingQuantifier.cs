@@ -55,12 +55,13 @@ namespace Jalrelix.Aggregators {
             }
 
             if (m_maxCount != Double.MaxValue) {
-                // The upper bound is exclusive, and the count is clamped at zero. With min 6 and
-                // max 12 this gives 6 <= count and max(count, 0) < 12. With no lower bound the
-                // first argument to CreateJoin is null.
+                // The upper bound is inclusive, and an empty count is read as zero. With min 6 and
+                // max 12 this gives 6 <= count and coalesce(count, 0) <= 12; "no" (max 0) gives
+                // coalesce(count, 0) <= 0. With no lower bound the first argument to CreateJoin
+                // is null.
                 formula = FormulaBuilder.CreateJoin(formula,
-                    new ComparisonFormula(ComparisonOperatorEnum.LessThan,
-                     new ValueFunctionTerm(ValueFunctionEnum.Maximum, scopeCount, new ConstantTerm(0)),
+                    new ComparisonFormula(ComparisonOperatorEnum.LessThanOrEqualTo,
+                     new ValueFunctionTerm(ValueFunctionEnum.Coalesce, scopeCount, new ConstantTerm(0)),
                      new ConstantTerm(m_maxCount)));
             }
             return formula;

@@ -270,7 +270,9 @@ namespace Jalrelix.DatabaseConversion {
 								expression = new Operator(OperatorEnum.Count, new Column(columnName));
 								break;
 							// MIN and MAX keep the raw column as a grouping column. The ranking
-							// below picks the rows rather than an aggregate function.
+							// below picks the rows rather than an aggregate function. A hidden
+							// GroupBy (ReportLevel) keeps it too, and ranks nothing.
+							case AggregationEnum.GroupBy:
 							case AggregationEnum.Min:
 								expression = new Column(columnName);
 								isGroupBy = true;

@@ -48,6 +48,9 @@ namespace Jalrelix.DatabaseConversion
             OperatorEnum functionOp;
             switch (valueFunctionTerm.Function)
             {
+                case ValueFunctionEnum.Coalesce:
+                    functionOp = OperatorEnum.Coalesce;
+                    break;
                 case ValueFunctionEnum.Plus:
                     functionOp = OperatorEnum.Plus;
                     break;

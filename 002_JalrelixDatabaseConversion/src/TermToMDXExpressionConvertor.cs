@@ -48,6 +48,9 @@ namespace Jalrelix.DatabaseConversion
             MDXFunctionEnum functionOp;
             switch (valueFunctionTerm.Function)
             {
+                case ValueFunctionEnum.Coalesce:
+                    functionOp = MDXFunctionEnum.CoalesceEmpty;
+                    break;
                 case ValueFunctionEnum.Plus:
                     functionOp = MDXFunctionEnum.Plus;
                     break;

@@ -8,7 +8,7 @@ namespace Jalrelix.Logic
                 Coalesce, Concat, ConcatWS, CastToChar, CastToNumber, FormatDate, FormatMonth,
 				Plus, Minus, Divide, Multiply, Date,
 				Day, WeekOfYear, Month, Quarter, Year,
-				Pow, Sqrt, Ln, Maximum,
+				Pow, Sqrt, Ln,
 				Or, And, Not, Lt, Le, Eq, Ne, Gt, Ge, Cond
         }
 }

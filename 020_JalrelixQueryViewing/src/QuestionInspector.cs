@@ -182,9 +182,15 @@ namespace Jalrelix.QueryViewing
 			return new GraphInfo(m_questionViews[referent], referent, ApplicableConstraints(referent));
 		}
 		
+		/// <summary>
+		/// Drills on the column of onReferent: an inspector over the child level whose aggregate
+		/// referent it is, grouped also by the referent aggregated there; null when onReferent
+		/// aggregates no child level.
+		/// </summary>
 		public QuestionInspector DrillDown(Referent referent, Referent onReferent)
 		{
-			throw new ApplicationException("The method or operation is not implemented.");
+			ReportLevel child = ReportLevel.FindByAggregateReferent(m_reportLevel.Children, onReferent);
+			return child == null ? null : new QuestionInspector(child);
 		}
 	}
 }

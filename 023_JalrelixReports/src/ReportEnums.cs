@@ -35,8 +35,7 @@ namespace Jalrelix.Reports
         OuterValue,
         Error,
         UserCannotExpand,
-        UnprojectedData,
-        RoleGroup
+        UnprojectedData
     }
 
     public enum AlignmentEnum

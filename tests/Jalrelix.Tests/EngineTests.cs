@@ -139,6 +139,34 @@ namespace Jalrelix.Tests
         }
 
         /// <summary>
+        /// A drill on the revenue of a country row, as Service.ApplyRowDrillDown drills it: the
+        /// inspector over the child level groups also by the order lines aggregated there, and,
+        /// constrained to the clicked country, lists the rows behind its revenue. A column that
+        /// aggregates no child level gives no drill.
+        /// </summary>
+        [Fact]
+        public void DrillOnRevenueListsTheOrderLinesOfTheClickedCountry()
+        {
+            Engine engine = m_engines.NWindsEngine;
+            QuestionInspector inspector = engine.QuestionInspector(EngineFixture.Question(engine, "revenue", "grouped by country"));
+            Referent country = inspector.GroupByReferents.Single();
+            Referent revenue = inspector.ReportColumns(country).Single(c => c.IsOfKind(ColumnKindEnum.PlottableStat)).Referent;
+            Assert.Null(inspector.DrillDown(country, country));
+
+            QuestionInspector drilled = inspector.DrillDown(country, revenue);
+            Referent orderLine = drilled.GroupByReferents.Last();
+            Assert.Equal(new[] { country, orderLine }, drilled.GroupByReferents.ToArray());
+            drilled.AddColumnValueConstraint(country, new Dictionary<string, object> { { "Country ID", "USA" } });
+            string[] usaLines = { "10251 Chang 228", "10252 Chef Anton's Cajun Seasoning 110", "10252 Queso Cabrales 840" };
+            foreach (Referent view in new[] { drilled.TopicReferent, orderLine })
+            {
+                DataTable rows = engine.Execute(drilled.Report(view), true, false).Tables.Cast<DataTable>().Single();
+                Assert.Equal(usaLines, rows.Rows.Cast<DataRow>().Select(r => r["revenue_wp_0_dr_/Order ID"] + " " +
+                    r["revenue_wp_0_dr_/Product Name"] + " " + Convert.ToDecimal(r["revenue_wp_0_dr_/Count"])).OrderBy(l => l).ToArray());
+            }
+        }
+
+        /// <summary>
         /// FoodMart's "revenue for each city" goes to the OLAP server as one statement over the
         /// Sales cube: the store city level on the rows, the Store Sales measure and one calculated
         /// member per report column; the answer has the report's columns.

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Jalrelix.Aggregators;
 using Jalrelix.DatabaseConversion;
 using Jalrelix.DatabaseMappings;
 using Jalrelix.DomainModelling;
@@ -125,6 +126,14 @@ namespace Jalrelix.Tests
             string counted = Sql(FormulaBuilder.CreateJoin(new UnaryPredicateFormula(m_customer, m_c), OrdersOfCustomer(AggregationEnum.Count)), columns, "Customer");
             Assert.Contains("Count(1) as `freight_wp_0_dr_/RelAlg/Count`, Sum(`t2`.`Freight`) as `freight_wp_0_dr_/RelAlg/Freight`", counted);
             Assert.Contains("LEFT OUTER JOIN", counted);
+
+            // "no orders", as its quantifier states it: an empty count is read as 0, and 0 is kept.
+            Formula noOrders = FormulaBuilder.CreateConstraintFormula(
+                new WeakCountingQuantifier(double.MinValue, 0, 500, true, false).Condition(null, new ReferentFunctionTerm(m_total, "Count")),
+                null, FormulaBuilder.CreateJoin(new UnaryPredicateFormula(m_customer, m_c), OrdersOfCustomer(AggregationEnum.Sum)));
+            string none = Sql(noOrders, columns, "Customer");
+            Assert.Contains("LEFT OUTER JOIN", none);
+            Assert.Contains("  WHERE Coalesce(`t5`.`freight_wp_0_dr_/RelAlg/Count`, 0) <= 0\n", none);
         }
     }
 }

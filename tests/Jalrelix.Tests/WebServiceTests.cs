@@ -263,6 +263,17 @@ namespace Jalrelix.Tests
                     "</SimpleExpressionData></queryParameters>");
                 Assert.Equal("6|customers that bought more than 3 products|grouped by [thing...]", State(queryData));
                 Assert.Equal("false", Text(queryData, "q:ShouldUserSelectParameters"));
+
+                // The counts compare with an empty count read as 0: more than 3, and "no" as at most 0.
+                long log = LogLength();
+                Call("GetResultData", Text(queryData, "q:Session"), "");
+                Assert.Contains("[Measures].[Order Count].Value), 1) > CoalesceEmpty(3, 0)), 1)'", LogSince(log));
+                queryData = Pick(Pick(Pick(NewQuestion(), "customers"), "that bought"), "no");
+                Assert.Equal("5|customers that bought no products|grouped by [thing...]", State(queryData));
+                log = LogLength();
+                Call("GetResultData", Text(queryData, "q:Session"), "");
+                Assert.Contains("CoalesceEmpty(Aggregate(Filter(CrossJoin([Customer].CurrentMember.Members, Union([Product].CurrentMember, [Product].[Product])), " +
+                    "0 <= [Measures].[Order Count].Value), 1), 0) <= 0), 1)'", LogSince(log));
             }
             finally
             {
@@ -381,13 +392,22 @@ namespace Jalrelix.Tests
             Assert.Equal(views, Views(selected));
             Assert.Equal(session, Text(selected, "q:Session"));
 
-            // Country is no column that can be drilled into, so both drill-downs answer the views
+            // Country is no column that can be drilled into, so its drill-down answers the views
             // of the question again.
+            Assert.Equal(new[] { "false", "false", "false", "true" }, Texts(result, "q:GroupBys/q:ViewData/q:Table/q:Columns/q:ColumnDefinitionData/q:CanDrillDown"));
             XmlElement drilled = Call("ApplyColumnDrillDown", session, descriptor + "<viewIndex>0</viewIndex><columnName>country_wp_2_dr_/Country</columnName>");
             Assert.Equal(views, Views(drilled));
-            drilled = Call("ApplyRowDrillDown", session, descriptor + "<viewIndex>0</viewIndex><columnName>country_wp_2_dr_/Country</columnName><rowIndex>0</rowIndex>");
-            Assert.Equal(views, Views(drilled));
+
+            // The sales amount of the France row drills into the sale amounts behind it: a view
+            // of its own, asked for France.
+            log = LogLength();
+            drilled = Call("ApplyRowDrillDown", session, descriptor + "<viewIndex>0</viewIndex><columnName>default agg_wp_0_dr_/Count</columnName><rowIndex>0</rowIndex>");
             Assert.Equal(session, Text(drilled, "q:Session"));
+            string[] drilledColumns = { "country_wp_2_dr_/Country ID", "country_wp_2_dr_/Country", "country_wp_2_dr_/Count", "sale amounts_wp_0_dr_/Count" };
+            Assert.Equal("ViewData 1: " + string.Join(", ", drilledColumns), Views(drilled).Last());
+            Assert.Contains("MEMBER [Measures].[sale amounts_wp_0_dr_/Count] AS '[Measures].[Sales Amount].Value'", LogSince(log));
+            Assert.Contains("{" + string.Join(", ", drilledColumns.Select(c => "[Measures].[" + c + "]")) + "} ON COLUMNS,\n" +
+                "Filter([Customer].[Country].Members, Cast([Measures].[country_wp_2_dr_/Country ID].Value AS STRING) = Cast(\"[Customer].[Country].&[France]\" AS STRING)) ON ROWS", LogSince(log));
         }
 
         [Fact]

@@ -32,7 +32,7 @@ namespace NLIWS
 		    // make it visible.
 		    m_visible = IsColumnVisible(reportColumn) && !isAlreadyPresent;
 			m_canDrillDown = false;
-			if (reportColumn.IsOfKind(ColumnKindEnum.RoleGroup))
+			if (reportColumn.IsOfKind(ColumnKindEnum.PlottableStat))
 			{
 			    m_canDrillDown = true;
 			}
@@ -69,16 +69,15 @@ namespace NLIWS
 		}
 
         /// <summary>
-        /// Visible only for data (plottable statistics and aggregated counts), role-group or main
-        /// description columns, and never for unprojected data or hidden columns, even when they
-        /// also carry a visible kind.
+        /// Visible only for data (plottable statistics and aggregated counts) or main description
+        /// columns, and never for unprojected data or hidden columns, even when they also carry a
+        /// visible kind.
         /// </summary>
         public static bool IsColumnVisible(ReportColumn reportColumn)
         {
             return (
                     reportColumn.IsOfKind(ColumnKindEnum.PlottableStat) ||  
                     reportColumn.IsOfKind(ColumnKindEnum.AggregateCount) ||
-                    reportColumn.IsOfKind(ColumnKindEnum.RoleGroup) ||
                     reportColumn.IsOfKind(ColumnKindEnum.MainDescriptionField)
                    ) &&
                         !reportColumn.IsOfKind(ColumnKindEnum.UnprojectedData) &&
@@ -923,14 +922,14 @@ namespace NLIWS
             // The pre-drill inspector is kept because the descriptor's group-by tables are still
             // laid out by its GroupByReferents, which the lookup below maps back to.
             QuestionInspector previousInspector = m_questionInspector;
-            // Only role-group columns can be drilled into (matching CanDrillDown in
+            // Only plottable statistics can be drilled into (matching CanDrillDown in
             // ColumnDefinitionData); any other column just rebuilds the current result unchanged.
-            if (!reportColumn.IsOfKind(ColumnKindEnum.RoleGroup))
+            if (!reportColumn.IsOfKind(ColumnKindEnum.PlottableStat))
             {
                 return new ResultData(m_questionInspector, null, m_engine);
             }
             QuestionInspector result = m_questionInspector.DrillDown(referent, reportColumn.Referent);
-            // HACK: we need to figure out why we are getting back a null in some cases and then we can remove this test
+            // Null when the column aggregates no child level: the current inspector is kept.
             if (result != null)
             {
                 m_questionInspector = result;
