@@ -2,8 +2,8 @@
 // no OLAP server runs here and the real client cannot open a connection under Mono. Only the
 // members the project calls are written; OlapServer answers the statements.
 using System;
-using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 
 namespace Microsoft.AnalysisServices.AdomdClient
 {
@@ -54,13 +54,10 @@ namespace Microsoft.AnalysisServices.AdomdClient
     /// <summary>
     /// The cubes of the catalog a connection is open on (AdomdConnection.Cubes).
     /// </summary>
-    public sealed class CubeCollection : IEnumerable<CubeDef>
+    public sealed class CubeCollection : ReadOnlyCollection<CubeDef>
     {
-        private List<CubeDef> m_cubes;
-
-        internal CubeCollection(List<CubeDef> cubes)
+        internal CubeCollection(List<CubeDef> cubes) : base(cubes)
         {
-            m_cubes = cubes;
         }
 
         /// <summary>
@@ -70,23 +67,13 @@ namespace Microsoft.AnalysisServices.AdomdClient
         {
             get
             {
-                foreach (CubeDef cube in m_cubes)
+                foreach (CubeDef cube in this)
                 {
                     if (string.Equals(cube.Name, name, StringComparison.OrdinalIgnoreCase))
                         return cube;
                 }
                 throw new ArgumentException("The catalog has no cube named \"" + name + "\".", "name");
             }
-        }
-
-        public IEnumerator<CubeDef> GetEnumerator()
-        {
-            return m_cubes.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 }

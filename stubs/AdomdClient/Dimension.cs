@@ -1,8 +1,8 @@
 // Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient) and the OLAP server behind it:
 // no OLAP server runs here and the real client cannot open a connection under Mono. Only the
 // members the project calls are written; OlapServer answers the statements.
-using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 
 namespace Microsoft.AnalysisServices.AdomdClient
 {
@@ -63,23 +63,10 @@ namespace Microsoft.AnalysisServices.AdomdClient
     /// <summary>
     /// The dimensions of a cube (CubeDef.Dimensions).
     /// </summary>
-    public sealed class DimensionCollection : IEnumerable<Dimension>
+    public sealed class DimensionCollection : ReadOnlyCollection<Dimension>
     {
-        private List<Dimension> m_dimensions;
-
-        internal DimensionCollection(List<Dimension> dimensions)
+        internal DimensionCollection(List<Dimension> dimensions) : base(dimensions)
         {
-            m_dimensions = dimensions;
-        }
-
-        public IEnumerator<Dimension> GetEnumerator()
-        {
-            return m_dimensions.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 }

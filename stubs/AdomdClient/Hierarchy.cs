@@ -1,8 +1,8 @@
 // Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient) and the OLAP server behind it:
 // no OLAP server runs here and the real client cannot open a connection under Mono. Only the
 // members the project calls are written; OlapServer answers the statements.
-using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 
 namespace Microsoft.AnalysisServices.AdomdClient
 {
@@ -46,23 +46,10 @@ namespace Microsoft.AnalysisServices.AdomdClient
     /// <summary>
     /// The hierarchies of a dimension (Dimension.Hierarchies).
     /// </summary>
-    public sealed class HierarchyCollection : IEnumerable<Hierarchy>
+    public sealed class HierarchyCollection : ReadOnlyCollection<Hierarchy>
     {
-        private List<Hierarchy> m_hierarchies;
-
-        internal HierarchyCollection(List<Hierarchy> hierarchies)
+        internal HierarchyCollection(List<Hierarchy> hierarchies) : base(hierarchies)
         {
-            m_hierarchies = hierarchies;
-        }
-
-        public IEnumerator<Hierarchy> GetEnumerator()
-        {
-            return m_hierarchies.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 }

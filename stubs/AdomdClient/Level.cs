@@ -1,8 +1,8 @@
 // Stand-in for ADOMD.NET (Microsoft.AnalysisServices.AdomdClient) and the OLAP server behind it:
 // no OLAP server runs here and the real client cannot open a connection under Mono. Only the
 // members the project calls are written; OlapServer answers the statements.
-using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 
 namespace Microsoft.AnalysisServices.AdomdClient
 {
@@ -74,23 +74,10 @@ namespace Microsoft.AnalysisServices.AdomdClient
     /// <summary>
     /// The levels of a hierarchy (Hierarchy.Levels).
     /// </summary>
-    public sealed class LevelCollection : IEnumerable<Level>
+    public sealed class LevelCollection : ReadOnlyCollection<Level>
     {
-        private List<Level> m_levels;
-
-        internal LevelCollection(List<Level> levels)
+        internal LevelCollection(List<Level> levels) : base(levels)
         {
-            m_levels = levels;
-        }
-
-        public IEnumerator<Level> GetEnumerator()
-        {
-            return m_levels.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
@@ -115,23 +102,10 @@ namespace Microsoft.AnalysisServices.AdomdClient
     /// <summary>
     /// The member properties of a level (Level.LevelProperties).
     /// </summary>
-    public sealed class LevelPropertyCollection : IEnumerable<LevelProperty>
+    public sealed class LevelPropertyCollection : ReadOnlyCollection<LevelProperty>
     {
-        private List<LevelProperty> m_levelProperties;
-
-        internal LevelPropertyCollection(List<LevelProperty> levelProperties)
+        internal LevelPropertyCollection(List<LevelProperty> levelProperties) : base(levelProperties)
         {
-            m_levelProperties = levelProperties;
-        }
-
-        public IEnumerator<LevelProperty> GetEnumerator()
-        {
-            return m_levelProperties.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 }

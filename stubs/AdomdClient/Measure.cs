@@ -2,8 +2,8 @@
 // no OLAP server runs here and the real client cannot open a connection under Mono. Only the
 // members the project calls are written; OlapServer answers the statements.
 using System;
-using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 
 namespace Microsoft.AnalysisServices.AdomdClient
 {
@@ -55,23 +55,10 @@ namespace Microsoft.AnalysisServices.AdomdClient
     /// <summary>
     /// The measures of a cube (CubeDef.Measures).
     /// </summary>
-    public sealed class MeasureCollection : IEnumerable<Measure>
+    public sealed class MeasureCollection : ReadOnlyCollection<Measure>
     {
-        private List<Measure> m_measures;
-
-        internal MeasureCollection(List<Measure> measures)
+        internal MeasureCollection(List<Measure> measures) : base(measures)
         {
-            m_measures = measures;
-        }
-
-        public IEnumerator<Measure> GetEnumerator()
-        {
-            return m_measures.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 
