@@ -500,6 +500,12 @@ namespace Jalrelix.DatabaseConversion
                                 newFilter,
                                 oldValue);
                             break;
+
+                        case AggregationEnum.Avg:
+                            newValue = new MDXFunctionTerm(MDXFunctionEnum.Avg,
+                                newFilter,
+                                oldValue);
+                            break;
                         
                         case AggregationEnum.Max:
                             // With a MaxRank of N, TopCount takes the N + 1 highest values and Min

@@ -266,6 +266,9 @@ namespace Jalrelix.DatabaseConversion {
 							case AggregationEnum.Sum:
 								expression = new Operator(OperatorEnum.Sum, new Column(columnName));
 								break;
+							case AggregationEnum.Avg:
+								expression = new Operator(OperatorEnum.Avg, new Column(columnName));
+								break;
 							case AggregationEnum.Count:
 								expression = new Operator(OperatorEnum.Count, new Column(columnName));
 								break;

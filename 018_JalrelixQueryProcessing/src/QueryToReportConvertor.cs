@@ -645,6 +645,13 @@ namespace Jalrelix.QueryProcessing
                 ReferentRestriction freeReferentRestriction = FindReferentRestriction(unresolvedFormula2.ReferentRestrictions, freeReferent);
                 aggregatedFormula = FormulaBuilder.CreateJoin(aggregatedFormula, freeReferentRestriction.QuantifiedFormula);
             }
+            // The aggregator's own quantifier is free as well; its quantified formula joins the
+            // scope, so the aggregation counts over the same formula as the quantified side.
+            ReferentRestriction quantifierRestriction = FindReferentRestriction(unresolvedFormula2.ReferentRestrictions, quantifierReferent);
+            if (quantifierRestriction != null)
+            {
+                aggregatedScopeFormula = FormulaBuilder.CreateJoin(aggregatedScopeFormula, quantifierRestriction.QuantifiedFormula);
+            }
             IEnumerable<QueryParameter> queryParameters = m_queryInfo.QueryParameters(referent);
             // Parameters are passed to the aggregator keyed by title. A repeated title keeps the
             // last value.
@@ -668,7 +675,7 @@ namespace Jalrelix.QueryProcessing
             foreach (ReferentRestriction referentRestriction in unresolvedFormula2.ReferentRestrictions)
             {
                 // Restrictions for the aggregated referents and for the aggregator's own
-                // quantifier are consumed by the aggregation. They are not passed upward.
+                // quantifier are joined into the aggregation above. They are not passed upward.
                 if (!referentsToAggregate.Contains(referentRestriction.QuantifiedReferent)
                     && !referentRestriction.Referent.Equals(quantifierReferent))
                 {

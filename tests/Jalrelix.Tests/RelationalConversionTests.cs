@@ -8,6 +8,7 @@ using Jalrelix.RelationalAlgebra;
 using Jalrelix.Reports;
 using Jalrelix.SQLConversion;
 using Jalrelix.Syntax;
+using Jalrelix.Utility;
 using Xunit;
 
 namespace Jalrelix.Tests
@@ -134,6 +135,20 @@ namespace Jalrelix.Tests
             string none = Sql(noOrders, columns, "Customer");
             Assert.Contains("LEFT OUTER JOIN", none);
             Assert.Contains("  WHERE Coalesce(`t5`.`freight_wp_0_dr_/RelAlg/Count`, 0) <= 0\n", none);
+
+            // "less than average orders", as AverageAggregator and its quantifier state it: the
+            // average of the customers' order counts, an empty count read as 0.
+            Referent average = new Referent("average", 5);
+            Set<ReferentDesc> referentDescs = new Set<ReferentDesc> { new ReferentDesc(m_o, "Order", new[] { ColumnKindEnum.Normal }, null) };
+            Formula averageOrders = new AverageAggregator().Aggregate(average, m_o, new List<Referent> { m_c }, new UnaryPredicateFormula(m_customer, m_c),
+                FormulaBuilder.CreateJoin(new UnaryPredicateFormula(m_order, m_o), new BinaryPredicate(m_placedBy, m_o, m_c)), new Dictionary<string, object>(), null, referentDescs);
+            Formula belowAverage = FormulaBuilder.CreateConstraintFormula(
+                new ComparativeQuantifier(ComparisonOperatorEnum.LessThan, true).Condition(new ReferentFunctionTerm(average, "Count"), new ReferentFunctionTerm(m_total, "Count")),
+                null, FormulaBuilder.CreateJoin(FormulaBuilder.CreateJoin(new UnaryPredicateFormula(m_customer, m_c), OrdersOfCustomer(AggregationEnum.Sum)), averageOrders));
+            string below = Sql(belowAverage, columns, "Customer");
+            Assert.Contains("(SELECT Avg(Coalesce(`t10`.`order_wp_3_dr_SubTotal/RelAlg/Count`, 0)) as `average_wp_5_dr_/RelAlg/Count`", below);
+            Assert.Contains("  WHERE Coalesce(`t5`.`freight_wp_0_dr_/RelAlg/Count`, 0) < Coalesce(`t11`.`average_wp_5_dr_/RelAlg/Count`, 0)\n", below);
         }
+
     }
 }

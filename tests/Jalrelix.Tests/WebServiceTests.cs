@@ -274,6 +274,19 @@ namespace Jalrelix.Tests
                 Call("GetResultData", Text(queryData, "q:Session"), "");
                 Assert.Contains("CoalesceEmpty(Aggregate(Filter(CrossJoin([Customer].CurrentMember.Members, Union([Product].CurrentMember, [Product].[Product])), " +
                     "0 <= [Measures].[Order Count].Value), 1), 0) <= 0), 1)'", LogSince(log));
+
+                // The relative words compare each customer's count with one aggregated over the
+                // customers, counted over the same products: the highest and the average.
+                const string Count = "Aggregate(Filter(CrossJoin([Customer].CurrentMember.Members, Union([Product].CurrentMember, [Product].[Product])), 0 <= [Measures].[Order Count].Value), 1)";
+                queryData = Pick(Pick(Pick(NewQuestion(), "customers"), "that bought"), "the highest");
+                log = LogLength();
+                Call("GetResultData", Text(queryData, "q:Session"), "");
+                Assert.Contains("CoalesceEmpty(" + Count + ", 0) = CoalesceEmpty([Measures].[default quant_wp_3_dr_Count_r/Count].Value, 0)), 1)'", LogSince(log));
+                Assert.Contains("AS 'Max(CrossJoin([Customer].[Customer].Members, [Product].CurrentMember.Members), CoalesceEmpty(" + Count + ", 0))'", LogSince(log));
+                queryData = Pick(Pick(Pick(NewQuestion(), "customers"), "that bought"), "less than average");
+                log = LogLength();
+                Call("GetResultData", Text(queryData, "q:Session"), "");
+                Assert.Contains("AS 'Avg(CrossJoin([Customer].[Customer].Members, [Product].CurrentMember.Members), " + Count + ")'", LogSince(log));
             }
             finally
             {
