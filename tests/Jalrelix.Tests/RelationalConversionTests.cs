@@ -56,12 +56,19 @@ namespace Jalrelix.Tests
         }
 
         /// <summary>
+        /// The orders o that customer c placed.
+        /// </summary>
+        private Formula OrdersPlaced()
+        {
+            return FormulaBuilder.CreateJoin(new UnaryPredicateFormula(m_order, m_o), new BinaryPredicate(m_placedBy, m_o, m_c));
+        }
+
+        /// <summary>
         /// The orders of customer c aggregated into m_total, as the aggregators build it.
         /// </summary>
         private Formula OrdersOfCustomer(AggregationEnum op)
         {
-            Formula orders = FormulaBuilder.CreateJoin(new UnaryPredicateFormula(m_order, m_o), new BinaryPredicate(m_placedBy, m_o, m_c));
-            return new AggregationFormula(op, false, m_total, m_o, null, 0, 0, orders);
+            return new AggregationFormula(op, false, m_total, m_o, null, 0, 0, OrdersPlaced());
         }
 
         private string Sql(Formula formula, IDictionary<string, ReferentFunctionTerm> columns, params string[] groupings)
@@ -141,7 +148,7 @@ namespace Jalrelix.Tests
             Referent average = new Referent("average", 5);
             Set<ReferentDesc> referentDescs = new Set<ReferentDesc> { new ReferentDesc(m_o, "Order", new[] { ColumnKindEnum.Normal }, null) };
             Formula averageOrders = new AverageAggregator().Aggregate(average, m_o, new List<Referent> { m_c }, new UnaryPredicateFormula(m_customer, m_c),
-                FormulaBuilder.CreateJoin(new UnaryPredicateFormula(m_order, m_o), new BinaryPredicate(m_placedBy, m_o, m_c)), new Dictionary<string, object>(), null, referentDescs);
+                OrdersPlaced(), new Dictionary<string, object>(), null, referentDescs);
             Formula belowAverage = FormulaBuilder.CreateConstraintFormula(
                 new ComparativeQuantifier(ComparisonOperatorEnum.LessThan, true).Condition(new ReferentFunctionTerm(average, "Count"), new ReferentFunctionTerm(m_total, "Count")),
                 null, FormulaBuilder.CreateJoin(FormulaBuilder.CreateJoin(new UnaryPredicateFormula(m_customer, m_c), OrdersOfCustomer(AggregationEnum.Sum)), averageOrders));

@@ -281,8 +281,9 @@ namespace Jalrelix.Tests
                 queryData = Pick(Pick(Pick(NewQuestion(), "customers"), "that bought"), "the highest");
                 log = LogLength();
                 Call("GetResultData", Text(queryData, "q:Session"), "");
-                Assert.Contains("CoalesceEmpty(" + Count + ", 0) = CoalesceEmpty([Measures].[default quant_wp_3_dr_Count_r/Count].Value, 0)), 1)'", LogSince(log));
-                Assert.Contains("AS 'Max(CrossJoin([Customer].[Customer].Members, [Product].CurrentMember.Members), CoalesceEmpty(" + Count + ", 0))'", LogSince(log));
+                string highest = LogSince(log);
+                Assert.Contains("CoalesceEmpty(" + Count + ", 0) = CoalesceEmpty([Measures].[default quant_wp_3_dr_Count_r/Count].Value, 0)), 1)'", highest);
+                Assert.Contains("AS 'Max(CrossJoin([Customer].[Customer].Members, [Product].CurrentMember.Members), CoalesceEmpty(" + Count + ", 0))'", highest);
                 queryData = Pick(Pick(Pick(NewQuestion(), "customers"), "that bought"), "less than average");
                 log = LogLength();
                 Call("GetResultData", Text(queryData, "q:Session"), "");
