@@ -161,8 +161,7 @@ namespace Jalrelix.DemoData
             quantityCategory[EntityPropertyKeyEnum.Additive] = true;
             quantityCategory[EntityPropertyKeyEnum.GeneratePlusMinus] = true;
             // The two answered-call entities have the same name, verb and columns. They differ
-            // only in their relations below and in their MDX mappings, one grouped by application
-            // and the other by agent.
+            // only in their relations below, one grouped by application and the other by agent.
             m_callAnsweredByApplicationAndTime = Entity.AddNew(entities,
                 null,
                 "call",
@@ -422,7 +421,7 @@ namespace Jalrelix.DemoData
                 m_levelDescs, m_callAnsweredByAgentAndTime,
                 timeAggregationLevel,
                 new MDXConstant(true),
-                UnaryPredicateMDXMapping.MDXOneCount("Count")
+                UnaryPredicateMDXMapping.MDXMeasure("Count", "Calls_Answered", "")
             );
             UnaryPredicateMDXMapping.AddNew(unaryPredicateMappings,
                 m_levelDescs, m_talkTime,

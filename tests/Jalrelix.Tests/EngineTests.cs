@@ -215,6 +215,11 @@ namespace Jalrelix.Tests
             Assert.Contains("{" + string.Join(", ", columns.Select(c => "[Measures].[" + c + "]")) + "} ON COLUMNS", statement);
             Assert.StartsWith("Filter(([Dim_Agent.Agent_hierarchy].[Agent].Members), ", statement.Split('\n').Single(l => l.EndsWith("ON ROWS ")));
             Assert.EndsWith("FROM [DailyAgentPerformanceDomain]", statement.TrimEnd());
+
+            // The calls answered by each agent are the Calls_Answered measure, not one per agent.
+            query = EngineFixture.Question(engine, "calls", null, null, "agent");
+            statement = m_engines.OlapStatements(() => engine.Execute(engine.StraightAggregateAnswer(query), true, false)).Single();
+            Assert.Contains("MEMBER [Measures].[default agg_wp_0_dr_/Count] AS '[Measures].[Calls_Answered].Value'", statement);
         }
 
         /// <summary>
