@@ -265,7 +265,7 @@ namespace Jalrelix.DemoData
                , SyntacticRoleEnum.MeasureOfType, RelationCategory.GroupBy);
 
             new Relation(m_unitsBought, MultiplicityEnum.One, m_store, MultiplicityEnum.Many
-              , SyntacticRoleEnum.ReductionPredicate, RelationCategory.GroupBy);
+              , SyntacticRoleEnum.MeasureOfType, RelationCategory.GroupBy);
 
             new Relation(m_unitsBought, MultiplicityEnum.One, m_country, MultiplicityEnum.Many
                , SyntacticRoleEnum.MeasureOfType, RelationCategory.GroupBy);
@@ -696,7 +696,7 @@ namespace Jalrelix.DemoData
             ))
                     );
 
-            // The id comes from the Product Category level. The label is built from the family and
+            // The id comes from the Product Department level. The label is built from the family and
             // department names by productCategoryExpression.
             UnaryPredicateMDXMapping.AddNew(
                 predicateMappings,
@@ -705,7 +705,7 @@ namespace Jalrelix.DemoData
                 "[Product].[Product Department]",
                 new MDXConstant(true),
                 UnaryPredicateMDXMapping.MDXOneCount("Product Category Count"),
-                UnaryPredicateMDXMapping.MDXId("Product Category ID", m_storeProductLevel3),
+                UnaryPredicateMDXMapping.MDXId("Product Category ID", m_storeProductLevel2),
                 UnaryPredicateMDXMapping.MDXExpr("Product Category", productCategoryExpression)
                 );
 
