@@ -136,6 +136,12 @@ namespace Jalrelix.Tests
             DataTable total = engine.Execute(inspector.Report(inspector.GrandTotalReferent), true, false).Tables.Cast<DataTable>().Single();
             Assert.Equal(new[] { "default agg_wp_0_dr_/Count" }, ColumnNames(total));
             Assert.Equal(2164m, Convert.ToDecimal(total.Rows.Cast<DataRow>().Single()[0]));
+
+            // Each month of a year is a group of its own.
+            inspector = engine.QuestionInspector(EngineFixture.Question(engine, "revenue", "grouped by month"));
+            DataTable byMonth = engine.Execute(inspector.Report(inspector.GroupByReferents.Single()), true, false).Tables.Cast<DataTable>().Single();
+            Assert.Equal(new[] { "1997 1 285", "1997 2 380", "1997 3 321", "1997 4 228", "1998 1 950" },
+                byMonth.Rows.Cast<DataRow>().Select(r => r["month_wp_2_dr_/Year ID"] + " " + r["month_wp_2_dr_/Month"] + " " + Convert.ToDecimal(r["default agg_wp_0_dr_/Count"])).OrderBy(s => s).ToArray());
         }
 
         /// <summary>
