@@ -82,7 +82,7 @@ namespace Jalrelix.DomainModelling
 		/// Cube Container
 		/// </summary>
 		/// <param name="filename">File to load</param>
-		public Cube(string filename) : this(new FileStream(filename, FileMode.Open, FileAccess.Read))
+		public Cube(string filename) : this(new MemoryStream(File.ReadAllBytes(filename)))
 		{
 			Filename = filename;
 		}
@@ -106,9 +106,9 @@ namespace Jalrelix.DomainModelling
 			// With no resolver, external entities and DTDs named in the cube file are not fetched.
 			document.XmlResolver = null;
 			document.Load(input);
-			// The cube element must be the first node; a leading XML declaration or comment would
-			// be taken as the cube instead.
-			XmlNode cubeNode = document.FirstChild;
+			// The cube element is the document element; a leading XML declaration or comment
+			// is skipped.
+			XmlNode cubeNode = document.DocumentElement;
 			
 			if(cubeNode.Attributes != null && cubeNode.Attributes["name"] != null)
 			{
