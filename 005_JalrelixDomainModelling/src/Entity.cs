@@ -17,7 +17,7 @@ namespace Jalrelix.DomainModelling
         public static List<Entity> FindEntitiesByNoun(string noun, IEnumerable<Entity> entities) {
             List<Entity> found = new List<Entity>();
             foreach (Entity entity in entities) {
-                if (entity.Noun.Equals(noun)) {
+                if (string.Equals(entity.Noun, noun)) {
                     found.Add(entity);
                 }
             }
@@ -27,7 +27,7 @@ namespace Jalrelix.DomainModelling
         public static Entity FindEntityByName(string name, IEnumerable<Entity> entities) {
             foreach (Entity entity in entities) {
                 // Matches on Noun, not Name, despite the method name.
-                if (entity.Noun.Equals(name)) {
+                if (string.Equals(entity.Noun, name)) {
                     return entity;
                 }
             }
