@@ -107,7 +107,7 @@ namespace Jalrelix.DomainModelling
         }
 
         static string MakeGroupByRelationName(Measure measure, Dimension dim, Level level) {
-            return string.Format("GroupBy-{0}-{1}-{2}", measure.Name.ToLower(), dim.Name, level.Name);
+            return string.Format("GroupBy-{0}-{1}-{2}", measure.Name.ToLower(), dim.Name, GetFullLevelName(level));
         }
 
         static Model.Entity AddVerbEntity(Model model, Dimension dim, Measure measure) {

@@ -105,8 +105,8 @@ namespace Jalrelix.Tests
             Assert.Equal(new[]
             {
                 "store cost-[Store.Geography].[Country]", "store cost-[Store.Geography].[City]",
-                "GroupBy-store cost-Store-Year", "GroupBy-store cost-Store-Quarter",
-                "GroupBy-store cost-Store-Country", "GroupBy-store cost-Store-City",
+                "GroupBy-store cost-Store-[Time].[Year]", "GroupBy-store cost-Store-[Time].[Quarter]",
+                "GroupBy-store cost-Store-[Store.Geography].[Country]", "GroupBy-store cost-Store-[Store.Geography].[City]",
                 "Verb-store cost-Store_verb",
             }, verb.Relations.Select(r => r.Name));
             Assert.Equal(SyntacticRoleEnum.Verb, verb.Relations.Last().GetSyntaticRole());
