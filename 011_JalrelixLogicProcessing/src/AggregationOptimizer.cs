@@ -94,16 +94,16 @@ namespace Jalrelix.LogicProcessing
             }
 
             return new LeftJoinFormula(new AggregationOptimizer(m_referents.Union(rightFreeReferents)).Visit(leftFormula), 
-                                                   new AggregationOptimizer(m_referents).Visit(rightFormula));
+                                                   new AggregationOptimizer(m_referents.Union(leftFreeReferents)).Visit(rightFormula));
         }
 
         public override Formula Visit(OrFormula orFormula)
         {
             Formula leftFormula = orFormula.Left;
             Formula rightFormula = orFormula.Right;
-            // The disjunction is rebuilt as a join of its optimized branches.
-            return FormulaBuilder.CreateJoin(new AggregationOptimizer(m_referents).Visit(leftFormula),
-                                                          new AggregationOptimizer(m_referents).Visit(rightFormula));
+            // The disjunction is rebuilt from its optimized branches.
+            return new OrFormula(new AggregationOptimizer(m_referents).Visit(leftFormula),
+                                 new AggregationOptimizer(m_referents).Visit(rightFormula));
         }
 
         public override Formula Visit(ProjectionFormula projectionFormula)
