@@ -102,6 +102,7 @@ namespace Jalrelix.LogicProcessing
             if (aggregateFormula.Exists)
             {
                 Set<Formula> result = Visit(aggregateFormula.Source);
+                result.Add(aggregateFormula);
                 return RemoveExcessImplications(result, aggregateFormula);
             }
             // A non-existential aggregate implies nothing about its source, so it yields only
