@@ -75,7 +75,7 @@ namespace Jalrelix.MDXAlgebra
                 // Strings are quoted and cast so the server treats them as string values.
                 return "Cast(" + QuoteString(m_value as string) + " AS STRING)";
             }
-            return m_value.ToString();
+            return Convert.ToString(m_value, System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }
