@@ -115,7 +115,7 @@ namespace Jalrelix.MDXAlgebra
                     }
                 }
             }
-            else if (!m_expressionString.StartsWith(hierarchyDesc.ToString()) && !m_expressionString.StartsWith(dimensionDesc.ToString()))
+            else if (!m_expressionString.StartsWith(hierarchyDesc.ToString()))
                 hierarchyDesc = null;
 
             // As a worked example, take "[Time].[Year].[2020]" under hierarchy "[Time]". The
