@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Jalrelix.Utility;
 
 namespace Jalrelix.MDXAlgebra
@@ -13,7 +14,7 @@ namespace Jalrelix.MDXAlgebra
 
         /// <summary>
         /// Booleans become always-true or always-false comparisons so they can sit inside AND/OR
-        /// and IIf. Strings are quoted, and every other value relies on ToString.
+        /// and IIf. Strings are quoted, and every other value is written in the invariant culture.
         /// </summary>
         public override string Visit(MDXConstant mdxConstant)
         {
@@ -26,7 +27,7 @@ namespace Jalrelix.MDXAlgebra
                 return "(1=0)";
             if (value is string)
                 return MDXExpression.QuoteString(value as string);
-            return value.ToString();
+            return System.Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
         public override string Visit(MDXDimensionExpression dimension)
