@@ -372,7 +372,7 @@ namespace Jalrelix.MDXAlgebra {
 			if (this.IsCrossJoinOfCurrentMemberSets(lhs)) { return rhs; }
 			if (this.IsCrossJoinOfCurrentMemberSets(rhs)) { return lhs; }
 
-			return new MDXFunctionTerm(((MDXFunctionTerm)expression).MDXFunction, lhs, rhs);
+			return new MDXFunctionTerm(((MDXFunctionTerm)this.UnWrapToFirstUnexpandableExpression(expression)).MDXFunction, lhs, rhs);
 		}
 
 		/// <summary>
@@ -928,8 +928,8 @@ namespace Jalrelix.MDXAlgebra {
 		/// <summary>
 		/// Gives the argument at argIndex after unwrapping the term through member definitions, but
 		/// only if the term is a call to op. It returns null for a null term, a different operator,
-		/// or an expression that is not a function term. The index is not checked against the
-		/// argument count.
+		/// or an expression that is not a function term, and also when the term has no argument
+		/// at argIndex.
 		/// </summary>
 		MDXExpression OperatorArg(MDXExpression term, MDXFunctionEnum op, int argIndex) {
 			if (term == null) { return null; }
@@ -937,6 +937,7 @@ namespace Jalrelix.MDXAlgebra {
 			MDXFunctionTerm lt1 = lt0 as MDXFunctionTerm;
 			if (lt1 == null) { return null; }
 			if (!lt1.MDXFunction.Equals(op)) { return null; }
+			if (argIndex >= lt1.Args.Count) { return null; }
 			return lt1.Args[argIndex];
 		}
 	}
