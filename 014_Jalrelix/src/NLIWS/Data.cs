@@ -491,7 +491,7 @@ namespace NLIWS
 				}
 				else
 				{
-					itemText = obj.ToString();
+					itemText = (obj == null ? "" : obj.ToString());
 				}
     
                 m_items.Add(new ItemData(i, obj, itemText));
@@ -830,7 +830,10 @@ namespace NLIWS
         /// </summary>
         public string Serialize()
         {
-            m_serializedSessionData[m_sessionId] = this;
+            lock (m_serializedSessionData.SyncRoot)
+            {
+                m_serializedSessionData[m_sessionId] = this;
+            }
             return m_sessionId;
         }
         #endregion // Serialization
