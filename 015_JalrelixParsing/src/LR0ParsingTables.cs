@@ -69,11 +69,13 @@ namespace Jalrelix.Parsing {
                         AddShiftAction(lr0Items, terminalSymbol, gotoItems);
                     } 
                 }
-                // Every reduce is recorded under EOF alone, so reduce actions exist only in the
-                // EOF column of the table.
+                // Every reduce is recorded under each terminal, EOF included, as LR(0) uses no
+                // lookahead.
                 if (item.DotIndex == item.Production.BodyGrammarSymbols.Count && item.Production.HeadNonterminalSymbol != Grammar.AugmentedStartSymbol) {
                     Production production = item.Production;
-                    AddReduceAction(lr0Items, Grammar.EOF, production);
+                    foreach (ITerminalSymbol reduceTerminal in Grammar.TerminalSymbols) {
+                        AddReduceAction(lr0Items, reduceTerminal, production);
+                    }
                 }
                 if (item.Production == Grammar.AugmentedStartProduction && item.DotIndex == 1) {
                     AddAcceptAction(lr0Items, Grammar.EOF);
