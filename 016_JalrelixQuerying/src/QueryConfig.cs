@@ -57,7 +57,7 @@ namespace Jalrelix.Querying {
 	  // A verb base form is used only for a verb request on an entity that has a verb; everything
 	  // else falls back to the noun.
 	  if (partOfSpeech == PartOfSpeechEnum.Verb && entity.Verb != null)
-		return m_inflector.Inflect(entity.Verb, SyntacticCategory.EnglishVerbBase, SyntacticCategory.EnglishVerbPastTense);
+		return m_inflector.Inflect(entity.Verb, SyntacticCategory.EnglishVerbBase, SyntacticCategory.EnglishVerbBase);
 	  return m_inflector.Inflect(entity.Noun, SyntacticCategory.EnglishNounBase, SyntacticCategory.EnglishNounBase);
 	}
 
