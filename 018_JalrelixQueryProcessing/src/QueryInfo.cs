@@ -299,7 +299,7 @@ namespace Jalrelix.QueryProcessing {
 
         public bool IsVerbEntityReferent(Referent referent) {
             if (Entity(referent) == null) { return false; }
-            if (!IsRelativeClauseHead(Head(referent))) { return false; }
+            if (!IsRelativeClauseHead(NPHeadReferent(referent))) { return false; }
             return true;
         }
 
