@@ -52,7 +52,7 @@ namespace Jalrelix.QueryViewing
                 allRefs.AddRange(AllGroupByReferents.Intersect((new FreeReferentsCollector()).Collect(GroupByFormula(groupByReferent))));
             }
 
-            if (groupByReferents.IsSubsetOf(allRefs))
+            if (allRefs.IsSubsetOf(groupByReferents))
             {
                 return allRefs;
             }
@@ -230,7 +230,7 @@ namespace Jalrelix.QueryViewing
         {
             foreach (ReportLevel reportLevel in reportLevels)
             {
-                if (reportLevel.AggregateReferent.Equals(referent))
+                if (object.Equals(reportLevel.AggregateReferent, referent))
                 {
                     return reportLevel;
                 }
