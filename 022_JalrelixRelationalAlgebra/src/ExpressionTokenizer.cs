@@ -196,9 +196,9 @@ namespace Jalrelix.RelationalAlgebra
             }
             else if (token.TokenType == ExpressionTokenTypeEnum.Number)
             {
-                // Double.Parse uses the current culture, so the decimal separator depends on the
-                // machine's locale.
-                return new Constant((IComparable)Double.Parse(token.Value));
+                // Double.Parse uses the invariant culture, so the decimal separator is always '.'
+                // whatever the machine's locale.
+                return new Constant((IComparable)Double.Parse(token.Value, System.Globalization.CultureInfo.InvariantCulture));
             }
             else if (token.TokenType == ExpressionTokenTypeEnum.ColumnName)
             {
