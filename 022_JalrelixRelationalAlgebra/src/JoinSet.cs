@@ -46,7 +46,7 @@ namespace Jalrelix.RelationalAlgebra
 			// The search starts from the source alone, which is also its own trivial join.
 			rowSetsJoinPairs.Add(new RowSetsJoinPair(new RowSet[] { fromRowSet }, fromRowSet, fromRowSet));
 
-			RowSetsJoinPair resultRowSetsJoinPair = null;
+			RowSetsJoinPair resultRowSetsJoinPair = rowSetsJoinPairs[0];
 			foreach (RowSet toRowSet in toRowSets)
 			{
 				resultRowSetsJoinPair = FindShortestJoinFromSet(rowSetsJoinPairs, toRowSet);
