@@ -117,6 +117,11 @@ namespace Jalrelix.Reports
                     // Children are translated first, recursively, before being combined.
                     ret = new OrFormula(LeftExpression.TranslateToFormula(referent), RightExpression.TranslateToFormula(referent));
                     break;
+                case WordExpressionOperatorEnum.And:
+                    if (LeftExpression == null || RightExpression == null)
+                        throw new ArgumentException("Error translating expressions. Trying to combine WordExpression's that are NULL");
+                    ret = new JoinFormula(LeftExpression.TranslateToFormula(referent), RightExpression.TranslateToFormula(referent));
+                    break;
                 case WordExpressionOperatorEnum.Equals:
                     if (ColumnName == null)
                         throw new ArgumentException("Error translating expressions. Trying to compare WordExpression");
