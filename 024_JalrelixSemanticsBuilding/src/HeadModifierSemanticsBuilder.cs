@@ -86,9 +86,11 @@ namespace Jalrelix.SemanticsBuilding
                 // A modifier with no referent contributes nothing, not even its own facts.
                 if (modifierReferent != null)
                 {
-                    // When modifierIndex is UnknownIndex this still reads args[-1] and throws, so
-                    // placeholder modifiers need care.
-                    AddFacts(resultSemantics.World, headReferent, modifierReferent, ((Semantics)args[modifierIndex]).World.KnownFacts);
+                    // A placeholder modifier reads no argument, so it has no facts of its own to copy.
+                    if (modifierIndex != UnknownIndex)
+                    {
+                        AddFacts(resultSemantics.World, headReferent, modifierReferent, ((Semantics)args[modifierIndex]).World.KnownFacts);
+                    }
 
                     // The configured facts are added once per modifier, each bound to that
                     // modifier's referent.
