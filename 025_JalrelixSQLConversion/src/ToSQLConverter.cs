@@ -190,8 +190,8 @@ namespace Jalrelix.SQLConversion {
             List<OrderByItem> orderCombined = new List<OrderByItem>();
             orderCombined.AddRange(leftStatement.OrderByClause);
             orderCombined.AddRange(rightStatement.OrderByClause);
-            SQLStatement ret = new SQLStatement(false, 0, int.MaxValue, joinColumns, "(" + leftStatement.FromClause + "\n" + joinTypeSQL + " " + rightStatement.FromClause + "\nON " + joinOnSQL + ")",
-                  AddConditions(leftStatement.WhereClause, rightStatement.WhereClause), null, null, orderCombined);
+            SQLStatement ret = new SQLStatement(false, 0, int.MaxValue, joinColumns, "(" + leftStatement.FromClause + "\n" + joinTypeSQL + " " + rightStatement.FromClause + "\nON " + (joinType == JoinTypeEnum.Left ? AddConditions(joinOnSQL, rightStatement.WhereClause) : joinOnSQL) + ")",
+                  AddConditions(leftStatement.WhereClause, joinType == JoinTypeEnum.Left ? null : rightStatement.WhereClause), null, null, orderCombined);
             return ret;
         }
 
