@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Jalrelix.RelationalAlgebra;
 using Jalrelix.Utility;
 
@@ -22,7 +23,7 @@ namespace Jalrelix.SQLConversion {
         public override string Visit(Constant constant) {
             // Ints and doubles are written inline, so they never create parameters.
             if (constant.Value is int || constant.Value is double)
-                return constant.Value.ToString();
+                return Convert.ToString(constant.Value, CultureInfo.InvariantCulture);
             if (constant.Value is bool) {
                 // Booleans become always-true or always-false predicates so they can sit anywhere
                 // a condition is expected.
@@ -73,8 +74,8 @@ namespace Jalrelix.SQLConversion {
             case OperatorEnum.CountDistinct:
                 return "Count( distinct " + argSQLStrings[0] + ")";
             case OperatorEnum.Avg:
-                // Nulls count as zero here, so Avg over 2, null, 4 gives 2 rather than 3.
-                return "Avg(Coalesce(" + argSQLStrings[0] + ", 0))";
+                // Nulls are ignored here, so Avg over 2, null, 4 gives 3.
+                return "Avg(" + argSQLStrings[0] + ")";
             case OperatorEnum.Min:
                 return "Min(" + argSQLStrings[0] + ")";
             case OperatorEnum.Max:

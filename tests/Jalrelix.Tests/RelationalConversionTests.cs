@@ -153,7 +153,7 @@ namespace Jalrelix.Tests
                 new ComparativeQuantifier(ComparisonOperatorEnum.LessThan, true).Condition(new ReferentFunctionTerm(average, "Count"), new ReferentFunctionTerm(m_total, "Count")),
                 null, FormulaBuilder.CreateJoin(FormulaBuilder.CreateJoin(new UnaryPredicateFormula(m_customer, m_c), OrdersOfCustomer(AggregationEnum.Sum)), averageOrders));
             string below = Sql(belowAverage, columns, "Customer");
-            Assert.Contains("(SELECT Avg(Coalesce(`t10`.`order_wp_3_dr_SubTotal/RelAlg/Count`, 0)) as `average_wp_5_dr_/RelAlg/Count`", below);
+            Assert.Contains("(SELECT Avg(`t10`.`order_wp_3_dr_SubTotal/RelAlg/Count`) as `average_wp_5_dr_/RelAlg/Count`", below);
             Assert.Contains("  WHERE Coalesce(`t5`.`freight_wp_0_dr_/RelAlg/Count`, 0) < Coalesce(`t11`.`average_wp_5_dr_/RelAlg/Count`, 0)\n", below);
         }
 
