@@ -25,7 +25,7 @@ namespace Jalrelix.SQLConversion
 
 		/// <summary>
 		/// Builds the outer statement and a second one for the subquery from the same source. Rows
-		/// are kept when their order values are IN the top MaxRank rows of the matching partition.
+		/// are kept when their order values match one of the top MaxRank rows of the matching partition.
 		/// </summary>
 		public override SQLStatement Visit(OrderConstraint orderConstraint)
 		{
@@ -80,21 +80,24 @@ namespace Jalrelix.SQLConversion
 			// build where clause
 			string whereClause = "(";
 			string separator = "";
+			int whereColCounter = 0;
 			foreach (OrderByExpression orderByExp in orderConstraint.OrderByExpressions)
 			{
-				// The same +0 expression is built against the outer columns, so the IN tuple
+				// The same +0 expression is built against the outer columns, so each comparison
 				// matches the subquery select list.
 				Expression mappedExp = partColMapper.Map( new Operator(OperatorEnum.Plus, orderByExp.Expression, new Constant(0)) );	// hack to make sure it's selected in the subquery (!)
 				string expString = m_toSQLExpressionConverter.ConvertToSQL(mappedExp);
-				whereClause += separator + expString;
-				separator = ", ";
+				whereClause += separator + "ocRanked.column" + whereColCounter.ToString() + " = " + expString;
+				separator = " AND ";
+				whereColCounter++;
 			}
 			whereClause += ")";
 
 			// add subselect
-			string clause = whereClause
-				+ " IN ("
+			string clause = "EXISTS (SELECT * FROM ("
 				+ SqlStatementToSQLString(stmt).IndentNewLines()
+				+ ") AS ocRanked WHERE "
+				+ whereClause
 				+ ")";
 			return AddFilter(baseStmtAll, clause);
 		}
