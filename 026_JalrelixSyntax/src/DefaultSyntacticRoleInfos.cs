@@ -163,12 +163,12 @@ namespace Jalrelix.Syntax {
                     SyntacticRoleEnum.OnLocation,
                     SyntacticRoleEnum.Time
             };
-            // IndirectObject is listed twice here, once before and once after the verb.
+            // IndirectObject is listed here before the verb.
             m_syntacticRoleOrders[SentenceVoiceEnum.IndirectPassive] = new SyntacticRoleEnum[] {
                     SyntacticRoleEnum.IndirectObject,
                     SyntacticRoleEnum.Verb,
                     SyntacticRoleEnum.FastObject,
-                    SyntacticRoleEnum.IndirectObject,
+                    SyntacticRoleEnum.Object,
                     SyntacticRoleEnum.Subject,
                     SyntacticRoleEnum.CompulsorySubject,
                     SyntacticRoleEnum.Source,
