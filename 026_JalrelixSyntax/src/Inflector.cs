@@ -174,8 +174,8 @@ namespace Jalrelix.Syntax {
                     word.EndsWith("shes") || word.EndsWith("ches")) {
 
                 word = word.Substring(0, word.Length - 2);
-                // Hack for ss and zz endings (the extra e comes from the rules)
-                if (word.EndsWith("ss") || word.EndsWith("zz")) {
+                // Hack for zz endings (the extra e comes from the rules)
+                if (word.EndsWith("zz")) {
                     word = word.Substring(0, word.Length - 1);
                 }
             } else if (word.EndsWith("ies")) {
