@@ -134,29 +134,29 @@ namespace Jalrelix.Syntax {
          * <seealso cref="TenseEnum" />
          */
         public bool DoesMatch(SyntacticCategory syntacticCategory) {
-            // Any on this instance is a wildcard that matches every value on the other; Any on the
-            // other side matches only Any here.
-            if (PartOfSpeech != PartOfSpeechEnum.Any) {
+            // Any on the other instance is a wildcard that matches every value on this one; Any on
+            // this side matches only Any there.
+            if (syntacticCategory.PartOfSpeech != PartOfSpeechEnum.Any) {
                 if (syntacticCategory.PartOfSpeech != PartOfSpeech) {
                     return false;
                 }
             }
-            if (Number != NumberEnum.Any) {
+            if (syntacticCategory.Number != NumberEnum.Any) {
                 if (syntacticCategory.Number != Number) {
                     return false;
                 }
             }
-            if (Person != PersonEnum.Any) {
+            if (syntacticCategory.Person != PersonEnum.Any) {
                 if (syntacticCategory.Person != Person) {
                     return false;
                 }
             }
-            if (Tense != TenseEnum.Any) {
+            if (syntacticCategory.Tense != TenseEnum.Any) {
                 if (syntacticCategory.Tense != Tense) {
                     return false;
                 }
             }
-            if (Case != CaseEnum.Any) {
+            if (syntacticCategory.Case != CaseEnum.Any) {
                 if (syntacticCategory.Case != Case) {
                     return false;
                 }
