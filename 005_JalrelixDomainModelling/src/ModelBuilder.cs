@@ -246,9 +246,9 @@ namespace Jalrelix.DomainModelling
                     }
 
                     // create the relation from the verb entity to the measure.
-                    string name3 = MakeRelationName(measure, dim) + "_verb";
-                    if (!verbEntity.ContainsRelation(name3)) {
-                        relations.Add(new Model.Relation(name3, MakeEntityName(measure), MultiplicityEnum.Zero, MultiplicityEnum.Zero, SyntacticRoleEnum.Verb, XmlConst.GroupBy));
+                    string verbRelationName = MakeRelationName(measure, dim) + "_verb";
+                    if (!verbEntity.ContainsRelation(verbRelationName)) {
+                        relations.Add(new Model.Relation(verbRelationName, MakeEntityName(measure), MultiplicityEnum.Zero, MultiplicityEnum.Zero, SyntacticRoleEnum.Verb, XmlConst.GroupBy));
                     }
                 }
             }

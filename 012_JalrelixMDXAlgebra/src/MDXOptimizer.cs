@@ -473,26 +473,26 @@ namespace Jalrelix.MDXAlgebra {
 			if(level as MDXHierarchyDesc != null) {
 				return false;
 			}
-			MDXConstant exprtype0 = constraint as MDXConstant;
-			if(exprtype0 != null) {
+			MDXConstant constantConstraint = constraint as MDXConstant;
+			if(constantConstraint != null) {
 				return true;
 			}
-			MDXDimensionExpression exprtype1 = constraint as MDXDimensionExpression;
-			if(exprtype1 != null) {
+			MDXDimensionExpression dimensionConstraint = constraint as MDXDimensionExpression;
+			if(dimensionConstraint != null) {
 				return true;
 			}
-			MDXLevelExpression exprtype2 = constraint as MDXLevelExpression;
-			if(exprtype2 != null) {
+			MDXLevelExpression levelConstraint = constraint as MDXLevelExpression;
+			if(levelConstraint != null) {
 				return true;
 			}
-			MDXMemberExpression exprtype3 = constraint as MDXMemberExpression;
-			if(exprtype3 != null) {
+			MDXMemberExpression memberConstraint = constraint as MDXMemberExpression;
+			if(memberConstraint != null) {
 				return true;
 			}
 			// Any expression that is not one of the kinds above is treated as a function term.
-			MDXFunctionTerm exprtype6 = constraint as MDXFunctionTerm;
+			MDXFunctionTerm termConstraint = constraint as MDXFunctionTerm;
 			
-			switch(exprtype6.MDXFunction) {
+			switch(termConstraint.MDXFunction) {
 				case MDXFunctionEnum.CurrentSet:
 					throw new ApplicationException(
 						"Programming Error: Did not expect CurrentSet() function at this point");
@@ -501,24 +501,24 @@ namespace Jalrelix.MDXAlgebra {
 				// dimension. Its argument is expected to be either a dimension or a level
 				// expression.
 				case MDXFunctionEnum.CurrentMember:
-					MDXDimensionExpression de = exprtype6.Args[0] as MDXDimensionExpression;
+					MDXDimensionExpression de = termConstraint.Args[0] as MDXDimensionExpression;
 					if (de != null) {
 						return !de.Name.Equals(level.DimensionDesc.Name);
 					} else {
-						MDXLevelExpression le = exprtype6.Args[0] as MDXLevelExpression;
+						MDXLevelExpression le = termConstraint.Args[0] as MDXLevelExpression;
 						return !le.LevelDesc.DimensionDesc.Equals(level.DimensionDesc);
 					}
 
 				case MDXFunctionEnum.Value:
-					MDXMemberExpression meterm = exprtype6.Args[0] as  MDXMemberExpression;
+					MDXMemberExpression meterm = termConstraint.Args[0] as  MDXMemberExpression;
 					if (meterm != null &&
 					    this.m_memberToMemberDef.ContainsKey(meterm)) {
 						return 
 							this.CanEvaluateAtAncestorOfCurrentMember(
 								this.m_memberToMemberDef[meterm].Expression,
 								level);
-					} else if (this.CanEvaluateAtAncestorOfCurrentMember(exprtype6.Args[0], level)
-						&& this.DoesCoverDimension(exprtype6.Args[0], level.DimensionDesc)) {
+					} else if (this.CanEvaluateAtAncestorOfCurrentMember(termConstraint.Args[0], level)
+						&& this.DoesCoverDimension(termConstraint.Args[0], level.DimensionDesc)) {
 						return true;
 					} else {
 						return false;
@@ -539,13 +539,13 @@ namespace Jalrelix.MDXAlgebra {
 					// Otherwise have to check all parameters that argument can be
 					//    evaluated at current ancestor
 					//    i.e. pass the recursion down.
-					if (this.CanEvaluateAtAncestorOfCurrentMember(exprtype6.Args[0], level)
-						&& this.DoesCoverDimension(exprtype6.Args[0], level.DimensionDesc)) {
+					if (this.CanEvaluateAtAncestorOfCurrentMember(termConstraint.Args[0], level)
+						&& this.DoesCoverDimension(termConstraint.Args[0], level.DimensionDesc)) {
 						return true;
 					} else {
 						// examine whether all the arguments can be evaluated at the ancestor of
 						// the current member
-						foreach (MDXExpression parameter in exprtype6.Args) {
+						foreach (MDXExpression parameter in termConstraint.Args) {
 							if (!this.CanEvaluateAtAncestorOfCurrentMember(parameter, level)) {
 								return false;
 							}
@@ -599,7 +599,7 @@ namespace Jalrelix.MDXAlgebra {
 				case MDXFunctionEnum.IIf:
 				case MDXFunctionEnum.Set:
                 case MDXFunctionEnum.Caption:
-					foreach (MDXExpression parameter in exprtype6.Args) {
+					foreach (MDXExpression parameter in termConstraint.Args) {
 						if (!this.CanEvaluateAtAncestorOfCurrentMember(parameter, level)) {
 							return false;
 						}
@@ -608,10 +608,10 @@ namespace Jalrelix.MDXAlgebra {
 				
 				case MDXFunctionEnum.Ancestor:
 					// Ancestor(<MDXExpression> , <Level> )
-					if (this.CanEvaluateAtAncestorOfCurrentMember(exprtype6.Args[0], level)) {
+					if (this.CanEvaluateAtAncestorOfCurrentMember(termConstraint.Args[0], level)) {
 						return true;
 					} else {
-						MDXLevelExpression ancestorLevel = exprtype6.Args[1] as MDXLevelExpression;
+						MDXLevelExpression ancestorLevel = termConstraint.Args[1] as MDXLevelExpression;
 						MDXLevelDesc parentDesc = ancestorLevel.LevelDesc;
 						if (!parentDesc.DimensionDesc.Equals(level.DimensionDesc)) {
 							return true;
@@ -627,7 +627,7 @@ namespace Jalrelix.MDXAlgebra {
 							
 				default:
 					throw new ApplicationException("Don't know how to check whether MDX operator '"
-						+ exprtype6.MDXFunction.ToString()
+						+ termConstraint.MDXFunction.ToString()
 						+ "' depends on a current member of dimension.");
 					
 			}
@@ -706,24 +706,24 @@ namespace Jalrelix.MDXAlgebra {
 		public IEnumerable<MDXLevelDesc> LevelsConstrainedToSmallNumber(MDXExpression constraint) {
 			List<MDXLevelDesc> levels = new List<MDXLevelDesc>();
 			// determine the type of the expression
-			MDXConstant exprtype0 = constraint as MDXConstant;
-			if(exprtype0 != null) {
+			MDXConstant constantConstraint = constraint as MDXConstant;
+			if(constantConstraint != null) {
 				return levels;
 			}
-			MDXDimensionExpression exprtype1 = constraint as MDXDimensionExpression;
-			if(exprtype1 != null) {
+			MDXDimensionExpression dimensionConstraint = constraint as MDXDimensionExpression;
+			if(dimensionConstraint != null) {
 				return levels;
 			}
-			MDXLevelExpression exprtype2 = constraint as MDXLevelExpression;
-			if(exprtype2 != null) {
+			MDXLevelExpression levelConstraint = constraint as MDXLevelExpression;
+			if(levelConstraint != null) {
 				return levels;
 			}
-			MDXMemberExpression exprtype3 = constraint as MDXMemberExpression;
-			if(exprtype3 != null) {
+			MDXMemberExpression memberConstraint = constraint as MDXMemberExpression;
+			if(memberConstraint != null) {
 				return levels;
 			}
-			MDXFunctionTerm exprtype6 = constraint as MDXFunctionTerm;
-			switch(exprtype6.MDXFunction) {
+			MDXFunctionTerm termConstraint = constraint as MDXFunctionTerm;
+			switch(termConstraint.MDXFunction) {
 				case MDXFunctionEnum.CurrentSet:
 					throw new ApplicationException(
 						"Programming Error: Did not expect CurrentSet() function at this point");
@@ -737,7 +737,7 @@ namespace Jalrelix.MDXAlgebra {
 					// restricted in the whole, so the results are merged and duplicates are
 					// removed.
 					Set<MDXLevelDesc> intersect = new Set<MDXLevelDesc>();
-					foreach (MDXExpression parameter in exprtype6.Args) {
+					foreach (MDXExpression parameter in termConstraint.Args) {
 						intersect.AddRange(this.LevelsConstrainedToSmallNumber(parameter));
 					}
 					return intersect;
@@ -748,7 +748,7 @@ namespace Jalrelix.MDXAlgebra {
                 case MDXFunctionEnum.CastToNumber:
                 case MDXFunctionEnum.CastToBoolean:
                 case MDXFunctionEnum.CastToDate:
-					return this.LevelsConstrainedToSmallNumber(exprtype6.Args[0]);
+					return this.LevelsConstrainedToSmallNumber(termConstraint.Args[0]);
 
 				case MDXFunctionEnum.Union:
 				case MDXFunctionEnum.Or: 
@@ -756,34 +756,34 @@ namespace Jalrelix.MDXAlgebra {
 					// For disjunctive operators, a level counts only if every argument restricts
 					// it, so the results are intersected. Args[0] is intersected with itself at
 					// the start, which does not change it.
-					if (exprtype6.Args.Count == 0) { return levels; }
-					IEnumerable<MDXLevelDesc> union = LevelsConstrainedToSmallNumber(exprtype6.Args[0]);
-					foreach (MDXExpression parameter in exprtype6.Args) {
+					if (termConstraint.Args.Count == 0) { return levels; }
+					IEnumerable<MDXLevelDesc> union = LevelsConstrainedToSmallNumber(termConstraint.Args[0]);
+					foreach (MDXExpression parameter in termConstraint.Args) {
 						union = CollectionMethods.Intersect(union, LevelsConstrainedToSmallNumber(parameter));
 					}
 					return union; 
 
 				case MDXFunctionEnum.Is:
 					// Matches Ancestor(x, level) IS ..., which pins the member at that level.
-					MDXLevelExpression lt2 = this.OperatorArg(exprtype6.Args[0], MDXFunctionEnum.Ancestor, 1) as MDXLevelExpression;
-					if (lt2 == null) { return levels; }
-					return new MDXLevelDesc[]{lt2.LevelDesc};
+					MDXLevelExpression ancestorLevel = this.OperatorArg(termConstraint.Args[0], MDXFunctionEnum.Ancestor, 1) as MDXLevelExpression;
+					if (ancestorLevel == null) { return levels; }
+					return new MDXLevelDesc[]{ancestorLevel.LevelDesc};
 
 				case MDXFunctionEnum.Equal:
 					// Matches a caption or property of Ancestor(x, level) compared for equality.
 					// Failing that, it matches CoalesceEmpty(Max or Min over a set, possibly
 					// filtered) compared with a value. In that case the levels enumerated in the
 					// set are collected.
-					MDXExpression printableExpression = this.OperatorArg(exprtype6.Args[0], MDXFunctionEnum.Caption, 0);
+					MDXExpression printableExpression = this.OperatorArg(termConstraint.Args[0], MDXFunctionEnum.Caption, 0);
 					if (printableExpression == null) {
-						printableExpression = this.OperatorArg(exprtype6.Args[0], MDXFunctionEnum.Properties, 0);
+						printableExpression = this.OperatorArg(termConstraint.Args[0], MDXFunctionEnum.Properties, 0);
 					}
-					MDXLevelExpression lt3 = this.OperatorArg(printableExpression, MDXFunctionEnum.Ancestor, 1) as MDXLevelExpression;
-					if (lt3 != null) { 
-						return new MDXLevelDesc[]{lt3.LevelDesc}; 
+					MDXLevelExpression printableAncestorLevel = this.OperatorArg(printableExpression, MDXFunctionEnum.Ancestor, 1) as MDXLevelExpression;
+					if (printableAncestorLevel != null) { 
+						return new MDXLevelDesc[]{printableAncestorLevel.LevelDesc}; 
 					}
 
-					MDXExpression lhs = exprtype6.Args[0];
+					MDXExpression lhs = termConstraint.Args[0];
 					MDXExpression devaluedLHS = this.OperatorArg(lhs, MDXFunctionEnum.CoalesceEmpty, 0);
 					MDXExpression extremeValueComputation = this.OperatorArg(devaluedLHS, MDXFunctionEnum.Max, 0);
 					if (extremeValueComputation == null) { 
@@ -800,7 +800,7 @@ namespace Jalrelix.MDXAlgebra {
 
 				case MDXFunctionEnum.LessThan:
 				case MDXFunctionEnum.LessThanOrEqualTo:
-					lhs = exprtype6.Args[0];
+					lhs = termConstraint.Args[0];
 					devaluedLHS = this.OperatorArg(lhs, MDXFunctionEnum.CoalesceEmpty, 0);
 					// The checks are directional: a less-than comparison looks for Min over a
 					// TopCount set, and the more-than branch below looks for Max over a
@@ -818,7 +818,7 @@ namespace Jalrelix.MDXAlgebra {
 
 				case MDXFunctionEnum.MoreThan:
 				case MDXFunctionEnum.MoreThanOrEqualTo:
-					lhs = exprtype6.Args[0];
+					lhs = termConstraint.Args[0];
 					devaluedLHS = this.OperatorArg(lhs, MDXFunctionEnum.CoalesceEmpty, 0);
 					extremeValueComputation = this.OperatorArg(devaluedLHS, MDXFunctionEnum.Max, 0);
 					MDXExpression bottomCount = this.OperatorArg(extremeValueComputation, MDXFunctionEnum.BottomCount, 0);
@@ -832,7 +832,7 @@ namespace Jalrelix.MDXAlgebra {
 					return levels; 
 
 				case MDXFunctionEnum.Value:
-					MDXMemberExpression memberRef = exprtype6.Args[0] as MDXMemberExpression;
+					MDXMemberExpression memberRef = termConstraint.Args[0] as MDXMemberExpression;
 					if (memberRef != null &&
 					    this.m_memberToMemberDef.ContainsKey(memberRef)) {
 						return this.LevelsConstrainedToSmallNumber(
@@ -883,7 +883,7 @@ namespace Jalrelix.MDXAlgebra {
 				
 				default:
 					throw new ApplicationException("Don't know how to check whether MDX operator '"
-						+ exprtype6.MDXFunction.ToString()
+						+ termConstraint.MDXFunction.ToString()
 						+ "' depends on a current member of dimension.");
 					
 			}			
@@ -933,12 +933,12 @@ namespace Jalrelix.MDXAlgebra {
 		/// </summary>
 		MDXExpression OperatorArg(MDXExpression term, MDXFunctionEnum op, int argIndex) {
 			if (term == null) { return null; }
-			MDXExpression lt0 = this.UnWrapToFirstUnexpandableExpression(term);
-			MDXFunctionTerm lt1 = lt0 as MDXFunctionTerm;
-			if (lt1 == null) { return null; }
-			if (!lt1.MDXFunction.Equals(op)) { return null; }
-			if (argIndex >= lt1.Args.Count) { return null; }
-			return lt1.Args[argIndex];
+			MDXExpression unwrappedTerm = this.UnWrapToFirstUnexpandableExpression(term);
+			MDXFunctionTerm functionTerm = unwrappedTerm as MDXFunctionTerm;
+			if (functionTerm == null) { return null; }
+			if (!functionTerm.MDXFunction.Equals(op)) { return null; }
+			if (argIndex >= functionTerm.Args.Count) { return null; }
+			return functionTerm.Args[argIndex];
 		}
 	}
 }
