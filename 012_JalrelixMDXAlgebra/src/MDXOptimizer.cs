@@ -456,8 +456,7 @@ namespace Jalrelix.MDXAlgebra {
 		}
 		
 		public bool CanEvaluateAtAncestorOfCurrentMember(MDXExpression constraint, MDXLevelDesc level) {
-			bool v = CanEvaluateAtAncestorOfCurrentMember1(constraint,level);
-			return v;
+			return CanEvaluateAtAncestorOfCurrentMember1(constraint,level);
 		}
 		
 		

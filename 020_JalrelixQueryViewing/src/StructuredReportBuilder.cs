@@ -231,8 +231,7 @@ namespace Jalrelix.QueryViewing {
         BuildGraphValueInfos(groupByReferent);
       // With no value columns the level has no graph, so no axis column is needed.
       if (valueInfos.IsEmpty()) {
-        GraphInfo[] graphInfos0 = new GraphInfo[] { };
-        return graphInfos0;
+        return new GraphInfo[] { };
       }
       List<GraphAxisInfo> axinfos = new List<GraphAxisInfo>();
       IEnumerable<ReferentFunctionTerm> pseudoIdTerms =

@@ -198,7 +198,7 @@ namespace Jalrelix.RelationalAlgebra
             {
                 // Double.Parse uses the invariant culture, so the decimal separator is always '.'
                 // whatever the machine's locale.
-                return new Constant((IComparable)Double.Parse(token.Value, System.Globalization.CultureInfo.InvariantCulture));
+                return new Constant(Double.Parse(token.Value, System.Globalization.CultureInfo.InvariantCulture));
             }
             else if (token.TokenType == ExpressionTokenTypeEnum.ColumnName)
             {
