@@ -564,7 +564,7 @@ namespace Jalrelix.GrammarGeneration
 			TopSemanticsBuilder topSemanticsBuilder = new TopSemanticsBuilder();
 			// No head. Both children, at positions 0 and 1, are combined as modifiers of the
 			// top-level request.
-			HeadModifierSemanticsBuilder methodSemanticsBuilder = new HeadModifierSemanticsBuilder(-1, -1, new int[] { 0, 1 }, null, false);
+			HeadModifierSemanticsBuilder methodSemanticsBuilder = new HeadModifierSemanticsBuilder(HeadModifierSemanticsBuilder.UnknownIndex, HeadModifierSemanticsBuilder.UnknownIndex, new int[] { 0, 1 }, null, false);
 			EmptySemanticsBuilder emptySemanticsBuilder = new EmptySemanticsBuilder();
 
             NLINonterminal showCoord = NLINonterminal.Create("ShowCoord", NLINonterminalTagEnum.Any, "");
@@ -622,7 +622,7 @@ namespace Jalrelix.GrammarGeneration
 			// configuration, and only when they are not time periods.
 			if (entity.IsMeasure || (!Config.IsSymmetrics && !entity.IsTimePeriodPlaceholder && !entity.IsSpecificTimePeriod))
 			{
-				HeadModifierSemanticsBuilder modifierShowerSemanticsBuilder = new HeadModifierSemanticsBuilder(-1, -1, 0, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.FocusedObject, Referent.Head, Referent.Modifier) });
+				HeadModifierSemanticsBuilder modifierShowerSemanticsBuilder = new HeadModifierSemanticsBuilder(HeadModifierSemanticsBuilder.UnknownIndex, HeadModifierSemanticsBuilder.UnknownIndex, 0, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.FocusedObject, Referent.Head, Referent.Modifier) });
 				if (Config.IsSymmetrics)
 				{
 					p = new Production(show, new DebugSemanticsBuilder(modifierShowerSemanticsBuilder), 0);
@@ -848,8 +848,8 @@ namespace Jalrelix.GrammarGeneration
 			// The relation-constraint fact marks the RelVP. With no conjunction the RelVP sits at
 			// index 0. With a leading conjunction terminal it sits at index 1, which is why this
 			// builder uses modifier 1 and head index 1.
-			HeadModifierSemanticsBuilder setRelBuilder = new HeadModifierSemanticsBuilder(-1, -1, 0, new Fact[] { new Fact(CategoryEnum.RelativeClause, true, Referent.Modifier, null) });
-			HeadModifierSemanticsBuilder setRelBuilder2 = new HeadModifierSemanticsBuilder(-1, -1, 1, new Fact[] { new Fact(CategoryEnum.RelativeClause, true, Referent.Modifier, null) });
+			HeadModifierSemanticsBuilder setRelBuilder = new HeadModifierSemanticsBuilder(HeadModifierSemanticsBuilder.UnknownIndex, HeadModifierSemanticsBuilder.UnknownIndex, 0, new Fact[] { new Fact(CategoryEnum.RelativeClause, true, Referent.Modifier, null) });
+			HeadModifierSemanticsBuilder setRelBuilder2 = new HeadModifierSemanticsBuilder(HeadModifierSemanticsBuilder.UnknownIndex, HeadModifierSemanticsBuilder.UnknownIndex, 1, new Fact[] { new Fact(CategoryEnum.RelativeClause, true, Referent.Modifier, null) });
 
 			foreach (SentenceVoiceEnum sentenceVoice in m_syntacticRoleInfos.SentenceVoices)
 			{
@@ -889,7 +889,7 @@ namespace Jalrelix.GrammarGeneration
 		void GenerateDoubleCoordination(string typeName, NLINonterminalTagEnum tag, string entityName)
 		{
 			PassThroughSemanticsBuilder forwardPassThroughSemanticsBuilder = new PassThroughSemanticsBuilder();
-			HeadModifierSemanticsBuilder methodSemanticsBuilder = new HeadModifierSemanticsBuilder(-1, -1, new int[] { 0, 1 }, null, false);
+			HeadModifierSemanticsBuilder methodSemanticsBuilder = new HeadModifierSemanticsBuilder(HeadModifierSemanticsBuilder.UnknownIndex, HeadModifierSemanticsBuilder.UnknownIndex, new int[] { 0, 1 }, null, false);
 			EmptySemanticsBuilder emptySemanticsBuilder = new EmptySemanticsBuilder();
 
 			NLINonterminal typeC = NLINonterminal.Create(typeName + "Coord", tag, entityName);
@@ -955,7 +955,7 @@ namespace Jalrelix.GrammarGeneration
 		{
 			PassThroughSemanticsBuilder forwardPassThroughSemanticsBuilder = new PassThroughSemanticsBuilder();
 			PassThroughSemanticsBuilder secondPassThroughSemanticsBuilder = new PassThroughSemanticsBuilder(1);
-			HeadModifierSemanticsBuilder methodSemanticsBuilder = new HeadModifierSemanticsBuilder(-1, -1, new int[] { 0, 1 }, null, false);
+			HeadModifierSemanticsBuilder methodSemanticsBuilder = new HeadModifierSemanticsBuilder(HeadModifierSemanticsBuilder.UnknownIndex, HeadModifierSemanticsBuilder.UnknownIndex, new int[] { 0, 1 }, null, false);
 			EmptySemanticsBuilder emptySemanticsBuilder = new EmptySemanticsBuilder();
 
 			NLINonterminal typeC = NLINonterminal.Create(typeName + "Coord", tag, entityName);
@@ -1052,7 +1052,7 @@ namespace Jalrelix.GrammarGeneration
 				#region set Pluaral plus Restricted
 				HeadModifierSemanticsBuilder defaultTrimmer = new HeadModifierSemanticsBuilder(0, 0, new int[] { 1 }, null, false);
 				DefaultQuantSemanticsBuilder groupBySemanticsBuilder = new DefaultQuantSemanticsBuilder(new GroupingQuantifier(1000));
-				HeadModifierSemanticsBuilder numberSemanticsBuilder = new HeadModifierSemanticsBuilder(-1, -1, 0, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.GroupBy, Referent.Head, Referent.Modifier) });
+				HeadModifierSemanticsBuilder numberSemanticsBuilder = new HeadModifierSemanticsBuilder(HeadModifierSemanticsBuilder.UnknownIndex, HeadModifierSemanticsBuilder.UnknownIndex, 0, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.GroupBy, Referent.Head, Referent.Modifier) });
 
 				CompositionSemanticsBuilder groupBySemanticsBuilderComposite = new CompositionSemanticsBuilder(new ISemanticsBuilder[] { defaultTrimmer, groupBySemanticsBuilder, numberSemanticsBuilder });
 
@@ -1067,7 +1067,7 @@ namespace Jalrelix.GrammarGeneration
             {
 				HeadModifierSemanticsBuilder defaultTrimmer = new HeadModifierSemanticsBuilder(0, 0, new int[] { 1 }, null, false);
 				DefaultQuantSemanticsBuilder constraintSemanticsBuilder = new DefaultQuantSemanticsBuilder(new LimitingQuantifier(5));
-                HeadModifierSemanticsBuilder numberSemanticsBuilder = new HeadModifierSemanticsBuilder(-1, -1, 0, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.LimitTo, Referent.Head, Referent.Modifier) });
+                HeadModifierSemanticsBuilder numberSemanticsBuilder = new HeadModifierSemanticsBuilder(HeadModifierSemanticsBuilder.UnknownIndex, HeadModifierSemanticsBuilder.UnknownIndex, 0, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.LimitTo, Referent.Head, Referent.Modifier) });
 
                 CompositionSemanticsBuilder constraintSemanticsBuilderComposite = new CompositionSemanticsBuilder(new ISemanticsBuilder[] { defaultTrimmer, constraintSemanticsBuilder, numberSemanticsBuilder });
 
@@ -1085,7 +1085,7 @@ namespace Jalrelix.GrammarGeneration
 				#region set Pluaral plus Restricted
 				PassThroughSemanticsBuilder defaultTrimmer = new PassThroughSemanticsBuilder(0);
 				DefaultQuantSemanticsBuilder groupBySemanticsBuilder = new DefaultQuantSemanticsBuilder(new LimitingQuantifier(5));
-				HeadModifierSemanticsBuilder numberSemanticsBuilder = new HeadModifierSemanticsBuilder(-1, -1, 0, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.GroupBy, Referent.Head, Referent.Modifier) });
+				HeadModifierSemanticsBuilder numberSemanticsBuilder = new HeadModifierSemanticsBuilder(HeadModifierSemanticsBuilder.UnknownIndex, HeadModifierSemanticsBuilder.UnknownIndex, 0, new Fact[] { new Fact(CategoryEnum.SyntacticRole, SyntacticRoleEnum.GroupBy, Referent.Head, Referent.Modifier) });
 
 				CompositionSemanticsBuilder groupBySemanticsBuilderComposite = new CompositionSemanticsBuilder(new ISemanticsBuilder[] { defaultTrimmer, groupBySemanticsBuilder, numberSemanticsBuilder });
 
@@ -1159,7 +1159,7 @@ namespace Jalrelix.GrammarGeneration
 
 				if (tag != NLINonterminalTagEnum.Any)
 				{
-                    HeadModifierSemanticsBuilder s = new HeadModifierSemanticsBuilder(0, -1, 0, new Fact[] { new Fact(CategoryEnum.SyntacticRole, syntacticRole, Referent.Modifier, Referent.Head), new Fact(CategoryEnum.Relation, relation, Referent.Modifier, Referent.Head) });
+                    HeadModifierSemanticsBuilder s = new HeadModifierSemanticsBuilder(0, HeadModifierSemanticsBuilder.UnknownIndex, 0, new Fact[] { new Fact(CategoryEnum.SyntacticRole, syntacticRole, Referent.Modifier, Referent.Head), new Fact(CategoryEnum.Relation, relation, Referent.Modifier, Referent.Head) });
 
 					Production p = new Production(NLINonterminal.Create("RelVP", syntacticRole.ToString() + voiceEntityName.ToString(), tag, null, nounEntityName), s, 0);
 					// The VP name must match the one built in GenerateVPs, for example
@@ -1171,7 +1171,7 @@ namespace Jalrelix.GrammarGeneration
 				// With a preposition present, the NP moves to index 1. Head and modifier both
 				// point at the NP, so the preposition adds no meaning.
 				int preposition = syntacticRoleInfo.SentencePreposition == null ? 0 : 1;
-                HeadModifierSemanticsBuilder sb = new HeadModifierSemanticsBuilder(preposition, -1, preposition, new Fact[] { new Fact(CategoryEnum.SyntacticRole, syntacticRole, Referent.Head, Referent.Modifier), new Fact(CategoryEnum.Relation, relation, Referent.Head, Referent.Modifier) });
+                HeadModifierSemanticsBuilder sb = new HeadModifierSemanticsBuilder(preposition, HeadModifierSemanticsBuilder.UnknownIndex, preposition, new Fact[] { new Fact(CategoryEnum.SyntacticRole, syntacticRole, Referent.Head, Referent.Modifier), new Fact(CategoryEnum.Relation, relation, Referent.Head, Referent.Modifier) });
 
 				Production p2 = new Production(NLINonterminal.Create("Role", syntacticRole.ToString() + voiceEntityName.ToString(), tag, null, verbEntityName), sb, 0);
 
