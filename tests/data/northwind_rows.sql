@@ -1,4 +1,4 @@
--- A handful of Northwind rows for the tests (load after 004_JalrelixDemoData/sql/northwind_schema.sql).
+-- A handful of Northwind rows for the tests (load after Jalrelix/DemoData/sql/northwind_schema.sql).
 -- Every order reaches a customer, an employee, a shipper and products with a category and a
 -- supplier, so no inner join of NWindsSetup's join set drops it.
 --

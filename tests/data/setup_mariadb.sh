@@ -1,6 +1,6 @@
 #!/bin/bash
 # Sets up the Northwind test database on the local MariaDB: starts the server if it is not
-# running, creates the database and tables (004_JalrelixDemoData/sql/northwind_schema.sql),
+# running, creates the database and tables (Jalrelix/DemoData/sql/northwind_schema.sql),
 # creates the user named in NWindsSetup's connection string with its password, and loads the
 # test rows (tests/data/northwind_rows.sql). Safe to run again: it leaves the same state.
 # Needs root (MariaDB's root connects through the Unix socket).
@@ -8,9 +8,9 @@ set -euo pipefail
 
 HERE="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
 MAIN="$(cd "$HERE/../.." && pwd)"
-SCHEMA="$MAIN/004_JalrelixDemoData/sql/northwind_schema.sql"
+SCHEMA="$MAIN/Jalrelix/DemoData/sql/northwind_schema.sql"
 ROWS="$HERE/northwind_rows.sql"
-SETUP_CS="$MAIN/004_JalrelixDemoData/src/NWindsSetup.cs"
+SETUP_CS="$MAIN/Jalrelix/DemoData/NWindsSetup.cs"
 
 # The connection string as NWindsSetup has it, e.g.
 # Data Source=localhost;Initial Catalog=Northwind;User ID=sa;Password=<password>;

@@ -1,5 +1,5 @@
 -- Northwind schema for MySQL / MariaDB: the tables and columns that NWindsSetup maps
--- (004_JalrelixDemoData/src/NWindsSetup.cs, InitializeDatabase), under the same names.
+-- (Jalrelix/DemoData/NWindsSetup.cs, InitializeDatabase), under the same names.
 -- Database and tables only: rows and the database user are set up separately.
 
 CREATE DATABASE IF NOT EXISTS `Northwind` CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
