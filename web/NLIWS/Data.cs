@@ -477,15 +477,12 @@ namespace NLIWS
                     obj = null;
                 }
 
-				// formats must have one entry per column, in column order. A null format means
-				// plain ToString, with an empty string for database nulls.
+				// formats must have one entry per column, in column order. A null format, or a
+				// value that cannot be formatted, means plain ToString, with an empty string for
+				// database nulls.
 				string format = formats[i];
 				string itemText;
-				if(format == null)
-				{
-					itemText = (obj == null ? "" : obj.ToString());
-				}
-				else if(obj is IFormattable)
+				if(format != null && obj is IFormattable)
 				{
 					itemText = ((IFormattable) obj).ToString(format, System.Globalization.CultureInfo.CurrentCulture);
 				}
