@@ -34,12 +34,6 @@ public class ItemData
                 {
                     string str = ((XmlNode[])value)[0].InnerText;
 
-                    DateTime t;
-                    if (DateTime.TryParse(str, out t))
-                    {
-                        m_value = t;
-                        return;
-                    }
                     int i;
                     if (int.TryParse(str, out i))
                     {
@@ -50,6 +44,12 @@ public class ItemData
                     if (float.TryParse(str, out f))
                     {
                         m_value = f;
+                        return;
+                    }
+                    DateTime t;
+                    if (DateTime.TryParse(str, out t))
+                    {
+                        m_value = t;
                         return;
                     }
                     m_value = str;

@@ -227,7 +227,7 @@ public class Service : System.Web.Services.WebService
             LogQueryState(session, "PreviewReport");
 
             string title = session.m_query.Title;
-            var stream = File.Create( NLIConfig.DataPath + "/Report1.rdl");
+            var stream = File.Create( NLIConfig.DataPath + "/Report" + session.m_sessionId + ".rdl");
             
             var report = session.m_query.CreateMSReport(true);
             stream.Write(report, 0, report.Length);

@@ -562,7 +562,7 @@ namespace Jalrelix.DatabaseConversion
             // aggregate referent. ReferentFunction.GetCount has to find a count function on the
             // unary predicate.
             if (aggregateFormula.Exists) {
-                newConstraint = new MDXFunctionTerm(MDXFunctionEnum.MoreThanOrEqualTo,
+                newConstraint = new MDXFunctionTerm(MDXFunctionEnum.MoreThan,
                     convertor.Convert(new ReferentFunctionTerm(aggregateFormula.AggregateReferent,
                     ReferentFunction.GetCount(aggregateFormulaUnaryPredicate.ReferentFunctions).Name)), new MDXConstant(0));
             }

@@ -316,12 +316,12 @@ namespace Jalrelix.DatabaseConversion
             case MDXFunctionEnum.Abs:
             case MDXFunctionEnum.Log:
             case MDXFunctionEnum.Sqrt:
+            case MDXFunctionEnum.Power:
             case MDXFunctionEnum.Value:
               return true;
             case MDXFunctionEnum.Not:
             case MDXFunctionEnum.Attribute:
             case MDXFunctionEnum.Parent:
-            case MDXFunctionEnum.Power:
             case MDXFunctionEnum.ExecutingQuery:
             case MDXFunctionEnum.Top:
             case MDXFunctionEnum.TopSort:

@@ -26,8 +26,7 @@ namespace Jalrelix.DomainModelling
 
         public static Entity FindEntityByName(string name, IEnumerable<Entity> entities) {
             foreach (Entity entity in entities) {
-                // Matches on Noun, not Name, despite the method name.
-                if (string.Equals(entity.Noun, name)) {
+                if (string.Equals(entity.Name, name)) {
                     return entity;
                 }
             }

@@ -51,7 +51,8 @@ namespace Jalrelix.GrammarGeneration
 				NLINonterminalTagEnum.MassSinglular,
 				NLINonterminalTagEnum.CountablePlural,
 				NLINonterminalTagEnum.UnitsOfMass,
-				NLINonterminalTagEnum.NumberOfCountable
+				NLINonterminalTagEnum.NumberOfCountable,
+				NLINonterminalTagEnum.Particular
             });
 			m_coarseNounNumberTags.AddRange(new NLINonterminalTagEnum[] { NLINonterminalTagEnum.Singular, NLINonterminalTagEnum.Plural });
 

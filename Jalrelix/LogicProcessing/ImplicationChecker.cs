@@ -166,7 +166,7 @@ namespace Jalrelix.LogicProcessing
                 {
                     // Terms are compared by string form, and referent functions by name only, not
                     // by instance.
-                    if (projectionFormula.Referent.Equals(projectionFormulaAnt.Referent) && projectionFormula.Term.ToString().Equals(projectionFormulaAnt.Term.ToString()) && projectionFormula.ReferentFunction.Name.Equals(projectionFormulaAnt.ReferentFunction.Name) && projectionFormulaAnt.BoundReferents.IsSubsetOf(projectionFormula.BoundReferents) && new ImplicationChecker(projectionFormulaAnt.Source).Implies(projectionFormula.Source))
+                    if (projectionFormula.Referent.Equals(projectionFormulaAnt.Referent) && projectionFormula.Term.ToString().Equals(projectionFormulaAnt.Term.ToString()) && projectionFormula.ReferentFunction.Name.Equals(projectionFormulaAnt.ReferentFunction.Name) && projectionFormula.UnaryPredicate.Equals(projectionFormulaAnt.UnaryPredicate) && projectionFormulaAnt.BoundReferents.IsSubsetOf(projectionFormula.BoundReferents) && new ImplicationChecker(projectionFormulaAnt.Source).Implies(projectionFormula.Source))
                     {
                         return true;
                     }

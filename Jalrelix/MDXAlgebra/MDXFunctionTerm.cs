@@ -414,7 +414,6 @@ namespace Jalrelix.MDXAlgebra
 				case MDXFunctionEnum.Mid:
 				case MDXFunctionEnum.CastToChar:
 				case MDXFunctionEnum.CastToNumber:
-				case MDXFunctionEnum.CastToBoolean:
 				case MDXFunctionEnum.CastToDate:
 				case MDXFunctionEnum.Format:
 				case MDXFunctionEnum.IsEmpty:
@@ -438,6 +437,7 @@ namespace Jalrelix.MDXAlgebra
 				case MDXFunctionEnum.MoreThanOrEqualTo:
 				case MDXFunctionEnum.Equal:
 				case MDXFunctionEnum.NotEqual:
+				case MDXFunctionEnum.CastToBoolean:
 				case MDXFunctionEnum.Concat:
 				case MDXFunctionEnum.ConcatWS:
 				case MDXFunctionEnum.Plus:

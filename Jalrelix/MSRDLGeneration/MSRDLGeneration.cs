@@ -403,12 +403,12 @@ namespace Jalrelix.MSRDLGeneration
         {
             switch (op)
             {
-                case ComparisonOperatorEnum.EqualTo: return "==";
+                case ComparisonOperatorEnum.EqualTo: return "=";
                 case ComparisonOperatorEnum.LessThan: return "<";
                 case ComparisonOperatorEnum.LessThanOrEqualTo: return "<=";
                 case ComparisonOperatorEnum.MoreThan: return ">";
                 case ComparisonOperatorEnum.MoreThanOrEqualTo: return ">=";
-                case ComparisonOperatorEnum.NotEqualTo: return "!=";
+                case ComparisonOperatorEnum.NotEqualTo: return "<>";
             }
             throw new ApplicationException("Unsupported comparision operator in visibility formula: " + op);
         }

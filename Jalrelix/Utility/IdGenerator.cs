@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 
 namespace Jalrelix.Utility
@@ -9,7 +10,11 @@ namespace Jalrelix.Utility
     /// </summary>
     public class IdGenerator
     {
-        private static long m_idGenerator;
+        /// <summary>
+        /// Starts at the process's start time in ticks, so objects made in a later run get other
+        /// ids than those loaded from a file saved by an earlier run.
+        /// </summary>
+        private static long m_idGenerator = DateTime.UtcNow.Ticks;
 
         public static long GenerateId()
         {

@@ -221,13 +221,21 @@ namespace Jalrelix.Tests
             Assert.DoesNotContain("revenues:Measures", terminals);
             Assert.DoesNotContain("number of revenue:Measures", terminals);
 
-            // The number forms of a noun, and the base and third-person forms of a verb, stand in for each other.
-            Assert.Equal(new[] { "customers:People and Organizations", "customer:People and Organizations", "number of customers:People and Organizations" },
+            // The number forms of a noun, its particular form among them, and the base and
+            // third-person forms of a verb, stand in for each other.
+            Assert.Equal(new[] { "customers:People and Organizations", "customer:People and Organizations", "number of customers:People and Organizations", "a particular customer:People and Organizations" },
                 grammar.MatchingTerminals("customers", true).Select(t => t.ToString().Substring(2)).ToArray());
             Assert.Equal(new[] { "customers:People and Organizations" },
                 grammar.MatchingTerminals("customers", false).Select(t => t.ToString().Substring(2)).ToArray());
             Assert.Equal(new[] { "generates:Constraints", "generate:Constraints" },
                 grammar.MatchingTerminals("generates", true).Select(t => t.ToString().Substring(2)).ToArray());
+
+            // The particular form of an instance-selectable noun parses, and asks the user to
+            // pick the instance.
+            setup = new QuestionSetup(true);
+            ReparsingQuery particular = setup.Query("customers", "that", "placed", "a particular product", setup.GrammarConfig.Per, setup.GrammarConfig.ChooseGroupBy);
+            particular.EditPosition = 4;
+            Assert.True(particular.ShouldUserSelectInstance);
         }
     }
 }

@@ -428,13 +428,13 @@ namespace Jalrelix.Tests
         public void PreviewWritesReportDefinitionShownByViewerPage()
         {
             string session = SalesByCountry();
-            string rdlPath = Path.Combine(WebDir(), "App_Data", "Report1.rdl");
+            string rdlPath = Path.Combine(WebDir(), "App_Data", "Report" + session + ".rdl");
             DateTime before = DateTime.Now.AddSeconds(-2);
 
             string url = Result(Call("PreviewReport", "<sessionData>" + session + "</sessionData>"), "PreviewReport").InnerText;
             Assert.Equal("/FenlatroReportViewer.aspx?Id=" + session, url);
 
-            Assert.True(File.GetLastWriteTime(rdlPath) >= before, "Report1.rdl was not written");
+            Assert.True(File.GetLastWriteTime(rdlPath) >= before, "The session's report definition was not written");
             XmlDocument rdl = new XmlDocument();
             rdl.Load(rdlPath);
             XmlNamespaceManager rdlNs = new XmlNamespaceManager(rdl.NameTable);
@@ -451,6 +451,10 @@ namespace Jalrelix.Tests
             Assert.Contains("sale amounts grouped by country", page);
             Assert.Contains("<th>country_wp_2_dr__Country_ID</th><th>default_agg_wp_0_dr__Count</th>", page);
             Assert.DoesNotContain("<td>", page);
+
+            // Another user's preview leaves this session's report as it is.
+            Call("PreviewReport", "<sessionData>" + Text(Pick(Pick(NewQuestion(), "sale amounts"), "grouped by customer"), "q:Session") + "</sessionData>");
+            Assert.Contains("<th>country_wp_2_dr__Country_ID</th><th>default_agg_wp_0_dr__Count</th>", Get(BaseUrl + url));
 
             // Without an Id the page has no report to show.
             page = Get(BaseUrl + "/FenlatroReportViewer.aspx");

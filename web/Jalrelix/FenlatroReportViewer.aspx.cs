@@ -63,14 +63,14 @@ namespace Jalrelix
                 // Create an instance of the local report datasource
                 ReportDataSource reportDataSource = new ReportDataSource();
                 reportDataSource.Value = result_table;
-                // This name must match the dataset name declared in Report1.rdl, or the report
-                // fails to bind.
+                // This name must match the dataset name declared in the session's report
+                // definition, or the report fails to bind.
                 reportDataSource.Name = "DataSet1";
 
                 // Set the report datasource
                 ReportViewer1.LocalReport.DataSources.Clear();
                 ReportViewer1.LocalReport.DataSources.Add(reportDataSource);
-                ReportViewer1.LocalReport.ReportPath = NLIConfig.DataPath + "/Report1.rdl";
+                ReportViewer1.LocalReport.ReportPath = NLIConfig.DataPath + "/Report" + session.m_sessionId + ".rdl";
                 ReportViewer1.ProcessingMode = ProcessingMode.Local;
             }
         }

@@ -848,7 +848,7 @@ namespace NLIWS
 
         public WSResult m_result;
 
-        string m_sessionId;
+        public string m_sessionId;
         #endregion // Class Variables
     }
 
